@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class WProjectileAttachments {
+     //Object in scene that follows a target
+     public WProjectileHoming homing; //Homing stuff
+}

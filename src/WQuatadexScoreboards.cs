@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds the scoreboard references for the level.
+/// </summary>
+public class WQuatadexScoreboards : MonoBehaviour
+{
+
+
+    public WScoreboard[] scoreboards;
+}
