@@ -12,7 +12,7 @@ public class WFader : MonoBehaviour {
         // Sets the animator speed so the fade clip takes the given seconds; for example, 0.5
         // seconds gives speed 2.
         anim.speed = 1/seconds;
-        // fadeIn true fires "Fade/Out", false fires "Fade/In".
+        // fadeIn true fires "Fade/In", false fires "Fade/Out".
         Action("Fade/"+WGameStuff.BoolFork(fadeIn, "Out", "In"));
         // Real time, so the wait is not affected by the game's time scale.
         yield return new WaitForSecondsRealtime(seconds);

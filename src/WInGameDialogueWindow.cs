@@ -48,12 +48,12 @@ public class WInGameDialogueWindow : WDialogueWindow
             {
                 if (d.dialogue.onlyIf == system.rider.name.Replace("(Clone)", ""))
                 {
-                    yield return StartCoroutine(Play(d.dialogue));
+                    yield return StartCoroutine(Play(d.dialogue, true));
                 }
             }
             else
             {
-                yield return StartCoroutine(Play(d.dialogue));
+                yield return StartCoroutine(Play(d.dialogue, true));
             }
         }
         // Both lists are played in order, dialogueObjects first, then dialogue.
@@ -63,12 +63,12 @@ public class WInGameDialogueWindow : WDialogueWindow
             {
                 if (d.onlyIf == system.rider.name.Replace("(Clone)", ""))
                 {
-                    yield return StartCoroutine(Play(d));
+                    yield return StartCoroutine(Play(d, true));
                 }
             }
             else
             {
-                yield return StartCoroutine(Play(d));
+                yield return StartCoroutine(Play(d, true));
             }
         }
 

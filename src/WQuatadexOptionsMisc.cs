@@ -24,13 +24,13 @@ public class WQuatadexOptionsMisc
         {
             if (trans.translateOnEnable)
             {
-                WTranslations.TranslateAll(trans, translation: l.value); //reset all of the other translatables with new language
+                WTranslations.TranslateAll(trans, language: l.value); //reset all of the other translatables with new language
             }
         }
-        WTranslations.TranslateAll(WGame.game.stuff.optionsMenu.menus.misc.translatables, translation: l.value); //change language this way;
+        WTranslations.TranslateAll(WGame.game.stuff.optionsMenu.menus.misc.translatables, language: l.value); //change language this way;
         if (WGame.game.stuff.system != null)
         {
-            WTranslations.TranslateAll(WGame.game.stuff.system.translatables, translation: l.value); //change language this way;
+            WTranslations.TranslateAll(WGame.game.stuff.system.translatables, language: l.value); //change language this way;
             if (WQuatadexAdventure.adventure != null)
                 WQuatadexAdventure.adventure.ChangeLanguage();
         }

@@ -36,7 +36,7 @@ public class WQuatadexSongPickup : MonoBehaviour
     /// </summary>
     private void Get()
     {
-        WGame.game.sound.PlaySound(pickupSound, null);
+        WAudio.PlaySound(pickupSound, null);
         WGame.game.sound.music.playlist.playlist[songNum].unlocked = true;
         WGame.game.stuff.optionsMenu.menus.sound.songButtons[songNum].interactable = true;
 

@@ -61,6 +61,8 @@ public class WRider : MonoBehaviour
     public const int s_Vault = 350;
     public const int s_Petting = 450;
     public const int s_Damage = 10000;
+    /// <summary>Names for the states above; Landing is the on-ground state a landing enters ("Land").</summary>
+    public static class State { public const int air = s_inAir, ground = s_onGround, grind = s_onRail, wallride = s_onWall, Landing = s_onGround; }
 
     // input
     public RiderVirtualInputs vinput;

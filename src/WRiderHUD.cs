@@ -75,7 +75,7 @@ public class WRiderHUD : MonoBehaviour
     }
     public void Points(bool inorout = true)
     {
-        // Passing true fires the "Out" trigger, false fires "In".
+        // Passing true fires the "In" trigger, false fires "Out".
         anim.Action("Points/" + WGameStuff.BoolFork(inorout, "Out", "In"));
     }
     public void UpdateAddedScore(int points)

@@ -61,3 +61,26 @@ public class WLoopableBank
     public string name;
     public WLoopable[] loops;
 }
+
+/// <summary>
+/// One sound with its variants: a random clip of clips plays at volume and pitch. A new sound has
+/// no clips, and the players skip a sound without clips.
+/// </summary>
+[System.Serializable]
+public class WSoundEffect
+{
+    public AudioClip[] clips = new AudioClip[0];
+    [Range(0, 1)]
+    public float volume = 1;
+    public float pitch = 1;
+}
+
+/// <summary>
+/// A looped sound: intro plays once as it starts, then one of loop's clips repeats.
+/// </summary>
+[System.Serializable]
+public class WLoopable
+{
+    public WSoundEffect intro = new WSoundEffect();
+    public WSoundEffect loop = new WSoundEffect();
+}
