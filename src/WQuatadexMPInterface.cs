@@ -199,14 +199,14 @@ public class WQuatadexMPInterface : MonoBehaviour
             detail = WGameStuff.ToMinutes(s.playTime);
         }
 
-        string riderName = "";
+        string line = (place + 1) + ". P" + (s.player + 1) + " ";
         WQuatadexRiderDataRider data = WQuatadexMultiplayer.mpController.players[s.player].charData;
         if (data != null)
         {
-            riderName = WTranslations.TranslateText(data.charName);
+            line += WTranslations.TranslateText(data.charName) + " ";
         }
 
-        return (place + 1) + ". P" + (s.player + 1) + " " + riderName + " " + detail;
+        return line + detail;
     }
 
     float DistanceToNext(WQuatadexMPSystem s)

@@ -88,10 +88,15 @@ public class WQuatadexMPSystem : WQuatadexSystem
     }
 
     /// <summary>
-    /// Holds the rider, the clock and scoring for the countdown.
+    /// Holds the rider, the clock and scoring for the countdown. The match's countdown replaces the
+    /// one PlayerInit starts for a timed mode (PlayCountdown, whose GameStart would let this rider
+    /// go before the others), so the coroutines this system started while spawning are stopped.
     /// </summary>
     public void MatchHold()
     {
+        StopAllCoroutines();
+        respawning = null;
+
         riderMPController.playing = false;
         countdown = false;
         state.canPause = false;
