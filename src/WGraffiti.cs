@@ -269,6 +269,7 @@ public class WGraffiti : MonoBehaviour {
     }
 
     public void LeaveSpot() {
+        Stop();
         // unfinished is set by any press landed since the last stage completed.
         if (unfinished) {                   //we were part way through something but walked off it
             bar.currentSpot.pattern.state = GraffitiSpotBar.GraffitiState.unfinished;

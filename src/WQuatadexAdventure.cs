@@ -109,6 +109,8 @@ public class WQuatadexAdventure : MonoBehaviour
         // The boss is also in missions (MissionsInit appends it), so it gets Init a second time
         // here.
         if (boss != null) boss.Init();
+
+        foreach (WQuatadexMission m in launchOnStart) LaunchMission(m);
     }
 
     private void Update()

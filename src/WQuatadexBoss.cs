@@ -50,7 +50,7 @@ public class WQuatadexBoss : WQuatadexSubMission
         }
     }
 
-    public new void Complete()
+    public override void Complete()
     {
         Disable();
         base.Complete();
@@ -76,7 +76,7 @@ public class WQuatadexBoss : WQuatadexSubMission
         GoToStartPoint();
     }
 
-    public new void Undo()
+    public override void Undo()
     {
         if(boss != null)
         {
@@ -86,7 +86,7 @@ public class WQuatadexBoss : WQuatadexSubMission
         base.Undo();
     }
 
-    public new void Cancel()
+    public override void Cancel()
     {
         // Music only restarts if this mission switched to its own theme.
         if(theme.clip != null)

@@ -71,6 +71,11 @@ public class WQuatadexDrone : MonoBehaviour
 
     float pTime = 0;
 
+    void Awake()
+    {
+        basePos = prevPoint = transform.position;
+    }
+
     void DoSpray()
     {
         sightLight.gameObject.SetActive(false);

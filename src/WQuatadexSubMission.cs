@@ -187,6 +187,7 @@ public class WQuatadexSubMission : MonoBehaviour
             if (failIf.timeLimit > 0)
             {
                 yield return StartCoroutine(StartCountdown());
+                StartCoroutine(Countdown());
             }
             else
             {
@@ -223,7 +224,7 @@ public class WQuatadexSubMission : MonoBehaviour
     /// Coroutines are stopped first, so a running countdown cannot call Fail after the stage has
     /// been cleared.
     /// </summary>
-    public void Complete()
+    public virtual void Complete()
     {
         StopAllCoroutines();
         EnableStuff(false);
@@ -365,7 +366,7 @@ public class WQuatadexSubMission : MonoBehaviour
     /// Graffiti is undone before the stage objects are disabled. The parent mission is re-enabled
     /// only if it has not been cleared.
     /// </summary>
-    public void Cancel()
+    public virtual void Cancel()
     {
         StopAllCoroutines();
 
@@ -523,7 +524,7 @@ public class WQuatadexSubMission : MonoBehaviour
     /// <summary>
     /// Cancel resets state before Init rebuilds the objectives, so the stage can be launched again.
     /// </summary>
-    public void Undo()
+    public virtual void Undo()
     {
         Cancel();
         Init();

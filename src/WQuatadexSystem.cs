@@ -218,6 +218,7 @@ public class WQuatadexSystem : MonoBehaviour
 
 		// A time of -1 skips the delayed countdown and starts play at once.
 		if (time == -1) GameStart();
+		else StartCoroutine(PlayCountdown(startPoint));
 		game.stuff.SwitchToUI(false);
 		EnableTouchInput(true);
 	}

@@ -99,7 +99,7 @@ public class WShooter : MonoBehaviour
 
     public bool TestSight(Transform eye, Transform other)
     {
-        return see == (see | (1 << other.gameObject.layer)) && !Physics.Linecast(eye.position, other.position, -(1 << (int)see));
+        return see == (see | (1 << other.gameObject.layer)) && !Physics.Linecast(eye.position, other.position, ~(int)see);
     }
 
     #region Pooling

@@ -53,7 +53,7 @@ public class WTurretCam : MonoBehaviour
     public bool TestSight(Transform eye, Transform other)
     {
         return (see == (see | 1 << other.gameObject.layer) // test
-            && !Physics.Linecast(eye.position, other.position, ~(1 << see.value))); // cast & exclusive on see mask
+            && !Physics.Linecast(eye.position, other.position, ~see.value)); // cast & exclusive on see mask
     }
 
     void OnTriggerEnter(Collider other)

@@ -336,6 +336,16 @@ public class WQuatadexOptionsInput
             inverty = PlayerPrefs.GetInt(pp_inverty) != 0;
             b_inverty.isOn = inverty;
         }
+        if (PlayerPrefs.HasKey(pp_touch))
+        {
+            touchControls = PlayerPrefs.GetInt(pp_touch) != 0;
+            b_touchControls.isOn = touchControls;
+        }
+        if (PlayerPrefs.HasKey(pp_oldControls))
+        {
+            oldControls = PlayerPrefs.GetInt(pp_oldControls) != 0;
+            b_oldControls.isOn = oldControls;
+        }
     }
 
     public void SaveSettings(InputActionAsset actions)
