@@ -306,6 +306,7 @@ public class WGame : MonoBehaviour
 
   public void LoadLevel(WQuatadexScene level, bool mp = false, bool music = true)
   {
+    if (level.level.forceMode) gameMode = level.level.mode;
     sceneLoad = StartCoroutine(DoLoadScene(level, music, mp));
   }
 
@@ -359,9 +360,9 @@ public class WGame : MonoBehaviour
       yield return new WaitUntil(() => (sceneLoader.isDone));
     }
 
-    // Single mode replaces every loaded scene, so the loading screen becomes the only scene; the
-    // scene captured above is unloaded below only when it is not the start scene.
-    sceneLoader = SceneManager.LoadSceneAsync(scenes.loading.sceneName, LoadSceneMode.Single);
+    // The loading screen is added to the scenes already loaded; the scene captured above is
+    // unloaded below unless it is the start scene.
+    sceneLoader = SceneManager.LoadSceneAsync(scenes.loading.sceneName, LoadSceneMode.Additive);
 
     //We wait for this scene to be ready
     yield return new WaitUntil(() => (sceneLoader.isDone));
@@ -391,7 +392,7 @@ public class WGame : MonoBehaviour
     yield return new WaitForSecondsRealtime(1);
 
     //We load the current scene, the level itself
-    sceneLoader = SceneManager.LoadSceneAsync(scene.sceneName, LoadSceneMode.Single);
+    sceneLoader = SceneManager.LoadSceneAsync(scene.sceneName, LoadSceneMode.Additive);
 
     // With allowSceneActivation false, progress stops at 0.9 and isDone stays false, so waiting on
     // isDone here would never end; 0.9 is the point where the load is finished but not yet
@@ -412,7 +413,8 @@ public class WGame : MonoBehaviour
     //We need to load the shared resources
     if (mp)
     {
-      StartCoroutine(LoadMP());
+      // GetSceneLevel below hands the level to the controller LoadMP instantiates, so it is waited for.
+      yield return StartCoroutine(LoadMP());
     }
     else
     {
@@ -477,10 +479,11 @@ public class WGame : MonoBehaviour
 
   public IEnumerator LoadSP()
   {
-    // A new game always reads the rider choice from file 0; otherwise the saved game file selects
-    // which stored rider index is loaded.
+    // Adventure rides the saved rider: a new game reads it from file 0, otherwise the saved game
+    // file selects it. The other modes keep the rider picked in the menu.
     int file = (WQuatadexAdventure.newGame) ? 0 : WQuatadexAdventure.gameFile;
-    game.stuff.riderData.riders[PlayerPrefs.GetInt(WQuatadexAdventure.S_CurrentRider(file))].Load();
+    if (gameMode == WGameMode.adventure)
+      game.stuff.riderData.riders[PlayerPrefs.GetInt(WQuatadexAdventure.S_CurrentRider(file))].Load();
     stuff.LoadController<WQuatadexSystem>(stuff.resources.systemPrefab);
     yield return new WaitUntil(() => (stuff.controllerLoader.isDone));
 
@@ -525,9 +528,9 @@ public class WGame : MonoBehaviour
 
   public IEnumerator DoQuitGame()
   {
-    // Switching to the loading screen first unloads every other scene before the application
-    // quits.
-    sceneLoader = SceneManager.LoadSceneAsync(scenes.loading.sceneName, LoadSceneMode.Single);
+    // The loading screen is shown over the loaded scenes before the application quits; Single
+    // mode would unload the start scene, and this coroutine with it.
+    sceneLoader = SceneManager.LoadSceneAsync(scenes.loading.sceneName, LoadSceneMode.Additive);
 
     //We wait for this scene to be ready
     yield return new WaitUntil(() => (sceneLoader.isDone));

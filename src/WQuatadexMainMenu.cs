@@ -206,7 +206,7 @@ public class WQuatadexMainMenu : MonoBehaviour
             case "launch":
             case "r_select":
                 menus.riders.Close();
-                SelectRider(riderData.riders[selectedRider]);
+                SelectRider(availableRiders[selectedRider]);
             break;
 
             case "options":
@@ -326,7 +326,7 @@ public class WQuatadexMainMenu : MonoBehaviour
         // and touchRider -1: (-1 % 4 + 4) % 4 = 3.
         touchRider = (touchRider % availableRiders.Count + availableRiders.Count) % availableRiders.Count;
         selectedRider = touchRider;
-        WMenu.eventSystem.SetSelectedGameObject(riderData.icons.icons[touchRider]);
+        WMenu.eventSystem.SetSelectedGameObject(riderData.icons.icons[riderData.riders.IndexOf(availableRiders[touchRider])]);
     }
 
     public void SelectLevel(WQuatadexScene level) => levelToLoad = level;

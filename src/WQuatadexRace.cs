@@ -86,6 +86,7 @@ public class WQuatadexRace : MonoBehaviour
     public void Init()
     {
         race = FindObjectOfType<WRace>();
+        WQuatadexRaceResultsStatic.checkpointsHit = 0;
         ShuffleTriggers();
         system.time = rules.baseTime;
     }
@@ -93,6 +94,8 @@ public class WQuatadexRace : MonoBehaviour
     public void Trigger(WObjectiveTrigger trig)
     {
         trig.Trigger();
+        // Each of the rider's colliders sends its own enter; only the active checkpoint counts.
+        if (trig.trigger.enabled) WQuatadexRaceResultsStatic.checkpointsHit++;
         ShuffleTriggers();
         system.AddTime(rules.baseTime);
     }
@@ -123,6 +126,7 @@ public class WQuatadexRace : MonoBehaviour
         WQuatadexResultsStatic.game = WGame.game;
         WQuatadexResultsStatic.sys = system;
         WQuatadexResultsStatic.time = state.timer;
+        WQuatadexRaceResultsStatic.time = state.timer;
         StartCoroutine(ToResults());
     }
 

@@ -78,6 +78,7 @@ namespace UnityEngine
     Vector3? body;
     Vector3 lookAt;
     float[] lookAtWeights = new float[5];
+    bool entered;
 
     public float speed { get; set; } = 1f;
     public bool applyRootMotion { get => rootMotion; set => rootMotion = value; }
@@ -217,6 +218,8 @@ namespace UnityEngine
     internal void Step(float deltaTime)
     {
       EnsureLayers();
+      // The first step enters the default state: the events registered after "" start.
+      if (!entered) { entered = true; StartEvents("", null); }
       float dt = deltaTime * speed;
       for (int i = 0; i < states.Length; i++) states[i].normalizedTime += dt / states[i].length;
       for (int i = 0; i < timers.Count; i++) timers[i] = (timers[i].ev, timers[i].elapsed + dt);

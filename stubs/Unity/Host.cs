@@ -103,7 +103,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// After trigger or state <paramref name="afterTriggerOrState"/> ("State" or "Layer.State"), once
+    /// After trigger or state <paramref name="afterTriggerOrState"/> ("State" or "Layer.State"; "" is the
+    /// default state, entered when the animator first runs), once
     /// <paramref name="time"/> seconds of the animator's time have passed, the Animator sends
     /// <paramref name="message"/> to its GameObject, as a clip's event would. A re-trigger restarts it.
     /// The event is part of the Animator's data, so Instantiate copies it.

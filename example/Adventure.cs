@@ -1,0 +1,207 @@
+// The adventure's content in the "Level" scene, as the level's WQuatadexSceneLevel names it: the
+// missions (a one-part "Warm Up" that unlocks Anne, a two-part "Two Step" that needs it, and the boss
+// mission with its WQuatadexBoss and WQuatadexBossEnemy), two more free-roam graffiti spots, a hazard
+// and a song pickup. The level's own switch points and spot are kept. The whole tree is shown only
+// in adventure mode (WModeTogglable). Blank placeholders stand for the art.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class Adventure
+{
+  /// <summary>The playlist song the pickup unlocks (StartScenes.Songs: the locked "Night Tags").</summary>
+  public const int PickupSong = 2;
+  /// <summary>The rider "Warm Up" unlocks when first cleared ("ul_4": Anne).</summary>
+  public const int WarmUpUnlocks = 4;
+
+  /// <summary>
+  /// The layout (metres; the level's start is at the origin facing +z): the missions' start pads
+  /// along z = -20 with their objectives ahead at z = 0, the boss to the left, two spots on a wall
+  /// at x = 70, a hazard and the song pickup behind the start.
+  /// </summary>
+  public static void Build(WQuatadexSceneLevel level)
+  {
+    GameObject root = global::Build.Go("Adventure", level.transform);
+    root.AddComponent<WModeTogglable>().appearIn = new[] { WGame.WGameMode.adventure };
+    Transform r = root.transform;
+
+    // "Warm Up": launched as the adventure starts (launchAtStart); reach the gate ahead. Its first
+    // clear unlocks Anne.
+    WQuatadexMission warmUp = Mission("Mission 1 Warm Up", r, new Vector3(30f, 0, -20f), "mission_warmup", 0, 50);
+    warmUp.launchAtStart = true;
+    warmUp.onClear = "ul_" + WarmUpUnlocks;
+    WQuatadexSubMission w1 = Part<WQuatadexSubMission>("Reach The Gate", warmUp, "mission_warmup_1");
+    w1.triggers.Add(Objective("Gate", r, new Vector3(30f, 1.5f, 0)));
+    warmUp.parts = new[] { w1 };
+
+    // "Two Step": needs Warm Up cleared and 50 points. First reach a second gate within 10 s of a
+    // 1 s start countdown, then score 500 points within 20 s without being hurt.
+    WQuatadexMission twoStep = Mission("Mission 2 Two Step", r, new Vector3(45f, 0, -20f), "mission_twostep", 50, 100);
+    twoStep.require = new[] { warmUp };
+    WQuatadexSubMission t1 = Part<WQuatadexSubMission>("Beat The Clock", twoStep, "mission_twostep_1");
+    t1.triggers.Add(Objective("Far Gate", r, new Vector3(45f, 1.5f, 20f)));
+    t1.properties.startCountdown = 1f;
+    t1.failIf.timeLimit = 10f;
+    WQuatadexSubMission t2 = Part<WQuatadexSubMission>("Score Run", twoStep, "mission_twostep_2");
+    t2.winIf.scoreThreshold = 500;
+    t2.failIf.timeLimit = 20f;
+    t2.failIf.wasDamaged = true;
+    twoStep.parts = new[] { t1, t2 };
+
+    // The boss: a drone with a sign on it to spray within 30 s; it has its own theme.
+    WQuatadexMission bossMission = Mission("Boss Mission", r, new Vector3(-40f, 0, -20f), "mission_boss", 0, 200, true);
+    WQuatadexBoss fight = Part<WQuatadexBoss>("Boss Fight", bossMission, "mission_boss_1");
+    fight.failIf.timeLimit = 30f;
+    fight.theme = new WSong { clip = global::Build.Clip("Boss Theme", 90f), title = "Drone Attack", artist = "Quatadex" };
+    WQuatadexBossEnemy drone = global::Build.Add<WQuatadexBossEnemy>("Drone Boss", r);
+    drone.transform.localPosition = new Vector3(-40f, 0, 10f);
+    WSprayable droneSign = Sprayable("Drone Sign", drone.transform, new Vector3(0, 1f, 0));
+    drone.sprayables = new[] { droneSign };
+    fight.boss = drone;
+    fight.sprayables.Add(droneSign);
+    bossMission.parts = new WQuatadexSubMission[] { fight };
+    bossMission.boss = fight;
+
+    level.missions = new[] { warmUp, twoStep };
+    level.bossMission = bossMission;
+
+    // Free-roam spots (the level has one more), a hazard that hurts, and the song pickup.
+    Spot("Spot Alley", r, new Vector3(70f, 2f, -40f));
+    Spot("Spot Bridge", r, new Vector3(70f, 2f, -60f));
+    GameObject hazard = global::Build.Go("Hazard", r);
+    hazard.transform.localPosition = new Vector3(60f, 1f, -20f);
+    hazard.tag = "Hazard";
+    BoxCollider hurt = hazard.AddComponent<BoxCollider>();
+    hurt.isTrigger = true;
+    hurt.size = new Vector3(2f, 2f, 2f);
+    level.songs = new[] { SongPickup(r, new Vector3(-30f, 1f, -40f)) };
+  }
+
+  // ---- parts ----
+
+  /// <summary>A mission: its marker and the interactable that launches it (the boss's through its own field).</summary>
+  static WQuatadexMission Mission(string name, Transform parent, Vector3 position, string title, int price, int clearPoints, bool boss = false)
+  {
+    WQuatadexMission m = global::Build.Add<WQuatadexMission>(name, parent);
+    m.transform.localPosition = position;
+    m.title = global::Build.Key(title);
+    m.price = price;
+    m.clearPoints = clearPoints;
+    m.require = new WQuatadexMission[0];
+    m.onClear = "";
+    m.marker = global::Build.Go("Marker", m.transform);
+    m.interactable = Interactable("Mission Interactable", m.transform, new Vector3(0, 1f, 0), new Vector3(2f, 2f, 2f));
+    if (boss) m.interactable.boss = m;
+    else m.interactable.mission = m;
+    return m;
+  }
+
+  /// <summary>A sub-mission under its mission, starting from a pad beside the mission's interactable.</summary>
+  static T Part<T>(string name, WQuatadexMission mission, string flavour) where T : WQuatadexSubMission
+  {
+    T part = global::Build.Add<T>(name, mission.transform);
+    part.parentMission = mission;
+    part.flavourText = global::Build.Key(flavour);
+    part.startPoint = global::Build.Add<WQuatadexStartPoint>("Start", part.transform);
+    part.startPoint.transform.localPosition = new Vector3(0, 0, -4f);
+    return part;
+  }
+
+  /// <summary>An "Objective"-tagged trigger with its marker and sound.</summary>
+  static WObjectiveTrigger Objective(string name, Transform parent, Vector3 position)
+  {
+    GameObject g = global::Build.Go(name, parent);
+    g.transform.localPosition = position;
+    g.tag = "Objective";
+    BoxCollider c = g.AddComponent<BoxCollider>();
+    c.isTrigger = true;
+    c.size = new Vector3(6f, 3f, 2f);
+    WObjectiveTrigger o = g.AddComponent<WObjectiveTrigger>();
+    o.trigger = c;
+    o.marker = global::Build.Go("Marker", g.transform);
+    o.sound = global::Build.Source(g);
+    o.sound.clip = global::Build.Clip(name, 0.5f);
+    return o;
+  }
+
+  /// <summary>An interactable: an "Interactable"-tagged trigger box and its icon.</summary>
+  static WQuatadexInteractable Interactable(string name, Transform parent, Vector3 localPosition, Vector3 size)
+  {
+    GameObject g = global::Build.Go(name, parent);
+    g.transform.localPosition = localPosition;
+    g.tag = "Interactable";
+    BoxCollider c = g.AddComponent<BoxCollider>();
+    c.isTrigger = true;
+    c.size = size;
+    WQuatadexInteractable i = g.AddComponent<WQuatadexInteractable>();
+    i.collider = c;
+    i.icon = global::Build.Add<ParticleSystem>("Icon", g.transform);
+    i.icon.gameObject.SetActive(false);
+    i.grounded = true;
+    return i;
+  }
+
+  /// <summary>A sign with a WSprayable and the interactable that sprays it (among the colliders a tag turns off).</summary>
+  static WSprayable Sprayable(string name, Transform parent, Vector3 position)
+  {
+    GameObject g = global::Build.Go(name, parent);
+    g.transform.localPosition = position;
+    MeshRenderer mesh = g.AddComponent<MeshRenderer>();
+    mesh.sharedMaterial = global::Build.Material(name);
+    WSprayable s = g.AddComponent<WSprayable>();
+    s.mesh = mesh;
+    s.sprayColour = Color.white;
+    s.linkedTo = new WSprayable[0];
+    WQuatadexInteractable i = Interactable(name + " Interactable", g.transform, new Vector3(0, 0, -1.5f), new Vector3(3f, 3f, 3f));
+    i.sprayable = s;
+    s.colliders = new Collider[] { i.collider };
+    return s;
+  }
+
+  /// <summary>A graffiti spot on a wall facing -x, with what WGraffitiSpot reads (two decals and sprites, three markers, its lock point and interactable).</summary>
+  static WGraffitiSpot Spot(string name, Transform parent, Vector3 position)
+  {
+    GameObject g = global::Build.Go(name, parent);
+    g.transform.localPosition = position;
+    g.transform.localRotation = Quaternion.Euler(0, -90f, 0);
+    WGraffitiSpot spot = g.AddComponent<WGraffitiSpot>();
+    spot.decals = new[] { Decal("Decal A", g.transform), Decal("Decal B", g.transform) };
+    spot.sprites = new[] { global::Build.Add<SpriteRenderer>("Sprite A", g.transform), global::Build.Add<SpriteRenderer>("Sprite B", g.transform) };
+    spot.markers = new[] { global::Build.Go("Marker 1", g.transform).transform, global::Build.Go("Marker 2", g.transform).transform, global::Build.Add<ParticleSystem>("Marker 3", g.transform).transform };
+    spot.lockPoint = global::Build.Go("Lock Point", g.transform).transform;
+    spot.lockPoint.position = new Vector3(position.x - 1.5f, 0, position.z);
+    spot.lockPoint.rotation = Quaternion.Euler(0, 90f, 0);
+    spot.stages = new Sprite[0];
+    spot.linkedTo = new List<WGraffitiSpot>();
+    spot.pattern = new GraffitiSpotBar { segments = new GraffitiSpotSegment[0] };
+    WQuatadexInteractable i = Interactable(name + " Interactable", g.transform, new Vector3(0, -1f, 1.5f), new Vector3(3f, 2.5f, 3f));
+    i.graffitiSpot = spot;
+    spot.interactable = i;
+    spot.hitbox = i.collider;
+    return spot;
+  }
+
+  static MeshRenderer Decal(string name, Transform parent)
+  {
+    MeshRenderer r = global::Build.Add<MeshRenderer>(name, parent);
+    r.sharedMaterial = global::Build.Material(name);
+    r.transform.localScale = new Vector3(2f, 0.01f, 2f);
+    return r;
+  }
+
+  /// <summary>The song pickup: a trigger sphere the rider's colliders (layer "Ignore Raycast") get, its visual and its effect.</summary>
+  static WQuatadexSongPickup SongPickup(Transform parent, Vector3 position)
+  {
+    GameObject g = global::Build.Go("Song Pickup", parent);
+    g.transform.localPosition = position;
+    WQuatadexSongPickup p = g.AddComponent<WQuatadexSongPickup>();
+    p.hitbox = g.AddComponent<SphereCollider>();
+    p.hitbox.isTrigger = true;
+    p.hitbox.radius = 1.5f;
+    p.visual = global::Build.Go("Visual", g.transform);
+    p.gettableBy = LayerMask.GetMask("Ignore Raycast");
+    p.pickupSound = global::Build.Sound("Song Pickup");
+    p.pickupEffect = UnityHost.Asset(() => global::Build.Go("Song Pickup Effect"));
+    p.songNum = PickupSong;
+    return p;
+  }
+}
