@@ -1,8 +1,9 @@
 // The adventure's content in the "Level" scene, as the level's WQuatadexSceneLevel names it: the
-// missions (a one-part "Warm Up" that unlocks Anne, a two-part "Two Step" that needs it, and the boss
-// mission with its WQuatadexBoss and WQuatadexBossEnemy), two more free-roam graffiti spots, a hazard
-// and a song pickup. The level's own switch points and spot are kept. The whole tree is shown only
-// in adventure mode (WModeTogglable). Blank placeholders stand for the art.
+// missions (a one-part "Warm Up" that unlocks Anne, a two-part "Two Step" that needs it, a race
+// against the world's AI rider, and the boss mission with its WQuatadexBoss and WQuatadexBossEnemy),
+// two more free-roam graffiti spots and a song pickup. The level's own switch points, spot and
+// hazards serve as they are. The whole tree is shown only in adventure mode (WModeTogglable). Built
+// after the world (World.Build), whose AI rider the race uses. Blank placeholders stand for the art.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,9 +15,9 @@ public static class Adventure
   public const int WarmUpUnlocks = 4;
 
   /// <summary>
-  /// The layout (metres; the level's start is at the origin facing +z): the missions' start pads
-  /// along z = -20 with their objectives ahead at z = 0, the boss to the left, two spots on a wall
-  /// at x = 70, a hazard and the song pickup behind the start.
+  /// The layout (metres; the level's start is at the origin facing +z): the missions' interactables
+  /// at z = -20 with their gates ahead (the race's at z = -50, its finish to the right), the boss's
+  /// drone to the left, two spots facing -x at x = 70 and the song pickup behind the start.
   /// </summary>
   public static void Build(WQuatadexSceneLevel level)
   {
@@ -47,10 +48,19 @@ public static class Adventure
     t2.failIf.wasDamaged = true;
     twoStep.parts = new[] { t1, t2 };
 
-    // The boss: a drone with a sign on it to spray within 30 s; it has its own theme.
+    // "Rival Race": open from the start; reach the finish before the level's AI rider (World's, on
+    // its path along x = -92) rides into its own trigger at the end of its run.
+    WQuatadexMission rival = Mission("Mission 3 Rival Race", r, new Vector3(-10f, 0, -50f), "mission_rival", 0, 50);
+    WQuatadexSubMission race = Part<WQuatadexSubMission>("Beat The Rival", rival, "mission_rival_1");
+    race.triggers.Add(Objective("Finish", r, new Vector3(10f, 1.5f, -60f)));
+    race.ai.Add(World.parts.aiRider);
+    race.failIf.aiHits = Objective("Rival Finish", r, new Vector3(-92f, 1.5f, 26f));
+    rival.parts = new[] { race };
+
+    // The boss: a drone with a sign on it to spray within 8 s; it has its own theme.
     WQuatadexMission bossMission = Mission("Boss Mission", r, new Vector3(-40f, 0, -20f), "mission_boss", 0, 200, true);
     WQuatadexBoss fight = Part<WQuatadexBoss>("Boss Fight", bossMission, "mission_boss_1");
-    fight.failIf.timeLimit = 30f;
+    fight.failIf.timeLimit = 8f;
     fight.theme = new WSong { clip = global::Build.Clip("Boss Theme", 90f), title = "Drone Attack", artist = "Quatadex" };
     WQuatadexBossEnemy drone = global::Build.Add<WQuatadexBossEnemy>("Drone Boss", r);
     drone.transform.localPosition = new Vector3(-40f, 0, 10f);
@@ -61,18 +71,12 @@ public static class Adventure
     bossMission.parts = new WQuatadexSubMission[] { fight };
     bossMission.boss = fight;
 
-    level.missions = new[] { warmUp, twoStep };
+    level.missions = new[] { warmUp, twoStep, rival };
     level.bossMission = bossMission;
 
-    // Free-roam spots (the level has one more), a hazard that hurts, and the song pickup.
+    // Free-roam spots (the level has one more) and the song pickup.
     Spot("Spot Alley", r, new Vector3(70f, 2f, -40f));
     Spot("Spot Bridge", r, new Vector3(70f, 2f, -60f));
-    GameObject hazard = global::Build.Go("Hazard", r);
-    hazard.transform.localPosition = new Vector3(60f, 1f, -20f);
-    hazard.tag = "Hazard";
-    BoxCollider hurt = hazard.AddComponent<BoxCollider>();
-    hurt.isTrigger = true;
-    hurt.size = new Vector3(2f, 2f, 2f);
     level.songs = new[] { SongPickup(r, new Vector3(-30f, 1f, -40f)) };
   }
 

@@ -85,8 +85,10 @@ public static class LevelScene
     Story.Level(root.transform);
     level.missions = new WQuatadexMission[0];
     level.songs = new WQuatadexSongPickup[0];
-    if (!tutorial) Adventure.Build(level);
     if (!tutorial) World.Build(root.transform);
+    if (!tutorial) Adventure.Build(level);
+    RidingCourse.Build(root.transform);
+    if (!tutorial) GraffitiSpots.Build(root.transform);
     return level;
   }
 

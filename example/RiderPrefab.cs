@@ -2,7 +2,6 @@
 // Resources folder: a WRider with its Rigidbody, colliders, animator, sounds and effects, blank
 // placeholders for the art, handling values a player can ride with, and the animation events the
 // rider's clips carry. WGameStuff.LoadCharacter loads them with Resources.LoadAsync<WRider>.
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class RiderPrefab

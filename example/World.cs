@@ -42,7 +42,7 @@ public static class World
     Transform w = world.transform;
     Parts p = new Parts();
 
-    // ---- pedestrians (x 25..40, z -25..-48) ----
+    // ---- pedestrians (x 25..45, z -25..-48) ----
     p.loopPath = Path("Loop Path", w, new Vector3(25, 0, -25), new Vector3(35, 0, -25), new Vector3(30, 0, -33));
     p.pedLoop = Ped("Ped Loop", w, p.loopPath);
     p.backAndForthPath = Path("Back and Forth Path", w, new Vector3(25, 0, -40), new Vector3(30, 0, -40), new Vector3(35, 0, -40));
@@ -116,6 +116,10 @@ public static class World
     homing.attachedTo = p.homingShooter;
     homing.homingPower = 8f;
     p.homingShooter.attachments.homing = homing;
+    // A wall that hides a rider behind it from the homing sight.
+    BoxCollider wall = global::Build.Add<BoxCollider>("Wall", w);
+    wall.transform.position = new Vector3(-74, 1.5f, -31);
+    wall.size = new Vector3(4, 3, 0.5f);
 
     // ---- an AI rider on its path (off until something starts it, as a sub-mission does) ----
     p.aiRider = AIRider(w);
@@ -325,7 +329,7 @@ public static class World
     m.nav = g.AddComponent<NavMeshAgent>();
     m.nav.speed = 8f;
     m.speed = 8f;
-    // Two seconds of full chase tire it; it gets its breath back at 2 a second.
+    // A second of full chase tires it; it gets its breath back at 2 a second.
     m.baseEnergy = m.energy = 2f;
     m.recoveryMul = 2f;
     m.anim = global::Build.Animator(global::Build.Go("Model", g.transform));

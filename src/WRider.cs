@@ -950,7 +950,7 @@ public class WRider : MonoBehaviour
         vinput.dash.Clear();
         vinput.turn.Clear();
         vinput.tag.Clear();
-        vinput.tagPress.Clear();
+        vinput.tagPress.Clear(true, false); // held until released (canceled clears it): the bar reads the hold
     }
 
     private void InputUpdate()
@@ -1098,7 +1098,7 @@ public class WRider : MonoBehaviour
         vinput.dash.Clear();
         vinput.turn.Clear();
         vinput.tag.Clear();
-        vinput.tagPress.Clear();
+        vinput.tagPress.Clear(true, false); // held until released (canceled clears it): the bar reads the hold
     }
 
     private void TouchInputUpdate(bool old = false)
@@ -2497,7 +2497,7 @@ public class WRider : MonoBehaviour
             if (state.health > 0)
             {
                 ChangeState(s_onGround);
-                system.StartCoroutine(Invul(true));
+                invulRun = system.StartCoroutine(Invul(true));
                 state.canInteract = true;
             }
         }
@@ -3742,7 +3742,7 @@ public class WRider : MonoBehaviour
                 }
                 if (invul == true)
                 {
-                    system.StartCoroutine(Invul(true));
+                    invulRun = system.StartCoroutine(Invul(true));
                 }
                 anim.Emote("Damage", 0f, true);
                 sound.voice.Voice(sound.voice.damage);
@@ -3762,11 +3762,14 @@ public class WRider : MonoBehaviour
         system.Heal(state.health);
     }
 
+    /// <summary>The invulnerability run last started, which a new run stops.</summary>
+    private Coroutine invulRun;
+
     public IEnumerator Invul(bool flash = true, float seconds = 0)
     {
         // Stops a previous invulnerability run so the flash and timer restart. A seconds value of
         // 0 means use hitInvulTime.
-        system.StopCoroutine(Invul(true));
+        if (invulRun != null) system.StopCoroutine(invulRun);
         if (seconds == 0)
         {
             seconds = handling.misc.hitInvulTime;
@@ -3900,11 +3903,13 @@ public class WRider : MonoBehaviour
 
     private void OnEnable()
     {
-        // A rider with an AI controller initialises itself on enable. A player rider only
-        // re-enables input already set up.
+        // A rider with an AI controller initialises itself on enable (a scene's AI rider takes the
+        // running system, which nothing else hands it). A player rider only re-enables input
+        // already set up.
         if (state.aiController != null)
         {
             state.ai = true;
+            if (system == null) system = WGame.game.stuff.system;
             state.aiController.Init();
             Init();
         }

@@ -2,7 +2,8 @@
 // its velocity each fixed step (gravity, forces, drag, constraints), colliders have real world-space
 // shapes (boxes and capsules as their axis-aligned bounds, spheres as spheres) that the Physics
 // queries test, and trigger and collision messages are sent when shapes overlap. There is no
-// collision response: nothing is pushed apart and no impulse is computed.
+// collision response: nothing is pushed apart; a collision only reports the impulse that would stop
+// the two closing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -301,8 +302,13 @@ namespace UnityEngine
     public Transform transform => gameObject?.transform;
     /// <summary>Empty in OnCollisionExit, as in Unity.</summary>
     public ContactPoint[] contacts => contactList;
-    /// <summary>The impulse the solver applied; there is no collision response here, so it is zero.</summary>
-    public Vector3 impulse => Vector3.zero;
+    internal Vector3 m_Impulse;
+    /// <summary>
+    /// The impulse a contact without bounce takes to stop the two closing along the normal, on this
+    /// side: the closing speed times the mass that meets it (zero while they part or neither body is
+    /// dynamic). There is no collision response: nothing applies it.
+    /// </summary>
+    public Vector3 impulse => m_Impulse;
   }
 
   /// <summary>A collider's world shape: a sphere, or an axis-aligned box.</summary>
@@ -636,6 +642,16 @@ namespace UnityEngine
       SendTo(b, a, trigger, exit, message);
     }
 
+    /// <summary>The closing speed along <paramref name="n"/> (from theirs toward mine) times the mass that meets it.</summary>
+    static Vector3 Impulse(Rigidbody mine, Rigidbody theirs, Vector3 n)
+    {
+      bool a = mine != null && !mine.isKinematic, b = theirs != null && !theirs.isKinematic;
+      float closing = Vector3.Dot((theirs != null ? theirs.velocity : Vector3.zero) - (mine != null ? mine.velocity : Vector3.zero), n);
+      if (closing <= 0 || !(a || b)) return Vector3.zero;
+      float mass = a && b ? mine.mass * theirs.mass / (mine.mass + theirs.mass) : a ? mine.mass : theirs.mass;
+      return n * (closing * mass);
+    }
+
     /// <summary>Sends to the collider's object and to its Rigidbody's object (disabled scripts too, as Unity).</summary>
     static void SendTo(Collider self, Collider other, bool trigger, bool exit, string message)
     {
@@ -648,6 +664,7 @@ namespace UnityEngine
         {
           theirs.Contact(mine.c, out Vector3 point, out Vector3 normal);
           c.contactList = new[] { new ContactPoint { m_Point = point, m_Normal = normal, m_This = self, m_Other = other } };
+          c.m_Impulse = Impulse(self.attachedRigidbody, other.attachedRigidbody, normal);
         }
         arg = c;
       }
