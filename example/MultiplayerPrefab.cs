@@ -2,9 +2,8 @@
 // WQuatadexMultiplayer with its PlayerInputManager (a button on a free device joins a player, as
 // Unity's does), the four lobby windows (each with its own event system and UI input module), the
 // start menu, the hider, the match interface (countdown and results) and the 1P / 2P / 4P system
-// prefabs it spawns players with. Also the race tracks the main menu lists and the touch trigger a
+// prefabs it spawns players with. Also the race tracks the main menu lists and the collider a
 // rider is tagged by. Blank placeholders stand for the art; only what the game's code reads.
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -48,17 +47,11 @@ public static class MultiplayerPrefab
   }
 
   /// <summary>
-  /// The trigger another rider touches in tag (WRiderMP reads a "Player"-tagged collider whose
-  /// Rigidbody has the toucher's WRiderMP): a small sphere round the rider's body.
+  /// What another rider touches in tag: WRiderMP reads a "Player"-tagged collider whose Rigidbody
+  /// has the touched player's WRiderMP, met by the toucher's triggers (its grind and wallride
+  /// spheres). The rider's hurtbox is that collider.
   /// </summary>
-  public static void TouchTrigger(GameObject rider)
-  {
-    SphereCollider touch = Build.Add<SphereCollider>("Touch", rider.transform);
-    touch.transform.localPosition = new Vector3(0, 1f, 0);
-    touch.radius = 0.6f;
-    touch.isTrigger = true;
-    touch.gameObject.tag = "Player";
-  }
+  public static void Touchable(Collider hurtbox) => hurtbox.gameObject.tag = "Player";
 
   // ---- the controller ----
 
@@ -76,13 +69,13 @@ public static class MultiplayerPrefab
     manager.notificationBehavior = PlayerNotifications.SendMessages;
     manager.SetMaximumPlayerCount(WQuatadexMultiplayer.maxPlayers);
 
-    mp.systemPrefab1P = UnityHost.Asset(() => MpSystem("MP System 1P", new Rect(0, 0, 1f, 1f)));
-    mp.systemPrefab2P = UnityHost.Asset(() => MpSystem("MP System 2P", new Rect(0, 0, 1f, 0.5f)));
-    mp.systemPrefab4P = UnityHost.Asset(() => MpSystem("MP System 4P", new Rect(0, 0, 0.5f, 0.5f)));
+    // RiderInit picks the system prefab by the number of players (its screen share is the art's part).
+    mp.systemPrefab1P = UnityHost.Asset(() => MpSystem("MP System 1P"));
+    mp.systemPrefab2P = UnityHost.Asset(() => MpSystem("MP System 2P"));
+    mp.systemPrefab4P = UnityHost.Asset(() => MpSystem("MP System 4P"));
 
+    // The camera AI riders draw their trails with in a match (WRider.AIInit).
     mp.trailCam = Build.Add<Camera>("Trail Cam", root.transform);
-    mp.effects.trailCam = mp.trailCam;
-    mp.effects.audioListener = Build.Add<AudioListener>("Listener", root.transform);
     mp.settings.respawnTime = 3f;
     mp.settings.tagTime = 20f;
     mp.settings.survivalTime = 20f;
@@ -94,7 +87,6 @@ public static class MultiplayerPrefab
     Transform eventSystems = Build.Go("Event Systems", root.transform).transform;
     mp.players = new WQuatadexMPSelectWindow[WQuatadexMultiplayer.maxPlayers];
     for (int p = 0; p < mp.players.Length; p++) mp.players[p] = Window(mp, p, select.transform, eventSystems, actions);
-    mp.menus.windows = mp.players;
     mp.menus.canStart = Build.Menu("Can Start", select.transform, "Start", Build.Call(mp, "TryGameStart"));
     mp.hider = Build.Animator(Build.Ui("Hider", root.transform), "Base Layer");
 
@@ -180,12 +172,12 @@ public static class MultiplayerPrefab
 
   /// <summary>
   /// A player's system: the single-player system prefab with its script swapped for
-  /// WQuatadexMPSystem, as the Inspector swaps a script (the serialized fields carry over), its
-  /// rider camera's viewport one player's share of the screen, and the match's arrow. Its menus
-  /// are the match's own: pause (continue, main menu, quit) and time up / game over banners without
-  /// buttons (the match goes on, and its results hold retry).
+  /// WQuatadexMPSystem, as the Inspector swaps a script (the serialized fields carry over; the mode
+  /// objects are pointed at the new script), and the match's arrow. Its menus are the match's own,
+  /// as the single-player ones call the old script: pause (continue, main menu, quit) and time up /
+  /// game over banners without buttons (the match goes on, and its results hold retry).
   /// </summary>
-  static WQuatadexMPSystem MpSystem(string name, Rect view)
+  static WQuatadexMPSystem MpSystem(string name)
   {
     WQuatadexSystem sp = SystemPrefab.Make();
     GameObject root = sp.gameObject;
@@ -208,7 +200,6 @@ public static class MultiplayerPrefab
     mp.race.ui.pauseMenu = mp.ui.pauseMenu;
     mp.translatables.translatables = mp.translatables.translatables.Where(t => t != null).ToArray();
 
-    mp.cameras.riderCam.GetComponent<Camera>().rect = view;
     mp.mpUI.arrow = Build.Off(Build.Go("MP Arrow", root.transform)).transform;
     mp.mpUI.arrow.localPosition = new Vector3(0, 2.5f, 0);
     return mp;

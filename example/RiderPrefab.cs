@@ -175,7 +175,7 @@ public static class RiderPrefab
     rider.state.trickTimer = -1f;
 
     RegisterEvents(model);
-    MultiplayerPrefab.TouchTrigger(root);
+    MultiplayerPrefab.Touchable(hurtbox);
 
     // The rider's own colliders stay out of its ground, wall and camera casts (landableLayers,
     // canWallride and the camera's collideWith are Default).
