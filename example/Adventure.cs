@@ -4,7 +4,6 @@
 // two more free-roam graffiti spots and a song pickup. The level's own switch points, spot and
 // hazards serve as they are. The whole tree is shown only in adventure mode (WModeTogglable). Built
 // after the world (World.Build), whose AI rider the race uses. Blank placeholders stand for the art.
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class Adventure
@@ -31,7 +30,7 @@ public static class Adventure
     warmUp.launchAtStart = true;
     warmUp.onClear = "ul_" + WarmUpUnlocks;
     WQuatadexSubMission w1 = Part<WQuatadexSubMission>("Reach The Gate", warmUp, "mission_warmup_1");
-    w1.triggers.Add(Objective("Gate", r, new Vector3(30f, 1.5f, 0)));
+    w1.triggers.Add(LevelScene.Objective("Gate", r, new Vector3(30f, 1.5f, 0)));
     warmUp.parts = new[] { w1 };
 
     // "Two Step": needs Warm Up cleared and 50 points. First reach a second gate within 10 s of a
@@ -39,7 +38,7 @@ public static class Adventure
     WQuatadexMission twoStep = Mission("Mission 2 Two Step", r, new Vector3(45f, 0, -20f), "mission_twostep", 50, 100);
     twoStep.require = new[] { warmUp };
     WQuatadexSubMission t1 = Part<WQuatadexSubMission>("Beat The Clock", twoStep, "mission_twostep_1");
-    t1.triggers.Add(Objective("Far Gate", r, new Vector3(45f, 1.5f, 20f)));
+    t1.triggers.Add(LevelScene.Objective("Far Gate", r, new Vector3(45f, 1.5f, 20f)));
     t1.properties.startCountdown = 1f;
     t1.failIf.timeLimit = 10f;
     WQuatadexSubMission t2 = Part<WQuatadexSubMission>("Score Run", twoStep, "mission_twostep_2");
@@ -52,9 +51,9 @@ public static class Adventure
     // its path along x = -92) rides into its own trigger at the end of its run.
     WQuatadexMission rival = Mission("Mission 3 Rival Race", r, new Vector3(-10f, 0, -50f), "mission_rival", 0, 50);
     WQuatadexSubMission race = Part<WQuatadexSubMission>("Beat The Rival", rival, "mission_rival_1");
-    race.triggers.Add(Objective("Finish", r, new Vector3(10f, 1.5f, -60f)));
+    race.triggers.Add(LevelScene.Objective("Finish", r, new Vector3(10f, 1.5f, -60f)));
     race.ai.Add(World.parts.aiRider);
-    race.failIf.aiHits = Objective("Rival Finish", r, new Vector3(-92f, 1.5f, 26f));
+    race.failIf.aiHits = LevelScene.Objective("Rival Finish", r, new Vector3(-92f, 1.5f, 26f));
     rival.parts = new[] { race };
 
     // The boss: a drone with a sign on it to spray within 8 s; it has its own theme.
@@ -64,7 +63,7 @@ public static class Adventure
     fight.theme = new WSong { clip = global::Build.Clip("Boss Theme", 90f), title = "Drone Attack", artist = "Quatadex" };
     WQuatadexBossEnemy drone = global::Build.Add<WQuatadexBossEnemy>("Drone Boss", r);
     drone.transform.localPosition = new Vector3(-40f, 0, 10f);
-    WSprayable droneSign = Sprayable("Drone Sign", drone.transform, new Vector3(0, 1f, 0));
+    WSprayable droneSign = LevelScene.Sprayable("Drone Sign", drone.transform, new Vector3(0, 1f, 0));
     drone.sprayables = new[] { droneSign };
     fight.boss = drone;
     fight.sprayables.Add(droneSign);
@@ -75,8 +74,8 @@ public static class Adventure
     level.bossMission = bossMission;
 
     // Free-roam spots (the level has one more) and the song pickup.
-    Spot("Spot Alley", r, new Vector3(70f, 2f, -40f));
-    Spot("Spot Bridge", r, new Vector3(70f, 2f, -60f));
+    LevelScene.Spot("Spot Alley", r, new Vector3(70f, 2f, -40f), facesMinusX: true, segments: new GraffitiSpotSegment[0]);
+    LevelScene.Spot("Spot Bridge", r, new Vector3(70f, 2f, -60f), facesMinusX: true, segments: new GraffitiSpotSegment[0]);
     level.songs = new[] { SongPickup(r, new Vector3(-30f, 1f, -40f)) };
   }
 
@@ -93,7 +92,7 @@ public static class Adventure
     m.require = new WQuatadexMission[0];
     m.onClear = "";
     m.marker = global::Build.Go("Marker", m.transform);
-    m.interactable = Interactable("Mission Interactable", m.transform, new Vector3(0, 1f, 0), new Vector3(2f, 2f, 2f));
+    m.interactable = LevelScene.Interactable("Mission Interactable", m.transform, new Vector3(0, 1f, 0), new Vector3(2f, 2f, 2f));
     if (boss) m.interactable.boss = m;
     else m.interactable.mission = m;
     return m;
@@ -108,88 +107,6 @@ public static class Adventure
     part.startPoint = global::Build.Add<WQuatadexStartPoint>("Start", part.transform);
     part.startPoint.transform.localPosition = new Vector3(0, 0, -4f);
     return part;
-  }
-
-  /// <summary>An "Objective"-tagged trigger with its marker and sound.</summary>
-  static WObjectiveTrigger Objective(string name, Transform parent, Vector3 position)
-  {
-    GameObject g = global::Build.Go(name, parent);
-    g.transform.localPosition = position;
-    g.tag = "Objective";
-    BoxCollider c = g.AddComponent<BoxCollider>();
-    c.isTrigger = true;
-    c.size = new Vector3(6f, 3f, 2f);
-    WObjectiveTrigger o = g.AddComponent<WObjectiveTrigger>();
-    o.trigger = c;
-    o.marker = global::Build.Go("Marker", g.transform);
-    o.sound = global::Build.Source(g);
-    o.sound.clip = global::Build.Clip(name, 0.5f);
-    return o;
-  }
-
-  /// <summary>An interactable: an "Interactable"-tagged trigger box and its icon.</summary>
-  static WQuatadexInteractable Interactable(string name, Transform parent, Vector3 localPosition, Vector3 size)
-  {
-    GameObject g = global::Build.Go(name, parent);
-    g.transform.localPosition = localPosition;
-    g.tag = "Interactable";
-    BoxCollider c = g.AddComponent<BoxCollider>();
-    c.isTrigger = true;
-    c.size = size;
-    WQuatadexInteractable i = g.AddComponent<WQuatadexInteractable>();
-    i.collider = c;
-    i.icon = global::Build.Add<ParticleSystem>("Icon", g.transform);
-    i.icon.gameObject.SetActive(false);
-    i.grounded = true;
-    return i;
-  }
-
-  /// <summary>A sign with a WSprayable and the interactable that sprays it (among the colliders a tag turns off).</summary>
-  static WSprayable Sprayable(string name, Transform parent, Vector3 position)
-  {
-    GameObject g = global::Build.Go(name, parent);
-    g.transform.localPosition = position;
-    MeshRenderer mesh = g.AddComponent<MeshRenderer>();
-    mesh.sharedMaterial = global::Build.Material(name);
-    WSprayable s = g.AddComponent<WSprayable>();
-    s.mesh = mesh;
-    s.sprayColour = Color.white;
-    s.linkedTo = new WSprayable[0];
-    WQuatadexInteractable i = Interactable(name + " Interactable", g.transform, new Vector3(0, 0, -1.5f), new Vector3(3f, 3f, 3f));
-    i.sprayable = s;
-    s.colliders = new Collider[] { i.collider };
-    return s;
-  }
-
-  /// <summary>A graffiti spot on a wall facing -x, with what WGraffitiSpot reads (two decals and sprites, three markers, its lock point and interactable).</summary>
-  static WGraffitiSpot Spot(string name, Transform parent, Vector3 position)
-  {
-    GameObject g = global::Build.Go(name, parent);
-    g.transform.localPosition = position;
-    g.transform.localRotation = Quaternion.Euler(0, -90f, 0);
-    WGraffitiSpot spot = g.AddComponent<WGraffitiSpot>();
-    spot.decals = new[] { Decal("Decal A", g.transform), Decal("Decal B", g.transform) };
-    spot.sprites = new[] { global::Build.Add<SpriteRenderer>("Sprite A", g.transform), global::Build.Add<SpriteRenderer>("Sprite B", g.transform) };
-    spot.markers = new[] { global::Build.Go("Marker 1", g.transform).transform, global::Build.Go("Marker 2", g.transform).transform, global::Build.Add<ParticleSystem>("Marker 3", g.transform).transform };
-    spot.lockPoint = global::Build.Go("Lock Point", g.transform).transform;
-    spot.lockPoint.position = new Vector3(position.x - 1.5f, 0, position.z);
-    spot.lockPoint.rotation = Quaternion.Euler(0, 90f, 0);
-    spot.stages = new Sprite[0];
-    spot.linkedTo = new List<WGraffitiSpot>();
-    spot.pattern = new GraffitiSpotBar { segments = new GraffitiSpotSegment[0] };
-    WQuatadexInteractable i = Interactable(name + " Interactable", g.transform, new Vector3(0, -1f, 1.5f), new Vector3(3f, 2.5f, 3f));
-    i.graffitiSpot = spot;
-    spot.interactable = i;
-    spot.hitbox = i.collider;
-    return spot;
-  }
-
-  static MeshRenderer Decal(string name, Transform parent)
-  {
-    MeshRenderer r = global::Build.Add<MeshRenderer>(name, parent);
-    r.sharedMaterial = global::Build.Material(name);
-    r.transform.localScale = new Vector3(2f, 0.01f, 2f);
-    return r;
   }
 
   /// <summary>The song pickup: a trigger sphere the rider's colliders (layer "Ignore Raycast") get, its visual and its effect.</summary>

@@ -63,8 +63,8 @@ public static class LevelScene
     Build.Add<MeshRenderer>(wall.gameObject).sharedMaterial = Build.Material("Wall");
 
     // ---- graffiti: a spot on the wall's face and a sign to spray ----
-    GraffitiSpot(root.transform, new Vector3(-7.95f, 2f, 16f));
-    Sprayable(root.transform, new Vector3(12f, 1f, 6f));
+    Spot("Graffiti Spot", root.transform, new Vector3(-7.95f, 2f, 16f));
+    Sprayable("Sign", root.transform, new Vector3(12f, 1f, 6f), solid: true);
 
     // ---- objective triggers: the race's checkpoints ----
     WQuatadexStartPoint respawn = StartPoint("Checkpoint Respawn", root.transform, new Vector3(0, 0, 30f), 0f);
@@ -92,7 +92,7 @@ public static class LevelScene
     return level;
   }
 
-  // ---- parts ----
+  // ---- parts (the graffiti spot, sign, interactable and objective are also Adventure's, World's, Story's and GraffitiSpots') ----
 
   static WQuatadexStartPoint StartPoint(string name, Transform parent, Vector3 position, float yaw)
   {
@@ -157,16 +157,18 @@ public static class LevelScene
   }
 
   /// <summary>
-  /// A spot on a wall facing +x: two decals and two sprites for the stage fade, three markers (the
-  /// third with the particles RotInit scales), the point the rider is locked to, and its
-  /// interactable (an "Interactable" trigger, which is also the spot's hitbox). Three segments of
-  /// presses, as the graffiti bar has.
+  /// A spot on a wall facing +x (-x when <paramref name="facesMinusX"/>): two decals and two
+  /// sprites for the stage fade, three markers (the third with the particles RotInit scales), the
+  /// point the rider is locked to (1.5 m out from the wall on the ground, facing it), and, when
+  /// <paramref name="interactable"/>, its interactable (an "Interactable" trigger, which is also the
+  /// spot's hitbox). The bar's <paramref name="segments"/> default to three segments of two presses.
   /// </summary>
-  static WGraffitiSpot GraffitiSpot(Transform parent, Vector3 position)
+  internal static WGraffitiSpot Spot(string name, Transform parent, Vector3 position, bool facesMinusX = false, GraffitiSpotSegment[] segments = null, bool interactable = true)
   {
-    GameObject g = Build.Go("Graffiti Spot", parent);
+    float side = facesMinusX ? -1f : 1f;
+    GameObject g = Build.Go(name, parent);
     g.transform.localPosition = position;
-    g.transform.localRotation = Quaternion.Euler(0, 90f, 0);
+    g.transform.localRotation = Quaternion.Euler(0, 90f * side, 0);
     WGraffitiSpot spot = g.AddComponent<WGraffitiSpot>();
     spot.colour = Color.white;
     spot.decals = new[] { Decal("Decal A", g.transform), Decal("Decal B", g.transform) };
@@ -174,10 +176,9 @@ public static class LevelScene
     Transform marker2 = Build.Add<ParticleSystem>("Marker 3", g.transform).transform;
     marker2.localPosition = new Vector3(0, 0, 0.05f);
     spot.markers = new[] { Build.Go("Marker 1", g.transform).transform, Build.Go("Marker 2", g.transform).transform, marker2 };
-    // The rider stands 1.5 m out from the wall on the ground, facing it.
     spot.lockPoint = Build.Go("Lock Point", g.transform).transform;
-    spot.lockPoint.position = new Vector3(position.x + 1.5f, 0, position.z);
-    spot.lockPoint.rotation = Quaternion.Euler(0, -90f, 0);
+    spot.lockPoint.position = new Vector3(position.x + 1.5f * side, 0, position.z);
+    spot.lockPoint.rotation = Quaternion.Euler(0, -90f * side, 0);
     spot.markManually = false;
     spot.overrideSprites = false;
     spot.stages = new Sprite[0];
@@ -188,10 +189,11 @@ public static class LevelScene
       random = false,
       randomDensity = 3,
       state = GraffitiSpotBar.GraffitiState.blank,
-      segments = new[] { Segment(0.1f, 0.3f, 0.5f, 0.7f), Segment(0.2f, 0.4f, 0.6f, 0.8f), Segment(0.15f, 0.45f, 0.65f, 0.9f) },
+      segments = segments ?? new[] { Segment(0.1f, 0.3f, 0.5f, 0.7f), Segment(0.2f, 0.4f, 0.6f, 0.8f), Segment(0.15f, 0.45f, 0.65f, 0.9f) },
     };
+    if (!interactable) return spot;
 
-    WQuatadexInteractable i = Interactable("Spot Interactable", g.transform, new Vector3(0, -1f, 1.5f), new Vector3(3f, 2.5f, 3f));
+    WQuatadexInteractable i = Interactable(name + " Interactable", g.transform, new Vector3(0, -1f, 1.5f), new Vector3(3f, 2.5f, 3f));
     i.graffitiSpot = spot;
     spot.interactable = i;
     spot.hitbox = i.collider;
@@ -212,15 +214,14 @@ public static class LevelScene
     return r;
   }
 
-  /// <summary>A sign (solid, on Default) with a WSprayable and the interactable that sprays it; its trigger is among the colliders a tag turns off.</summary>
-  static WSprayable Sprayable(Transform parent, Vector3 position)
+  /// <summary>A sign (with a box on Default when <paramref name="solid"/>) with a WSprayable and the interactable that sprays it; its trigger is among the colliders a tag turns off.</summary>
+  internal static WSprayable Sprayable(string name, Transform parent, Vector3 position, bool solid = false)
   {
-    GameObject g = Build.Go("Sign", parent);
+    GameObject g = Build.Go(name, parent);
     g.transform.localPosition = position;
-    BoxCollider solid = g.AddComponent<BoxCollider>();
-    solid.size = new Vector3(2f, 2f, 0.2f);
+    if (solid) g.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 0.2f);
     MeshRenderer mesh = g.AddComponent<MeshRenderer>();
-    mesh.sharedMaterial = Build.Material("Sign");
+    mesh.sharedMaterial = Build.Material(name);
     WSprayable s = g.AddComponent<WSprayable>();
     s.mesh = mesh;
     s.matIndex = 0;
@@ -228,20 +229,21 @@ public static class LevelScene
     s.sprayTime = 1f;
     s.sprayColour = Color.white;
     s.linkedTo = new WSprayable[0];
-    WQuatadexInteractable i = Interactable("Sign Interactable", g.transform, new Vector3(0, 0, -1.5f), new Vector3(3f, 3f, 3f));
+    WQuatadexInteractable i = Interactable(name + " Interactable", g.transform, new Vector3(0, 0, -1.5f), new Vector3(3f, 3f, 3f));
     i.sprayable = s;
     s.colliders = new Collider[] { i.collider };
     return s;
   }
 
-  /// <summary>An interactable: an "Interactable"-tagged trigger box and the icon it shows while the rider is in reach.</summary>
-  static WQuatadexInteractable Interactable(string name, Transform parent, Vector3 localPosition, Vector3 size)
+  /// <summary>An interactable: an "Interactable"-tagged trigger box (of that size and centre) and the icon it shows while the rider is in reach.</summary>
+  internal static WQuatadexInteractable Interactable(string name, Transform parent, Vector3 localPosition, Vector3 size, Vector3 center = default)
   {
     GameObject g = Build.Go(name, parent);
     g.transform.localPosition = localPosition;
     g.tag = "Interactable";
     BoxCollider c = g.AddComponent<BoxCollider>();
     c.isTrigger = true;
+    c.center = center;
     c.size = size;
     WQuatadexInteractable i = g.AddComponent<WQuatadexInteractable>();
     i.collider = c;
@@ -253,8 +255,8 @@ public static class LevelScene
     return i;
   }
 
-  /// <summary>An "Objective"-tagged trigger with its marker and sound; as a race checkpoint it names where to respawn.</summary>
-  static WObjectiveTrigger Objective(string name, Transform parent, Vector3 position, WQuatadexStartPoint respawn)
+  /// <summary>An "Objective"-tagged trigger with its marker and sound; as a race checkpoint it names where to respawn (none elsewhere).</summary>
+  internal static WObjectiveTrigger Objective(string name, Transform parent, Vector3 position, WQuatadexStartPoint respawn = null)
   {
     GameObject g = Build.Go(name, parent);
     g.transform.localPosition = position;

@@ -118,7 +118,7 @@ public static class Story
     WDialogueSequence s = g.AddComponent<WDialogueSequence>();
     s.dialogue = lines;
     s.repeatable = repeatable;
-    s.interactable = Interactable(g.transform, 3f);
+    s.interactable = LevelScene.Interactable("Interactable", g.transform, Vector3.zero, new Vector3(3f, 2f, 3f), new Vector3(0, 1f, 0));
     s.interactable.dialogue = s;
     s.startTrigger = s.interactable.collider;
     return s;
@@ -133,23 +133,8 @@ public static class Story
     cat.model = Build.Animator(Build.Go("Model", g.transform));
     cat.voice = Build.Source(g);
     cat.dodgeSound = Build.Sound("Meow");
-    WQuatadexInteractable i = Interactable(g.transform, 6f);
+    WQuatadexInteractable i = LevelScene.Interactable("Interactable", g.transform, Vector3.zero, new Vector3(6f, 2f, 6f), new Vector3(0, 1f, 0));
     i.pettable = cat;
     return cat;
-  }
-
-  /// <summary>An interactable: a trigger box tagged "Interactable" of that size, and its icon.</summary>
-  static WQuatadexInteractable Interactable(Transform parent, float size)
-  {
-    GameObject g = Build.Go("Interactable", parent);
-    g.tag = "Interactable";
-    WQuatadexInteractable i = g.AddComponent<WQuatadexInteractable>();
-    i.collider = g.AddComponent<BoxCollider>();
-    i.collider.isTrigger = true;
-    i.collider.center = new Vector3(0, 1f, 0);
-    i.collider.size = new Vector3(size, 2f, size);
-    i.icon = Build.Add<ParticleSystem>("Icon", g.transform);
-    i.icon.gameObject.SetActive(false);
-    return i;
   }
 }

@@ -70,7 +70,7 @@ public static class World
     // ---- animals: a bird that flies off (culled by distance), a cat to pet ----
     p.bird = Animal("Bird", w, new Vector3(-60, 0, -60), true);
     p.cat = Animal("Cat", w, new Vector3(-40, 0, -80), false);
-    WQuatadexInteractable pet = Interactable("Pet Cat", p.cat.transform, new Vector3(0, 1, 0), new Vector3(4, 3, 4));
+    WQuatadexInteractable pet = LevelScene.Interactable("Pet Cat", p.cat.transform, new Vector3(0, 1, 0), new Vector3(4, 3, 4));
     pet.pettable = p.cat;
 
     // ---- traffic: a square loop, pausing at its third waypoint (the stop named for the fourth) ----
@@ -298,7 +298,7 @@ public static class World
     d.sprayable.mesh = mesh;
     d.sprayable.user = g;
     d.sprayable.linkedTo = new WSprayable[0];
-    WQuatadexInteractable spray = Interactable("Spray Drone", g.transform, Vector3.zero, new Vector3(4, 8, 4));
+    WQuatadexInteractable spray = LevelScene.Interactable("Spray Drone", g.transform, Vector3.zero, new Vector3(4, 8, 4));
     spray.sprayable = d.sprayable;
     d.sprayable.colliders = new Collider[] { spray.collider };
     return d;
@@ -493,23 +493,5 @@ public static class World
     graffiti.bar.pressTemplates = new RectTransform[0];
     graffiti.spotsDone = new List<WGraffitiSpot>();
     return graffiti;
-  }
-
-  // ---- shared ----
-
-  /// <summary>An "Interactable"-tagged trigger box with its icon.</summary>
-  static WQuatadexInteractable Interactable(string name, Transform parent, Vector3 localPosition, Vector3 size)
-  {
-    GameObject g = global::Build.Go(name, parent);
-    g.transform.localPosition = localPosition;
-    g.tag = "Interactable";
-    BoxCollider c = g.AddComponent<BoxCollider>();
-    c.isTrigger = true;
-    c.size = size;
-    WQuatadexInteractable i = g.AddComponent<WQuatadexInteractable>();
-    i.collider = c;
-    i.icon = global::Build.Off(global::Build.Go("Icon", g.transform)).AddComponent<ParticleSystem>();
-    i.grounded = true;
-    return i;
   }
 }
