@@ -314,7 +314,13 @@ namespace UnityEngine.EventSystems
     public virtual bool IsModuleSupported() => true;
     public virtual bool ShouldActivateModule() => enabled && gameObject.activeInHierarchy;
     public virtual void DeactivateModule() { }
-    public virtual void ActivateModule() { }
+    /// <summary>Selects again what is selected, else the event system's first selected object.</summary>
+    public virtual void ActivateModule()
+    {
+      GameObject toSelect = eventSystem.currentSelectedGameObject;
+      if (toSelect == null) toSelect = eventSystem.firstSelectedGameObject;
+      eventSystem.SetSelectedGameObject(toSelect, GetBaseEventData());
+    }
     public virtual void UpdateModule() { }
 
     protected virtual BaseEventData GetBaseEventData()
@@ -387,14 +393,6 @@ namespace UnityEngine.EventSystems
       if (!base.ShouldActivateModule()) return false;
       return m_ForceModuleActive || Input.GetButtonDown(m_SubmitButton) || Input.GetButtonDown(m_CancelButton)
         || !Approximately(Input.GetAxisRaw(m_HorizontalAxis), 0f) || !Approximately(Input.GetAxisRaw(m_VerticalAxis), 0f);
-    }
-
-    public override void ActivateModule()
-    {
-      base.ActivateModule();
-      GameObject toSelect = eventSystem.currentSelectedGameObject;
-      if (toSelect == null) toSelect = eventSystem.firstSelectedGameObject;
-      eventSystem.SetSelectedGameObject(toSelect, GetBaseEventData());
     }
 
     public override void Process()

@@ -546,14 +546,6 @@ namespace UnityEngine.InputSystem.UI
       base.OnDisable();
     }
 
-    public override void ActivateModule()
-    {
-      base.ActivateModule();
-      GameObject toSelect = eventSystem.currentSelectedGameObject;
-      if (toSelect == null) toSelect = eventSystem.firstSelectedGameObject;
-      eventSystem.SetSelectedGameObject(toSelect, GetBaseEventData());
-    }
-
     public override void Process()
     {
       bool used = false;
