@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -12,36 +11,33 @@ using Xunit;
 /// </summary>
 public class AdventureTests
 {
-    static void Press(Button b) => ExecuteEvents.Execute(b.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-    static Button Named(Component under, string name) => under.GetComponentsInChildren<Button>(true).First(b => b.name == name);
-
     static WQuatadexSystem System => WGame.game.stuff.system;
     static WQuatadexAdventure Adv => WQuatadexAdventure.adventure;
     static WQuatadexMission Mission(string name) => Adv.missions.First(m => m.name == name);
     static WGraffitiSpot Spot(string name) => Adv.spots.First(s => s.name == name);
     static List<WQuatadexRiderDataRider> Riders => WGame.game.stuff.riderData.riders;
     static List<WSong> Songs => WGame.game.sound.music.playlist.playlist;
-    static bool InLevel() => Adv != null && System != null && System.rider != null && !WGame.game.loading;
+    static bool InLevel() => Adv != null && TestGame.InLevel();
 
     /// <summary>Boots to the main menu and presses "Adventure" (mode_adventure): the save files.</summary>
     static WQuatadexMainMenu Files(bool keepPrefs = false)
     {
         WQuatadexMainMenu menu = TestGame.Boot(keepPrefs);
-        Press(WMenu.currentMenu.firstSelected.GetComponent<Button>());
+        TestGame.Press(Build.First(WMenu.currentMenu));
         UnityHost.RunFrames(2);
         return menu;
     }
 
-    static Button Slot(WQuatadexMainMenu menu, int file, string button) => Named(menu.menus.files[file].loadButton.transform.parent, button);
+    static Button Slot(WQuatadexMainMenu menu, int file, string button) => TestGame.ButtonNamed(menu.menus.files[file].loadButton.transform.parent, button);
 
     /// <summary>Presses a file's button, then the intro's next button whenever it shows, until the rider stands in the level.</summary>
     static void Play(Button fileButton)
     {
-        Press(fileButton);
+        TestGame.Press(fileButton);
         TestGame.RunUntil(() =>
         {
             WDialogueWindow w = Object.FindObjectOfType<WDialogueWindow>();
-            if (w != null && w.nextButton.gameObject.activeInHierarchy) Press(w.nextButton);
+            if (w != null && w.nextButton.gameObject.activeInHierarchy) TestGame.Press(w.nextButton);
             return InLevel();
         }, 60f, "the level never started");
         UnityHost.RunSeconds(0.5f);
@@ -53,8 +49,7 @@ public class AdventureTests
     /// <summary>Puts the rider on the ground at the thing, inside its trigger.</summary>
     static void Reach(Component thing)
     {
-        Vector3 p = thing.transform.position;
-        System.rider.Teleport(new Vector3(p.x, 0, p.z));
+        TestGame.StandAt(System.rider, thing);
         UnityHost.RunSeconds(0.3f);
     }
 
@@ -84,7 +79,7 @@ public class AdventureTests
         UnityHost.RunSeconds(0.3f);
         foreach (string b in buttons)
         {
-            Press(Named(WMenu.currentMenu, b));
+            TestGame.Press(WMenu.currentMenu, b);
             UnityHost.RunSeconds(0.3f);
         }
     }
@@ -104,8 +99,8 @@ public class AdventureTests
         Reach(Mission("Mission 1 Warm Up").parts[0].triggers[0]);
         Reach(Object.FindObjectOfType<WQuatadexSongPickup>());
         Interact(WQuatadexSceneLevel.level.switchPoints[0]);
-        Press(Named(Adv.riderInterface.riderMenu, "Rider 1"));
-        Press(Named(Adv.riderInterface.riderMenu, "Select"));
+        TestGame.Press(Adv.riderInterface.riderMenu, "Rider 1");
+        TestGame.Press(Adv.riderInterface.riderMenu, "Select");
         TestGame.RunUntil(() => System.rider != null, 5f, "Zinnie never came");
         Tag(Spot("Spot Alley"), 1f);
         Pause("Save", "Save");
@@ -164,11 +159,11 @@ public class AdventureTests
         List<WQuatadexListMission> items = Adv.missionInterface.listItems;
         Assert.Equal(new[] { "Warm Up", "Rival Race", "The Drone", "Locked" }, items.Select(i => i.button.interactable ? i.text[1].text : i.text[0].text));
 
-        Press(items[3].button);
+        TestGame.Press(items[3].button);
         Assert.Same(Adv.ui.missionsMenu, WMenu.currentMenu);
         Assert.Same(warmUp, Adv.currentMission);
 
-        Press(items[2].button);
+        TestGame.Press(items[2].button);
         UnityHost.RunFrames(2);
         Assert.Null(Adv.currentMission);
         Assert.False(System.state.pause);
@@ -316,8 +311,8 @@ public class AdventureTests
         UnityHost.RunFrames(2);
         Assert.Same(points[1].exitPoint, ri.respawnPoint);
 
-        Press(Named(ri.riderMenu, "Rider " + Adventure.WarmUpUnlocks));
-        Press(Named(ri.riderMenu, "Select"));
+        TestGame.Press(ri.riderMenu, "Rider " + Adventure.WarmUpUnlocks);
+        TestGame.Press(ri.riderMenu, "Select");
         TestGame.RunUntil(() => System.rider != null, 5f, "the new rider never came");
         UnityHost.RunSeconds(0.3f);
 

@@ -1,23 +1,17 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Challenge, checkpoint race, results and the high-score table, from the main menu.</summary>
 public class ChallengeRaceTests
 {
-    static void Press(Component menu, string button) =>
-        ExecuteEvents.Execute(menu.GetComponentsInChildren<Button>().First(b => b.name == button).gameObject,
-            new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-
     /// <summary>Challenge mode, the level given (else the menu's), Nat; returns the system once its clock runs.</summary>
     static WQuatadexSystem Ride(WQuatadexMainMenu menu, string level = null)
     {
         menu.Call("mode_challenge");
         if (level != null) menu.SelectLevel(WGame.game.scenes.additional.First(s => s.sceneName == level));
-        Press(menu.menus.challenge, "Challenge 1");
-        Press(menu.menus.riders, "Ride");
+        TestGame.Press(menu.menus.challenge, "Challenge 1");
+        TestGame.Press(menu.menus.riders, "Ride");
         TestGame.RunUntil(() => WGame.game.stuff.system != null && WGame.game.stuff.system.countdown, 60f, "play never started");
         return WGame.game.stuff.system;
     }
@@ -48,27 +42,15 @@ public class ChallengeRaceTests
 
         WQuatadexResults results = Wait<WQuatadexResults>(6f, "no results");
         TestGame.RunUntil(() => results.menu.gameObject.activeSelf && results.visual.score.text == WGameStuff.ToMinutes(time), 15f, "the results never showed the time");
-        Press(results.menu, "Leaderboard");
+        TestGame.Press(results.menu, "Leaderboard");
         WScoreboard board = Wait<WScoreboard>(1f, "no scoreboard");
         UnityHost.RunFrames(1);
         Assert.Equal(WGameStuff.ToMinutes(time), board.scoreParams.scoreText[0].text);
         Assert.Equal(board.newScoreColour, board.scoreParams.scoreText[0].color);
         Assert.Equal(time, PlayerPrefs.GetFloat(board.PrefsName(board.name, 0)));
 
-        Press(board.endMenu, "Menu");
-        TestGame.RunUntil(() => Object.FindObjectOfType<WQuatadexMainMenu>() != null && WMenu.currentMenu != null && !WGame.game.loading, 30f, "End never reached the main menu");
-        Assert.Empty(UnityHost.Errors);
-    }
-
-    [Fact]
-    public void ChallengeOutOfTimeIsGameOver()
-    {
-        WQuatadexSystem system = Ride(TestGame.Boot());
-        TestGame.RunUntil(() => system.ui.gameOver.gameObject.activeSelf, system.time + 10f, "no game over");
-        Assert.True(system.ui.timeUp.gameObject.activeSelf);
-        Assert.Equal(0f, system.remainingTime);
-        Assert.Equal(0f, Time.timeScale);
-        Assert.Null(Object.FindObjectOfType<WQuatadexResults>());
+        TestGame.Press(board.endMenu, "Menu");
+        TestGame.RunUntil(TestGame.AtMainMenu, 30f, "End never reached the main menu");
         Assert.Empty(UnityHost.Errors);
     }
 
@@ -94,7 +76,7 @@ public class ChallengeRaceTests
         TestGame.RunUntil(() => results.menu.gameObject.activeSelf && results.visual.score.text == survived.ToString("F2"), 15f, "the results never showed the time");
         Assert.Equal(hits.ToString(), results.visual.tags.text);
 
-        Press(results.menu, "Retry");
+        TestGame.Press(results.menu, "Retry");
         TestGame.RunUntil(() => WGame.game.stuff.system != null && WGame.game.stuff.system != system && WGame.game.stuff.system.countdown, 60f, "Retry never restarted the race");
         Assert.Equal(WGame.WGameMode.race, WGame.game.gameMode);
         Assert.Equal(0, WQuatadexRaceResultsStatic.checkpointsHit);

@@ -12,12 +12,10 @@ public class GraffitiTests
 {
     const string Spray = "Rider/Dash/Trick/Spray";
 
-    static T Named<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(c => c.name == name);
-
     /// <summary>Rides into the interactable's trigger and presses "Rider/Tag".</summary>
     static void Reach(WRider rider, WQuatadexInteractable i)
     {
-        rider.Teleport(new Vector3(i.transform.position.x, 0, i.transform.position.z));
+        TestGame.StandAt(rider, i);
         UnityHost.RunSeconds(0.2f);
         Assert.Contains(i, rider.state.canInteractWith);
         UnityHost.Tap("Rider/Tag");
@@ -50,7 +48,7 @@ public class GraffitiTests
     {
         WQuatadexSystem system = TestGame.Ride(TestGame.Boot(), mode);
         if (mode != "mode_free") TestGame.RunUntil(() => system.countdown, 30f, "play never started");
-        WGraffitiSpot spot = Named<WGraffitiSpot>(spotName);
+        WGraffitiSpot spot = TestGame.Named<WGraffitiSpot>(spotName);
         Reach(system.rider, spot.interactable);
         Assert.Equal(WRider.s_Tagging, system.rider.state.state);
         Assert.Same(spot, system.rider.state.currentSpot);
@@ -146,7 +144,7 @@ public class GraffitiTests
     {
         WQuatadexSystem system = TestGame.Ride(TestGame.Boot());
         WRider rider = system.rider;
-        WSprayable sign = Named<WSprayable>("Linked Sign"), linked = Named<WSprayable>("Linked Sign 2");
+        WSprayable sign = TestGame.Named<WSprayable>("Linked Sign"), linked = TestGame.Named<WSprayable>("Linked Sign 2");
         WQuatadexInteractable i = sign.GetComponentInChildren<WQuatadexInteractable>();
         Reach(rider, i);
         Assert.Same(sign, system.graffiti.sprayTarget);
@@ -170,7 +168,7 @@ public class GraffitiTests
     public void TheSpotsPatternIsWhatTheBarPlaysAndItsLinkedSpotFollows()
     {
         var (system, spot) = AtSpot(spotName: "Linked Spot");
-        WGraffitiSpot child = Named<WGraffitiSpot>("Linked Spot Child");
+        WGraffitiSpot child = TestGame.Named<WGraffitiSpot>("Linked Spot Child");
         // A random pattern, made at load; a linked spot is a child: done, its colliders off.
         Assert.True(child.done && !child.hitbox.enabled);
         WGraffiti g = system.graffiti;

@@ -4,8 +4,6 @@ using Xunit;
 /// <summary>The level's session through WQuatadexSystem: pause, retry, game over, time over, menu, quit, HUD.</summary>
 public class LevelSessionTests
 {
-    static bool AtMainMenu() => !WGame.game.loading && WGame.game.scenes.current == WGame.game.scenes.mainMenu && WMenu.currentMenu != null;
-
     [Fact]
     public void PauseStopsTimeAndContinueResumesButNotWhileCanPauseIsOff()
     {
@@ -53,7 +51,7 @@ public class LevelSessionTests
         UnityHost.Tap("UI/Pause");
         UnityHost.RunFrames(2);
         again.Call("pause_menu");
-        TestGame.RunUntil(AtMainMenu, 30f, "pause_menu never reached the main menu");
+        TestGame.RunUntil(TestGame.AtMainMenu, 30f, "pause_menu never reached the main menu");
         Assert.Null(Object.FindObjectOfType<WQuatadexSystem>());
     }
 
@@ -72,7 +70,7 @@ public class LevelSessionTests
         Assert.Equal(system.ui.gameOver, WMenu.currentMenu);
 
         system.Call("gameo_menu");
-        TestGame.RunUntil(AtMainMenu, 30f, "gameo_menu never reached the main menu");
+        TestGame.RunUntil(TestGame.AtMainMenu, 30f, "gameo_menu never reached the main menu");
         Assert.Equal(1f, Time.timeScale);
     }
 
@@ -91,6 +89,10 @@ public class LevelSessionTests
         TestGame.RunUntil(() => system.ui.timeUp.gameObject.activeSelf, system.remainingTime + 5f, "the time-up menu never opened");
         Assert.Equal(0f, system.remainingTime);
         Assert.False(system.state.canPause);
+        // A challenge out of time is game over, with no results.
+        TestGame.RunUntil(() => system.ui.gameOver.gameObject.activeSelf, 10f, "no game over");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Null(Object.FindObjectOfType<WQuatadexResults>());
 
         system.Call("timeo_retry");
         TestGame.RunUntil(() => WGame.game.stuff.system != system && WGame.game.stuff.system != null && !WGame.game.loading, 30f, "timeo_retry never reloaded the level");

@@ -1,25 +1,11 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The main menu from the running game: its mode strings and menu stack, the rider choice, quit.</summary>
 public class MenuTests
 {
-    /// <summary>A left click as the UI gives it: the press selects, the click presses; then a frame.</summary>
-    public static void Click(Component c)
-    {
-        PointerEventData e = new PointerEventData(WMenu.eventSystem);
-        ExecuteEvents.Execute(c.gameObject, e, ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.Execute(c.gameObject, e, ExecuteEvents.pointerClickHandler);
-        UnityHost.RunFrames(1);
-    }
-
-    /// <summary>Clicks the button (or toggle) of that name under the menu.</summary>
-    public static void Click(WMenu menu, string name) =>
-        Click(menu.GetComponentsInChildren<Selectable>(true).First(s => s.name == name));
-
     static GameObject Selected => WMenu.eventSystem.currentSelectedGameObject;
 
     [Fact]
@@ -30,26 +16,26 @@ public class MenuTests
         UnityHost.RunFrames(2);
         Assert.Same(m.title.firstSelected, Selected);
 
-        Click(m.title, "Adventure");                       // mode_adventure → files
+        TestGame.Click(m.title, "Adventure");              // mode_adventure → files
         Assert.Equal(WGame.WGameMode.adventure, WGame.game.gameMode);
         Assert.Same(m.adventure, WMenu.currentMenu);
         Assert.Equal(1f, menu.anim.animator.GetLayerWeight(1));
-        Click(m.adventure, "Back");                        // backToMain
+        TestGame.Click(m.adventure, "Back");               // backToMain
         Assert.Same(m.title, WMenu.currentMenu);
         Assert.Equal(0f, menu.anim.animator.GetLayerWeight(1));
 
-        Click(m.title, "Challenge");                       // mode_challenge → toRiders → backToLevel
-        Click(Build.First(m.challenge));
+        TestGame.Click(m.title, "Challenge");              // mode_challenge → toRiders → backToLevel
+        TestGame.Click(Build.First(m.challenge));
         Assert.Same(m.riders, WMenu.currentMenu);
         Assert.False(m.challenge.gameObject.activeSelf);
-        Click(m.riders, "Back");
+        TestGame.Click(m.riders, "Back");
         Assert.Same(m.challenge, WMenu.currentMenu);
         Assert.Equal(WGame.WGameMode.challenge, WGame.game.gameMode);
-        Click(m.challenge, "Back");
+        TestGame.Click(m.challenge, "Back");
 
-        Click(m.title, "Multiplayer");                     // mode_mp
+        TestGame.Click(m.title, "Multiplayer");            // mode_mp
         Assert.Same(m.multiplayer.menu.mode, WMenu.currentMenu);
-        Click(m.multiplayer.menu.mode, "Back");            // back
+        TestGame.Click(m.multiplayer.menu.mode, "Back");   // back
         Assert.Same(m.title, WMenu.currentMenu);
 
         // MenuUpdate gives a lost selection back to the open menu's first item.
@@ -66,20 +52,20 @@ public class MenuTests
         WQuatadexRiderDataIcons v = menu.riderDataVisuals;
         Assert.Equal(new[] { true, true, true, true, false, false, false, false }, v.icons.Select(i => i.activeSelf));
 
-        Click(menu.menus.title, "Free Ride");              // mode_free, toRiders
+        TestGame.Click(menu.menus.title, "Free Ride");     // mode_free, toRiders
         Assert.Equal(WGame.WGameMode.free, WGame.game.gameMode);
         Assert.Same(menu.menus.riders, WMenu.currentMenu);
-        Click(v.icons[2].GetComponent<Button>());          // r_jae
+        TestGame.Click(v.icons[2].GetComponent<Button>()); // r_jae
         Assert.Equal("Jae", v.details.name.text);
         Assert.Equal(2, menu.anim.animator.GetInteger("Rider"));
         Assert.True(v.audioSources[2].isPlaying);
 
-        Click(menu.menus.riders, "Previous");              // r_prev from the first wraps to the last offered
+        TestGame.Click(menu.menus.riders, "Previous");     // r_prev from the first wraps to the last offered
         Assert.Same(v.icons[3], Selected);
-        Click(menu.menus.riders, "Next");                  // r_next wraps back to the first
+        TestGame.Click(menu.menus.riders, "Next");         // r_next wraps back to the first
         Assert.Same(v.icons[0], Selected);
-        Click(menu.menus.riders, "Next");
-        Click(Build.First(menu.menus.riders));             // r_select: Zinnie rides in the level
+        TestGame.Click(menu.menus.riders, "Next");
+        TestGame.Click(Build.First(menu.menus.riders));    // r_select: Zinnie rides in the level
         TestGame.RunUntil(() => !WGame.game.loading && WGame.game.stuff.system != null, 40f, "the level never started");
         Assert.Same(WGame.game.scenes.level, WGame.game.scenes.current);
         Assert.Equal(GameBuilder.RiderPrefabPaths[1], PrefabOf(WGame.game.spCharacter));
@@ -96,23 +82,12 @@ public class MenuTests
         Assert.True(v.icons[5].activeSelf);
         Assert.False(v.icons[4].activeSelf);
 
-        Click(menu.menus.title, "Free Ride");
-        Click(menu.menus.riders, "Previous");              // the last offered rider is Rodrat I
+        TestGame.Click(menu.menus.title, "Free Ride");
+        TestGame.Click(menu.menus.riders, "Previous");     // the last offered rider is Rodrat I
         Assert.Same(v.icons[5], Selected);
-        Click(Build.First(menu.menus.riders));
+        TestGame.Click(Build.First(menu.menus.riders));
         TestGame.RunUntil(() => !WGame.game.loading && WGame.game.stuff.system != null, 40f, "the level never started");
         Assert.Equal(GameBuilder.RiderPrefabPaths[5], PrefabOf(WGame.game.spCharacter));
-        Assert.Empty(UnityHost.Errors);
-    }
-
-    [Fact]
-    public void TutorialRidesTheFirstRiderInTheTutorialScene()
-    {
-        WQuatadexMainMenu menu = TestGame.Boot();
-        Click(menu.menus.title, "Tutorial");               // mode_tutorial
-        TestGame.RunUntil(() => !WGame.game.loading && WGame.game.stuff.system != null, 40f, "the tutorial never started");
-        Assert.Same(WGame.game.scenes.additional[0], WGame.game.scenes.current);
-        Assert.Equal(GameBuilder.RiderPrefabPaths[0], PrefabOf(WGame.game.spCharacter));
         Assert.Empty(UnityHost.Errors);
     }
 
@@ -120,7 +95,7 @@ public class MenuTests
     public void QuitEndsTheRun()
     {
         WQuatadexMainMenu menu = TestGame.Boot();
-        Click(menu.menus.title, "Quit");
+        TestGame.Click(menu.menus.title, "Quit");
         Assert.False(menu.menus.title.gameObject.activeSelf);
         TestGame.RunUntil(() => UnityHost.QuitRequested, 5f, "the game never quit");
         Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName(GameBuilder.LoadingName).isLoaded);

@@ -44,7 +44,7 @@ public class MultiplayerTests
         // Selecting the second item shows its minimap alone; pressing it launches the race on it.
         ExecuteEvents.Execute(items[1].gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.selectHandler);
         Assert.Equal((false, true), (mpMenu.menu.trackPrefabs[0].gameObject.activeSelf, sprint.gameObject.activeSelf));
-        Click(items[1]);
+        TestGame.Press(items[1]);
         WQuatadexMultiplayer mp = Loaded();
         Assert.Equal(WGame.WGameMode.mpRace, mp.gameMode);
         Assert.True(WGame.game.multiplayer);
@@ -120,7 +120,7 @@ public class MultiplayerTests
         for (int players = 2; players <= 3; players++)
         {
             for (int p = 0; p < players; p++) Ready(mp, p);
-            Click(Build.First(mp.menus.canStart));
+            TestGame.Press(Build.First(mp.menus.canStart));
             TestGame.RunUntil(() => mp.ui.counting, 10f, "the countdown never began");
             WQuatadexMPSystem first = mp.ui.systems[0], last = mp.ui.systems[players - 1];
 
@@ -143,7 +143,7 @@ public class MultiplayerTests
             UIHandedBack(mp, players);
 
             if (players == 3) break;
-            Click(Build.First(mp.ui.results.menu));   // Retry
+            TestGame.Press(Build.First(mp.ui.results.menu));   // Retry
             mp = Loaded();
             cps = mp.settings.race.track.triggers;
         }
@@ -173,7 +173,7 @@ public class MultiplayerTests
         UIHandedBack(mp, 2);
 
         // Three players, no touch: the two chasers run out together and the mouse wins.
-        Click(Build.First(mp.ui.results.menu));
+        TestGame.Press(Build.First(mp.ui.results.menu));
         mp = Loaded();
         for (int p = 0; p < 3; p++) Ready(mp, p);
         Start(mp, 3);
@@ -202,7 +202,7 @@ public class MultiplayerTests
         UIHandedBack(mp, 2);
 
         // Three players, all out at the same step: a draw.
-        Click(Build.First(mp.ui.results.menu));
+        TestGame.Press(Build.First(mp.ui.results.menu));
         mp = Loaded();
         for (int p = 0; p < 3; p++) Ready(mp, p);
         Start(mp, 3);
@@ -210,7 +210,7 @@ public class MultiplayerTests
         Assert.Equal((-1, "Draw!"), (mp.ui.winner, mp.ui.results.title.text));
 
         // Alone, the match ends when the clock does, with the time lasted.
-        Click(Build.First(mp.ui.results.menu));
+        TestGame.Press(Build.First(mp.ui.results.menu));
         mp = Loaded();
         Ready(mp, 0);
         Start(mp, 1);
@@ -227,7 +227,7 @@ public class MultiplayerTests
         for (int players = 2; players <= 3; players++)
         {
             for (int p = 0; p < players; p++) Ready(mp, p);
-            Click(Build.First(mp.menus.canStart));
+            TestGame.Press(Build.First(mp.menus.canStart));
             TestGame.RunUntil(() => mp.ui.systems.Length > 0 && mp.ui.systems[players - 1] != null && mp.ui.systems[players - 1].riderMPController.playing, 10f, "free play never started");
             Assert.False(mp.ui.counting);
             WQuatadexMPSystem[] s = mp.ui.systems;
@@ -246,7 +246,7 @@ public class MultiplayerTests
             mp = Loaded();
         }
         mp.Call("P1 mp_mainMenu");
-        TestGame.RunUntil(() => Object.FindObjectOfType<WQuatadexMainMenu>() != null && !WGame.game.loading, 30f, "the main menu never came back");
+        TestGame.RunUntil(TestGame.AtMainMenu, 30f, "the main menu never came back");
     }
 
     // ---- helpers: what a player does ----
@@ -257,7 +257,7 @@ public class MultiplayerTests
         WQuatadexMainMenu menu = TestGame.Boot();
         menu.Call("mode_mp");
         menu.menus.multiplayer.Call(mode);
-        if (mode == "mode_mp_race") Click(menu.menus.multiplayer.menu.raceScroller.content.GetComponentInChildren<Button>());
+        if (mode == "mode_mp_race") TestGame.Press(menu.menus.multiplayer.menu.raceScroller.content.GetComponentInChildren<Button>());
         return Loaded();
     }
 
@@ -296,12 +296,10 @@ public class MultiplayerTests
     /// <summary>Presses the start menu's button and waits for the countdown to let every player go.</summary>
     static void Start(WQuatadexMultiplayer mp, int players)
     {
-        Click(Build.First(mp.menus.canStart));
+        TestGame.Press(Build.First(mp.menus.canStart));
         TestGame.RunUntil(() => mp.ui.systems.Length > 0 && mp.ui.systems.Take(players).All(s => s != null && s.riderMPController.playing), 15f, "the match never started");
         Assert.Equal(players, mp.ui.systems.Count(s => s != null));
     }
-
-    static void Click(Button b) => ExecuteEvents.Execute(b.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
     /// <summary>Puts the player's rider into its copy of the checkpoint for a while, then a step away.</summary>
     static void RideInto(WQuatadexMPSystem s, WQuatadexMPRaceTrigger cp, float seconds = 0.1f)
@@ -327,8 +325,8 @@ public class MultiplayerTests
     /// <summary>Presses the results' Main Menu button.</summary>
     static void MainMenu(WQuatadexMultiplayer mp)
     {
-        Click(mp.ui.results.menu.transform.Find("Main Menu").GetComponent<Button>());
-        TestGame.RunUntil(() => Object.FindObjectOfType<WQuatadexMainMenu>() != null && !WGame.game.loading, 30f, "the main menu never came back");
+        TestGame.Press(mp.ui.results.menu, "Main Menu");
+        TestGame.RunUntil(TestGame.AtMainMenu, 30f, "the main menu never came back");
         Assert.Same(Object.FindObjectOfType<WQuatadexMainMenu>().menus.title, WMenu.currentMenu);
     }
 }

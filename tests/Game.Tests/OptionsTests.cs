@@ -8,7 +8,7 @@ public class OptionsTests
 {
     static WQuatadexOptionsMenu OpenOptions(WQuatadexMainMenu menu)
     {
-        MenuTests.Click(menu.menus.title, "Options");
+        TestGame.Click(menu.menus.title, "Options");
         Assert.Same(WGame.game.stuff.optionsMenu.menu, WMenu.currentMenu);
         return WGame.game.stuff.optionsMenu;
     }
@@ -18,20 +18,20 @@ public class OptionsTests
     {
         WQuatadexOptionsMenu o = OpenOptions(TestGame.Boot());
         WQuatadexOptionsGraphical g = o.menus.graphical;
-        MenuTests.Click(o.menu, "Graphics");
+        TestGame.Click(o.menu, "Graphics");
         Assert.Equal(Screen.resolutions.Select(r => r.width + "x" + r.height + " 60hz"), g.resolution.options.Select(x => x.text.Replace("(N) ", "")));
         Assert.Equal("(N) 1920x1080 60hz", g.resolution.options[3].text);
         Assert.Equal(3, g.resolution.value);               // nothing saved: the last mode
         Assert.False(g.resScale.gameObject.activeSelf);     // the scale is Android's
 
-        MenuTests.Click(g.menu, "Fullscreen");             // windowed keeps the screen's size, then a mode is picked
+        TestGame.Click(g.menu, "Fullscreen");             // windowed keeps the screen's size, then a mode is picked
         g.resolution.value = 0;
-        MenuTests.Click(g.menu, "VSync");
+        TestGame.Click(g.menu, "VSync");
         g.targetFramerate.value = 2;
         g.aa.value = 2;
         Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
         Assert.Equal((0, 30, 4), (QualitySettings.vSyncCount, Application.targetFrameRate, QualitySettings.antiAliasing));
-        MenuTests.Click(Build.First(g.menu));              // graphical_save
+        TestGame.Click(Build.First(g.menu));              // graphical_save
         Assert.Same(o.menu, WMenu.currentMenu);
         Assert.Equal(0, PlayerPrefs.GetInt("Video/Resolution"));
 
@@ -49,9 +49,9 @@ public class OptionsTests
         WQuatadexOptionsMenu o = OpenOptions(TestGame.Boot());
         WQuatadexOptionsInput b = o.menus.bindings;
         InputAction jump = WGame.game.stuff.riderInput["Rider/Jump"];
-        MenuTests.Click(o.menu, "Controls");
+        TestGame.Click(o.menu, "Controls");
 
-        MenuTests.Click(b.menu, "Jump");                    // the binding window waits for a control
+        TestGame.Click(b.menu, "Jump");                    // the binding window waits for a control
         Assert.Same(b.bindingWindow, WMenu.currentMenu);
         UnityHost.PressControl("<Keyboard>/j");
         TestGame.RunUntil(() => WMenu.currentMenu == b.menu, 2f, "the rebind never ended");
@@ -60,16 +60,16 @@ public class OptionsTests
         Assert.Equal("Jump", WMenu.eventSystem.currentSelectedGameObject.name);
         string[] bound = jump.bindings.Select(x => x.effectivePath).ToArray();
 
-        MenuTests.Click(b.menu, "Jump");                    // a rebind cancelled with Escape
+        TestGame.Click(b.menu, "Jump");                    // a rebind cancelled with Escape
         UnityHost.PressControl("<Keyboard>/escape");
         TestGame.RunUntil(() => WMenu.currentMenu == b.menu, 2f, "Escape never cancelled the rebind");
         UnityHost.ReleaseControl("<Keyboard>/escape");
         Assert.Equal(bound, jump.bindings.Select(x => x.effectivePath));
         Assert.True(jump.enabled);
 
-        foreach (string t in new[] { "Invert X", "Invert Y", "Touch Controls", "Old Controls" }) MenuTests.Click(b.menu, t);
+        foreach (string t in new[] { "Invert X", "Invert Y", "Touch Controls", "Old Controls" }) TestGame.Click(b.menu, t);
         Assert.True(b.invertx && b.inverty && b.touchControls && WQuatadexOptionsInput.oldControls);
-        MenuTests.Click(Build.First(b.menu));              // bindings_save
+        TestGame.Click(Build.First(b.menu));              // bindings_save
         Assert.Same(o.menu, WMenu.currentMenu);
 
         WQuatadexOptionsInput.oldControls = false;
@@ -87,24 +87,24 @@ public class OptionsTests
         WQuatadexOptionsMenu o = OpenOptions(TestGame.Boot());
         WQuatadexOptionsAudio s = o.menus.sound;
         WMusic music = WGame.game.sound.music;
-        MenuTests.Click(o.menu, "Sound");
+        TestGame.Click(o.menu, "Sound");
         Assert.Equal("Kickflip Sunrise", s.songTitle.text);
         Assert.Equal(new[] { true, true, false }, s.songButtons.Select(x => x.interactable));
 
-        MenuTests.Click(s.songButtons[1]);                  // selecting a song plays it
+        TestGame.Click(s.songButtons[1]);                  // selecting a song plays it
         Assert.Equal(("Rail Grind", "Quatadex", 1), (s.songTitle.text, s.songArtist.text, s.currentSong));
         Assert.True(music.source.isPlaying);
         Assert.Equal("Rail Grind", music.source.clip.name);
-        MenuTests.Click(s.songButtons[2]);                  // a locked song cannot be picked
+        TestGame.Click(s.songButtons[2]);                  // a locked song cannot be picked
         Assert.Equal(1, s.currentSong);
-        MenuTests.Click(s.menu, "Next Song");               // past the locked song, round to the first
+        TestGame.Click(s.menu, "Next Song");               // past the locked song, round to the first
         Assert.Equal("Kickflip Sunrise", s.songTitle.text);
-        MenuTests.Click(s.menu, "Previous Song");
+        TestGame.Click(s.menu, "Previous Song");
         Assert.Equal("Rail Grind", s.songTitle.text);
 
         s.bgmVolume.value = 0.4f;
         Assert.Equal(0.4f, music.source.volume);
-        MenuTests.Click(Build.First(s.menu));              // sound_save
+        TestGame.Click(Build.First(s.menu));              // sound_save
         PlayerPrefs.SetInt(WQuatadexAdventure.S_SongGame(2), 1);   // a save that unlocked the third song
 
         Assert.Empty(UnityHost.Errors);
@@ -130,7 +130,7 @@ public class OptionsTests
         TestGame.RunUntil(() => WLanguage.gameLanguage == 1 && WGame.game.stuff.AreStringsLoaded(false) && WGame.game.stuff.AreStringsLoaded(true), 2f, "the language never loaded");
         UnityHost.RunFrames(1);
         Assert.Equal("Opciones", o.menus.misc.translatables.translatables[0].textField.text);
-        MenuTests.Click(o.menu, "Save");                    // save, back to the title
+        TestGame.Click(o.menu, "Save");                    // save, back to the title
         Assert.Same(menu.menus.title, WMenu.currentMenu);
         Assert.Equal("Aventura", adventure.textField.text);
         Assert.Equal(1, PlayerPrefs.GetInt("Options/Language"));

@@ -1,17 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Dialogues, the intro and ending cutscenes, the credits, tutorial hints and petting, from the main menu on.</summary>
 public class StoryTests
 {
-    static void Press(Button b) => ExecuteEvents.Execute(b.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-
-    static bool InLevel() => WGame.game.stuff.system != null && WGame.game.stuff.system.rider != null && !WGame.game.loading;
-
     /// <summary>
     /// Presses the window's next button whenever it shows (a press while a paragraph types shows it
     /// whole, the next one goes on) until <paramref name="done"/>; returns each paragraph shown.
@@ -25,7 +19,7 @@ public class StoryTests
             if (w.nextButton.gameObject.activeInHierarchy)
             {
                 if (seen.Count == 0 || seen[seen.Count - 1] != w.window.text) seen.Add(w.window.text);
-                Press(w.nextButton);
+                TestGame.Press(w.nextButton);
             }
             return false;
         }, seconds, "the dialogue never ended");
@@ -37,7 +31,7 @@ public class StoryTests
     {
         WQuatadexMainMenu menu = TestGame.Boot();
         menu.Call("mode_adventure");
-        Press(menu.menus.files[0].loadButton.transform.parent.GetComponentsInChildren<Button>().First(b => b.name == "New Game"));
+        TestGame.Press(menu.menus.files[0].loadButton.transform.parent, "New Game");
         TestGame.RunUntil(() => WGame.game.scenes.current == WGame.game.scenes.intro && !WGame.game.loading, 30f, "the intro never loaded");
         return Object.FindObjectOfType<WCutscene>().dialogueWindow;
     }
@@ -45,7 +39,7 @@ public class StoryTests
     /// <summary>A new adventure, through the intro, to the rider standing in the level.</summary>
     static WQuatadexSystem Adventure()
     {
-        Talk(NewGame(), InLevel);
+        Talk(NewGame(), TestGame.InLevel);
         UnityHost.RunSeconds(0.5f);
         return WGame.game.stuff.system;
     }
@@ -59,8 +53,6 @@ public class StoryTests
         UnityHost.RunFrames(2);
     }
 
-    static T Named<T>(string name) where T : Component => Object.FindObjectsOfType<T>().First(c => c.name == name);
-
     [Fact]
     public void IntroPlaysItsLinesAndGameStartLoadsTheLevel()
     {
@@ -68,7 +60,7 @@ public class StoryTests
         TestGame.RunUntil(() => w.nextButton.gameObject.activeInHierarchy, 5f, "the intro's first line never showed");
         Assert.Equal("Nat", w.characterName.text);
 
-        List<string> lines = Talk(w, InLevel);
+        List<string> lines = Talk(w, TestGame.InLevel);
 
         Assert.Equal(new[] { "The city wakes up grey again.", "Time to give it some colour.", "Grab your board. The park's waiting." }, lines);
         Assert.Equal(WGame.game.scenes.level, WGame.game.scenes.current);
@@ -82,7 +74,7 @@ public class StoryTests
         WQuatadexSystem system = Adventure();
         WRider rider = system.rider;
         WInGameDialogueWindow w = system.adventure.ui.dialogueWindow;
-        WDialogueSequence talker = Named<WDialogueSequence>("Talker");
+        WDialogueSequence talker = TestGame.Named<WDialogueSequence>("Talker");
         Vector3 camPos = system.cameras.riderCam.transform.position;
 
         Reach(rider, talker);
@@ -97,7 +89,7 @@ public class StoryTests
         UnityHost.Tap("UI/Pause");
         UnityHost.RunFrames(1);
         Assert.False(system.state.pause);
-        Press(w.nextButton);
+        TestGame.Press(w.nextButton);
         UnityHost.RunFrames(3);
         Assert.Equal(w.window.text.Length, w.window.maxVisibleCharacters);
         Assert.Equal("Hey, new in the park?", w.window.text);
@@ -118,7 +110,7 @@ public class StoryTests
         WQuatadexSystem system = Adventure();
         WInGameDialogueWindow w = system.adventure.ui.dialogueWindow;
         float volume = WGame.game.sound.music.source.volume;
-        WDialogueSequence sign = Named<WDialogueSequence>("Ending Sign");
+        WDialogueSequence sign = TestGame.Named<WDialogueSequence>("Ending Sign");
 
         Reach(system.rider, sign);
         TestGame.RunUntil(() => w.nextButton.gameObject.activeInHierarchy, 5f, "the sign's line never showed");
@@ -145,16 +137,18 @@ public class StoryTests
         UnityHost.PressControl("<Keyboard>/space");
         UnityHost.RunFrames(2);
         UnityHost.ReleaseControl("<Keyboard>/space");
-        TestGame.RunUntil(() => WGame.game.scenes.current == WGame.game.scenes.mainMenu && !WGame.game.loading, 30f, "the main menu never came back");
+        TestGame.RunUntil(TestGame.AtMainMenu, 30f, "the main menu never came back");
         Assert.Empty(UnityHost.Errors);
     }
 
     [Fact]
-    public void RidingIntoATutorialHintShowsItsText()
+    public void TutorialRidesTheFirstRiderAndRidingIntoAHintShowsItsText()
     {
-        TestGame.Boot().Call("mode_tutorial");
-        TestGame.RunUntil(InLevel, 40f, "the tutorial never started");
-        WQuatadexTutorialHint hint = Named<WQuatadexTutorialHint>("Hint tut_move");
+        TestGame.Click(TestGame.Boot().menus.title, "Tutorial");      // mode_tutorial
+        TestGame.RunUntil(TestGame.InLevel, 40f, "the tutorial never started");
+        Assert.Same(WGame.game.scenes.additional[0], WGame.game.scenes.current);
+        Assert.Same(Resources.Load<WRider>(GameBuilder.RiderPrefabPaths[0]), WGame.game.spCharacter);
+        WQuatadexTutorialHint hint = TestGame.Named<WQuatadexTutorialHint>("Hint tut_move");
         Assert.Equal("", hint.tutorialText.text);
 
         UnityHost.Drive("Rider/Move", new Vector2(0f, 1f));
@@ -168,14 +162,10 @@ public class StoryTests
     [Fact]
     public void PettingTheCatFacesBothAndPetEndGivesTheRideBack()
     {
-        WQuatadexMainMenu menu = TestGame.Boot();
-        menu.Call("mode_free");
-        menu.Call("r_nat");
-        menu.Call("r_select");
-        TestGame.RunUntil(InLevel, 40f, "the level never started");
+        TestGame.Ride(TestGame.Boot());
         UnityHost.RunSeconds(0.5f);
         WRider rider = WGame.game.stuff.system.rider;
-        WPedAnimal cat = Named<WPedAnimal>("Stray Cat");
+        WPedAnimal cat = TestGame.Named<WPedAnimal>("Stray Cat");
 
         // Just off the ground the cat is in reach, but a grounded interactable waits for the landing.
         cat.transform.position = rider.transform.position + rider.transform.forward * 2f;

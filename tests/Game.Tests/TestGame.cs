@@ -1,13 +1,18 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Starts the game as example/ starts it: a fresh stand-in, PlayerPrefs in a folder of the test's
-/// own, the example's builders, the start scene, then frames until the main menu is up.
+/// own, the example's builders, the start scene, then frames until the main menu is up. Also what
+/// every test class does with it: the level and main-menu checks, finding things by name, pressing
+/// and clicking buttons, standing the rider in a trigger.
 /// </summary>
 public static class TestGame
 {
@@ -30,7 +35,7 @@ public static class TestGame
         Fresh(keepPrefs);
         GameBuilder.Register();
         GameBuilder.Boot();
-        Assert.True(UnityHost.RunUntil(() => WMenu.currentMenu != null && !WGame.game.loading, 30f), "the main menu never opened");
+        RunUntil(AtMainMenu, 30f, "the main menu never opened");
         return UnityEngine.Object.FindObjectOfType<WQuatadexMainMenu>();
     }
 
@@ -40,7 +45,7 @@ public static class TestGame
         menu.Call(mode);
         menu.Call("r_nat");
         menu.Call("r_select");
-        RunUntil(() => WGame.game.stuff.system != null && WGame.game.stuff.system.rider != null && !WGame.game.loading, 30f, "the rider never spawned");
+        RunUntil(InLevel, 30f, "the rider never spawned");
         return WGame.game.stuff.system;
     }
 
@@ -49,4 +54,40 @@ public static class TestGame
     {
         Assert.True(UnityHost.RunUntil(condition, seconds), what);
     }
+
+    /// <summary>Nothing loading, the main menu's scene current, its menu object there and one of its menus open.</summary>
+    public static bool AtMainMenu() =>
+        !WGame.game.loading && WGame.game.scenes.current == WGame.game.scenes.mainMenu && WMenu.currentMenu != null && UnityEngine.Object.FindObjectOfType<WQuatadexMainMenu>() != null;
+
+    /// <summary>A level's system is up with its rider, and nothing is loading.</summary>
+    public static bool InLevel() => WGame.game.stuff.system != null && WGame.game.stuff.system.rider != null && !WGame.game.loading;
+
+    /// <summary>The first object of that type and name.</summary>
+    public static T Named<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(c => c.name == name);
+
+    /// <summary>The button of that name under <paramref name="under"/>, inactive ones included.</summary>
+    public static Button ButtonNamed(Component under, string name) => under.GetComponentsInChildren<Button>(true).First(b => b.name == name);
+
+    /// <summary>A pointer click on the button, sent through the current event system, and nothing else (no press, no frame).</summary>
+    public static void Press(Button b) => ExecuteEvents.Execute(b.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+
+    /// <summary>Presses the button of that name under <paramref name="under"/>.</summary>
+    public static void Press(Component under, string name) => Press(ButtonNamed(under, name));
+
+    /// <summary>A left click as the UI gives it: the press selects, the click presses; then a frame.</summary>
+    public static void Click(Component c)
+    {
+        PointerEventData e = new PointerEventData(WMenu.eventSystem);
+        ExecuteEvents.Execute(c.gameObject, e, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(c.gameObject, e, ExecuteEvents.pointerClickHandler);
+        UnityHost.RunFrames(1);
+    }
+
+    /// <summary>Clicks the button (or toggle) of that name under the menu.</summary>
+    public static void Click(WMenu menu, string name) =>
+        Click(menu.GetComponentsInChildren<Selectable>(true).First(s => s.name == name));
+
+    /// <summary>Puts the rider on the ground (y = 0) under the thing: inside its trigger.</summary>
+    public static void StandAt(WRider rider, Component thing) =>
+        rider.Teleport(new Vector3(thing.transform.position.x, 0, thing.transform.position.z));
 }

@@ -19,13 +19,13 @@ public class TranslationTests
         WTranslatable adventure = menu.menus.title.GetComponentsInChildren<WTranslatable>(true).First(t => t.stringKey == "menu_adventure");
         Assert.Equal(Shipped("MainMenu", "menu_adventure"), adventure.textField.text);   // the scene's strings
 
-        MenuTests.Click(menu.menus.title, "Options");
+        TestGame.Click(menu.menus.title, "Options");
         WTranslatable title = WGame.game.stuff.optionsMenu.menus.misc.translatables.translatables[0];
         Assert.Equal(Shipped("Game", "opt_title"), title.textField.text);               // the language's own strings
 
-        MenuTests.Click(WGame.game.stuff.optionsMenu.menu, "Back");
+        TestGame.Click(WGame.game.stuff.optionsMenu.menu, "Back");
         title.stringKey = "opt_no_such_key";
-        MenuTests.Click(menu.menus.title, "Options");
+        TestGame.Click(menu.menus.title, "Options");
         Assert.Equal("", title.textField.text);
         Assert.Empty(UnityHost.Errors);
     }

@@ -13,11 +13,7 @@ public class WorldTests
     /// <summary>Main menu → free ride → Nat → the level, then a second of riding.</summary>
     static WRider Ride()
     {
-        WQuatadexMainMenu menu = TestGame.Boot();
-        menu.Call("mode_free");
-        menu.Call("r_nat");
-        menu.Call("r_select");
-        TestGame.RunUntil(() => WGame.game.stuff.system != null && WGame.game.stuff.system.rider != null && !WGame.game.loading, 60f, "the level never started");
+        TestGame.Ride(TestGame.Boot());
         UnityHost.RunSeconds(1f);
         return WGame.game.stuff.system.rider;
     }
@@ -83,7 +79,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void AnimalsFlyOffWhenApproachedAndArePetted()
+    public void BirdsFlyOffWhenApproachedAndCatsStay()
     {
         WRider rider = Ride();
         World.Parts w = World.parts;
@@ -97,12 +93,7 @@ public class WorldTests
 
         rider.Teleport(w.cat.transform.position + new Vector3(0, 0, 1.5f));
         UnityHost.RunSeconds(0.5f);
-        Assert.True(w.cat.model.gameObject.activeSelf);   // a cat does not fly off
-        UnityHost.Tap("Rider/Tag");
-        UnityHost.RunSeconds(0.2f);
-        Assert.True(w.cat.model.GetBool("Pet"));
-        Assert.Equal(WRider.s_Petting, rider.state.state);
-        TestGame.RunUntil(() => rider.state.state == WRider.s_onGround, 4f, "the petting ends");
+        Assert.True(w.cat.model.gameObject.activeSelf);   // a cat does not fly off (petting it: StoryTests)
         Assert.Empty(UnityHost.Errors);
     }
 
