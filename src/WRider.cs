@@ -3806,6 +3806,7 @@ public class WRider : MonoBehaviour
         ChangeState(s_onGround);
         StartPoint(respawnPoint);
         EnableInput(true, 0);
+        invulRun = system.StartCoroutine(Invul(true));
     }
 
     public void Stride(int side)
