@@ -165,6 +165,49 @@ public class WQuatadexMPSystem : WQuatadexSystem
     }
 
     /// <summary>
+    /// A pause in a match is this player's: the pause menu opens on the player's own event system,
+    /// worked with the player's device on its UI map, and the game stays stopped while any player
+    /// is paused.
+    /// </summary>
+    public override void Pause(bool forceUnpause = false)
+    {
+        state.pause = !forceUnpause && !state.pause;
+
+        rider.Pause(state.pause);
+        WGame.game.sound.MuteSFX_MP(state.pause, player);
+        EnableTouchInput(!state.pause);
+
+        if (state.pause)
+        {
+            ui.pauseBG.OpenMP(player);
+            ui.pauseMenu.OpenMP(player);
+            anim.Action("Pause");
+        }
+        else
+        {
+            ui.pauseBG.Close();
+            ui.pauseMenu.Close();
+        }
+        mpController.players[player].playerInput.SwitchCurrentActionMap(state.pause ? "UI" : "Rider");
+
+        Time.timeScale = mpController.CountPaused() > 0 ? 0 : 1;
+    }
+
+    /// <summary>
+    /// Retry from the pause menu restarts the match; the other calls are the single-player ones.
+    /// </summary>
+    public override void Call(string call)
+    {
+        if (call == "pause_retry")
+        {
+            Pause(true);
+            mpController.Call("mp_retry");
+            return;
+        }
+        base.Call(call);
+    }
+
+    /// <summary>
     /// A race checkpoint of this player's (WRiderMP checks the number). Only the checkpoint the
     /// player is heading to counts; passing the last one finishes the race for everyone.
     /// </summary>

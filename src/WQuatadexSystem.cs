@@ -567,7 +567,7 @@ public class WQuatadexSystem : MonoBehaviour
 	/// forceUnpause always clears the pause. Otherwise the call toggles it. timeScale is set last
 	/// from the final state.
 	/// </summary>
-	public void Pause(bool forceUnpause = false)
+	public virtual void Pause(bool forceUnpause = false)
 	{
 		if (forceUnpause)
 		{
