@@ -106,9 +106,10 @@ public static class MultiplayerPrefab
 
   /// <summary>
   /// A lobby window (player p): waiting for a device, the rider select (one button per rider of
-  /// the rider data: selecting one sends "P(n) r_num_(k)", pressing it "P(n) r_select"), and ready
-  /// (its button goes back). Its event system and UI input module sit outside the select canvas,
-  /// as the match still uses them.
+  /// the rider data: selecting one sends "P(n) r_num_(k)", pressing it "P(n) r_select"; below them
+  /// Main Menu sends "P(n) mp_mainMenu"), and ready (Back goes back, Start below it tries to start
+  /// the match), each reached with the player's own device. Its event system and UI input module
+  /// sit outside the select canvas, as the match still uses them.
   /// </summary>
   static WQuatadexMPSelectWindow Window(WQuatadexMultiplayer mp, int p, Transform canvas, Transform eventSystems, InputActionAsset actions)
   {
@@ -133,18 +134,34 @@ public static class MultiplayerPrefab
       w.charButtons[k] = k == 0 ? Build.First(w.characterSelect) : Build.Button("Rider " + k, w.characterSelect.transform, Build.Call(mp, "Call", n + " r_select"));
       Build.OnEvent(w.charButtons[k].gameObject, EventTriggerType.Select, mp, "Call", n + " r_num_" + k);
     }
+    Button leave = Build.Button("Main Menu", w.characterSelect.transform, Build.Call(mp, "Call", n + " mp_mainMenu"));
     for (int k = 0; k < riders; k++)
       w.charButtons[k].navigation = new Navigation
       {
         mode = Navigation.Mode.Explicit,
         selectOnLeft = k > 0 ? w.charButtons[k - 1] : null,
         selectOnRight = k < riders - 1 ? w.charButtons[k + 1] : null,
+        selectOnDown = leave,
       };
+    leave.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = w.charButtons[0] };
     w.charName = Build.Text("Name", w.characterSelect.transform);
     w.charSpecialty = Build.Text("Specialty", w.characterSelect.transform);
 
     w.ready = Build.Menu("Ready", w.transform, "Back", Build.Call(mp, "GotBack", p));
+    Column(Build.First(w.ready), Build.Button("Start", w.ready.transform, Build.Call(mp, "TryGameStart")));
     return w;
+  }
+
+  /// <summary>Links the buttons top to bottom for a pad's up and down (explicit navigation).</summary>
+  static void Column(params Button[] buttons)
+  {
+    for (int i = 0; i < buttons.Length; i++)
+      buttons[i].navigation = new Navigation
+      {
+        mode = Navigation.Mode.Explicit,
+        selectOnUp = i > 0 ? buttons[i - 1] : null,
+        selectOnDown = i < buttons.Length - 1 ? buttons[i + 1] : null,
+      };
   }
 
   /// <summary>The match interface: the countdown over every screen, and the results with retry and main menu.</summary>
@@ -174,8 +191,9 @@ public static class MultiplayerPrefab
   /// A player's system: the single-player system prefab with its script swapped for
   /// WQuatadexMPSystem, as the Inspector swaps a script (the serialized fields carry over; the mode
   /// objects are pointed at the new script), and the match's arrow. Its menus are the match's own,
-  /// as the single-player ones call the old script: pause (continue, main menu, quit) and time up /
-  /// game over banners without buttons (the match goes on, and its results hold retry).
+  /// as the single-player ones call the old script: pause (continue, retry, main menu, quit, a
+  /// column for a pad) and time up / game over banners without buttons (the match goes on, and its
+  /// results hold retry).
   /// </summary>
   static WQuatadexMPSystem MpSystem(string name)
   {
@@ -193,8 +211,10 @@ public static class MultiplayerPrefab
     Transform ui = mp.HUD.transform.parent;
     foreach (WMenu old in new[] { mp.ui.pauseMenu, mp.ui.timeUp, mp.ui.gameOver }) Object.DestroyImmediate(old.gameObject);
     mp.ui.pauseMenu = Build.Menu("Pause Menu", ui, "Continue", Build.Call(mp, "Call", "pause_continue"));
-    Build.Button("Main Menu", mp.ui.pauseMenu.transform, Build.Call(mp, "Call", "pause_menu"));
-    Build.Button("Quit", mp.ui.pauseMenu.transform, Build.Call(mp, "Call", "pause_quit"));
+    Column(Build.First(mp.ui.pauseMenu),
+      Build.Button("Retry", mp.ui.pauseMenu.transform, Build.Call(mp, "Call", "pause_retry")),
+      Build.Button("Main Menu", mp.ui.pauseMenu.transform, Build.Call(mp, "Call", "pause_menu")),
+      Build.Button("Quit", mp.ui.pauseMenu.transform, Build.Call(mp, "Call", "pause_quit")));
     mp.ui.timeUp = Banner("Time Up", ui);
     mp.ui.gameOver = Banner("Game Over", ui);
     mp.race.ui.pauseMenu = mp.ui.pauseMenu;
