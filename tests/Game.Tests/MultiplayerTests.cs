@@ -77,18 +77,22 @@ public class MultiplayerTests
         mp.Call("P1 r_num_1");
         Assert.Equal(("Zinnie", StartScenes.Riders[1].colour), (w.charName.text, w.charName.color));
 
-        // Tag needs two: one ready player neither opens the start menu nor starts.
+        // Tag needs two: one ready player neither opens the start menu nor starts with the Start
+        // below Back in their window, pressed with their pad.
         mp.Call("P1 r_select");
         TestGame.RunUntil(() => w.character != null, 5f, "P1's rider never loaded");
         Assert.True(w.ready.gameObject.activeSelf);
-        mp.TryGameStart();
+        Press(Pad(0, "dpad/down"));
+        Press(Pad(0, "buttonSouth"));
         UnityHost.RunSeconds(2f);
         Assert.False(mp.menus.canStart.gameObject.activeSelf);
+        Assert.True(w.ready.gameObject.activeSelf);
         Assert.Null(w.player);
 
         Ready(mp, 1);
         Assert.True(mp.menus.canStart.gameObject.activeSelf);
-        Start(mp, 2);
+        Press(Pad(0, "buttonSouth"));
+        Started(mp, 2);
         for (int p = 0; p < 2; p++)
         {
             WQuatadexMPSystem s = mp.ui.systems[p];
@@ -108,6 +112,14 @@ public class MultiplayerTests
         Start(mp, 3);
         Assert.All(mp.ui.systems.Take(3), s => Assert.Equal("MP System 4P(Clone)", s.name));
         Assert.Equal(3, mp.ui.systems.Take(3).Select(s => s.rider.transform.position).Distinct().Count());
+
+        // Back in the lobby, a pad player leaves it from the rider select: down to Main Menu.
+        mp.Call("mp_retry");
+        mp = Loaded();
+        Join(0);
+        Press(Pad(0, "dpad/down"));
+        Press(Pad(0, "buttonSouth"));
+        TestGame.RunUntil(TestGame.AtMainMenu, 30f, "the main menu never came back");
     }
 
     // ---- the matches ----
@@ -242,10 +254,51 @@ public class MultiplayerTests
             Assert.Equal(b, s[1].rider.transform.position);
             Assert.Equal(-1f, s[0].time);
 
-            mp.Call("mp_retry");
+            // Start on P1's pad pauses: each player works their own pause menu with their own pad,
+            // and the game stays stopped until the last one continues.
+            Press(Pad(0, "start"));
+            Assert.Equal(0f, Time.timeScale);
+            Assert.All(s.Take(players), x => Assert.True(x.ui.pauseMenu.gameObject.activeSelf));
+            if (players == 3)
+            {
+                // P1 goes down to Main Menu (past Retry) and leaves free play.
+                Press(Pad(0, "dpad/down"));
+                Press(Pad(0, "dpad/down"));
+                Press(Pad(0, "buttonSouth"));
+                break;
+            }
+            Press(Pad(1, "buttonSouth"));   // Continue
+            Assert.Equal((true, false, 0f), (s[0].state.pause, s[1].ui.pauseMenu.gameObject.activeSelf, Time.timeScale));
+            Press(Pad(0, "buttonSouth"));
+            Assert.Equal((false, 1f), (s[0].ui.pauseMenu.gameObject.activeSelf, Time.timeScale));
+            Press(Pad(0, "buttonSouth"));   // a jump
+            TestGame.RunUntil(() => s[0].rider.state.state == WRider.s_inAir, 1f, "P1's pad did not ride on after the pause");
+
+            // Hazard hits down to 0: the rider comes back at its start point, invulnerable for the
+            // normal window only, then hurt again.
+            WRider r = s[0].rider;
+            Vector3 hazard = RidingCourse.hazard.bounds.center + Vector3.down;
+            while (r.state.health > 0)
+            {
+                TestGame.RunUntil(() => !r.state.invulnerable && r.state.state == WRider.s_onGround, 6f, "the rider never recovered");
+                r.Teleport(hazard);
+                UnityHost.RunSeconds(0.1f);
+            }
+            r.Teleport(hazard + Vector3.back * 8f);
+            TestGame.RunUntil(() => r.state.health == 100f, 5f, "the rider never respawned");
+            Assert.Equal(a, r.transform.position);
+            Assert.True(r.state.invulnerable);
+            TestGame.RunUntil(() => !r.state.invulnerable, r.handling.misc.hitInvulTime + 0.5f, "the respawned rider stayed invulnerable");
+            r.Teleport(hazard);
+            UnityHost.RunSeconds(0.1f);
+            Assert.Equal(90f, r.state.health);
+
+            // Paused again, P1 goes down to Retry: the match starts again.
+            Press(Pad(0, "start"));
+            Press(Pad(0, "dpad/down"));
+            Press(Pad(0, "buttonSouth"));
             mp = Loaded();
         }
-        mp.Call("P1 mp_mainMenu");
         TestGame.RunUntil(TestGame.AtMainMenu, 30f, "the main menu never came back");
     }
 
@@ -297,6 +350,12 @@ public class MultiplayerTests
     static void Start(WQuatadexMultiplayer mp, int players)
     {
         TestGame.Press(Build.First(mp.menus.canStart));
+        Started(mp, players);
+    }
+
+    /// <summary>Waits for the countdown to let every player go.</summary>
+    static void Started(WQuatadexMultiplayer mp, int players)
+    {
         TestGame.RunUntil(() => mp.ui.systems.Length > 0 && mp.ui.systems.Take(players).All(s => s != null && s.riderMPController.playing), 15f, "the match never started");
         Assert.Equal(players, mp.ui.systems.Count(s => s != null));
     }
