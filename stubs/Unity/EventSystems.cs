@@ -1,7 +1,8 @@
 // A plain stand-in for Unity's UnityEngine.EventSystems (not Unity itself): the EventSystem and its
-// selection, input modules, event data, the handler interfaces, ExecuteEvents and EventTrigger.
-// No raycasting: pointer events reach an object only when something executes them on it
-// (ExecuteEvents.Execute); navigation, submit and cancel go to the selected object as in Unity.
+// selection, input modules, event data, the handler interfaces, ExecuteEvents, raycasters and
+// EventTrigger. Pointer events reach an object when a module's pointer hits it through the enabled
+// raycasters (RaycastAll) or something executes them on it (ExecuteEvents.Execute); navigation,
+// submit and cancel go to the selected object as in Unity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,6 +66,12 @@ namespace UnityEngine.EventSystems
     public bool eligibleForClick { get; set; }
     public bool dragging { get; set; }
     public InputButton button { get; set; }
+  }
+
+  /// <summary>A raycaster's hit: the object under the pointer.</summary>
+  public struct RaycastResult
+  {
+    public GameObject gameObject;
   }
 
   public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
@@ -282,10 +289,18 @@ namespace UnityEngine.EventSystems
       if (!changedModule && m_CurrentInputModule != null) m_CurrentInputModule.Process();
     }
 
+    /// <summary>The hits of every enabled raycaster at the pointer's position: the raycasters in the order
+    /// they were enabled, each one's hits topmost first.</summary>
+    public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+    {
+      raycastResults.Clear();
+      foreach (BaseRaycaster r in BaseRaycaster.s_Raycasters.ToArray()) if (r != null && r.IsActive()) r.Raycast(eventData, raycastResults);
+    }
+
     public override string ToString() => "<b>Selected:</b>" + currentSelectedGameObject;
 
     [System.Runtime.CompilerServices.ModuleInitializer]
-    internal static void Hook() { UnityHost.ResetParts += () => m_EventSystems.Clear(); }
+    internal static void Hook() { UnityHost.ResetParts += () => { m_EventSystems.Clear(); BaseRaycaster.s_Raycasters.Clear(); }; }
   }
 
   /// <summary>The base of the input modules; it must sit on an EventSystem's GameObject.</summary>
@@ -460,8 +475,25 @@ namespace UnityEngine.EventSystems
     }
   }
 
-  /// <summary>The base of the raycasters (no raycasting is done).</summary>
-  public abstract class BaseRaycaster : UIBehaviour { }
+  /// <summary>The base of the raycasters: the enabled ones find what is under a pointer for RaycastAll.</summary>
+  public abstract class BaseRaycaster : UIBehaviour
+  {
+    internal static readonly List<BaseRaycaster> s_Raycasters = new List<BaseRaycaster>();
+
+    public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+
+    protected override void OnEnable()
+    {
+      base.OnEnable();
+      s_Raycasters.Add(this);
+    }
+
+    protected override void OnDisable()
+    {
+      s_Raycasters.Remove(this);
+      base.OnDisable();
+    }
+  }
 
   // ---- EventTrigger ----
 

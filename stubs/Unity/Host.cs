@@ -1,6 +1,7 @@
 // The host's part of the Unity stand-in (not Unity's API): what Unity itself does for a game, in one
 // place: run frames of a given length, register scene builders, prefab assets and Resources objects,
-// register animation events, drive input, and see whether the game asked to quit.
+// register animation events, drive input (a finger on the screen too), and see whether the game asked
+// to quit.
 using System;
 using System.Linq;
 using UnityEngine.InputSystem;
@@ -91,6 +92,18 @@ namespace UnityEngine
     public static void DriveControl(string controlPath, Vector2 value) => InputState.DriveControl(controlPath, value);
     public static void PressControl(string controlPath) => InputState.DriveControl(controlPath, 1f);
     public static void ReleaseControl(string controlPath) => InputState.DriveControl(controlPath, null);
+
+    /// <summary>Puts a finger on the screen at <paramref name="position"/> (pixels from the bottom left), or moves
+    /// it there, in the next input update. The first touch adds a touchscreen.</summary>
+    public static void TouchDown(Vector2 position)
+    {
+      Touchscreen t = Touchscreen.current ?? (Touchscreen)InputState.Add(new Touchscreen(), null);
+      InputState.Queue(t.position, position);
+      InputState.Queue(t.press, 1f);
+    }
+
+    /// <summary>Lifts the finger in the next input update.</summary>
+    public static void TouchUp() { if (Touchscreen.current != null) InputState.Queue(Touchscreen.current.press, 0f); }
 
     // ---- Animation: the clip data an editor would author (controllers' layers, animation events). ----
 

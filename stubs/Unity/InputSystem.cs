@@ -1,6 +1,6 @@
 // A plain stand-in for Unity's Input System package (not Unity itself): devices (Keyboard, Mouse,
-// Gamepad) and their controls, control paths, and the input update. Nothing reads real hardware:
-// the host (or an on-screen control) queues values for controls, and each frame's input update
+// Gamepad, Touchscreen) and their controls, control paths, and the input update. Nothing reads real
+// hardware: the host (or an on-screen control) queues values for controls, and each frame's input update
 // (before Update) writes them into the devices and drives the actions bound to those controls, as
 // Unity's input events do.
 using System;
@@ -423,6 +423,26 @@ namespace UnityEngine.InputSystem
     internal override void OnRemoved() { if (current == this) current = InputState.devices.OfType<Gamepad>().LastOrDefault(d => d != this); }
   }
 
+  /// <summary>A touchscreen as a pointer: where its finger is (in pixels) and whether it is down.
+  /// There is none unless the host puts a finger on the screen (UnityHost.TouchDown).</summary>
+  public class Touchscreen : InputDevice
+  {
+    public static Touchscreen current { get; internal set; }
+    public Vector2Control position { get; }
+    public ButtonControl press { get; }
+
+    public Touchscreen()
+    {
+      position = Add(new Vector2Control(), "position");
+      position.AddAxes();
+      press = Add(new ButtonControl(), "press");
+      Finish("Touchscreen", "Pointer");
+    }
+
+    public override void MakeCurrent() => current = this;
+    internal override void OnRemoved() { if (current == this) current = InputState.devices.OfType<Touchscreen>().LastOrDefault(d => d != this); }
+  }
+
   /// <summary>The Input System's device list and device events.</summary>
   public static class InputSystem
   {
@@ -662,7 +682,7 @@ namespace UnityEngine.InputSystem
       InputSystem.ClearListeners();
       queue.Clear();
       devices.Clear();
-      Keyboard.current = null; Mouse.current = null; Gamepad.current = null;
+      Keyboard.current = null; Mouse.current = null; Gamepad.current = null; Touchscreen.current = null;
       nextDeviceId = 1;
       updateCount = 0;
       version++;

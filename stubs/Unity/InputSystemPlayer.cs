@@ -2,8 +2,7 @@
 // own copy of a shared asset, paired devices, control scheme, current action map), PlayerInputManager
 // (joins a player when a button is pressed on a device no player has), InputUser, the UI input
 // module and multiplayer event system, on-screen buttons, InputActionReference and EnhancedTouch.
-// PlayerInput does not send per-action messages (OnMove, ...); there is no touchscreen, so there are
-// no touches.
+// PlayerInput does not send per-action messages (OnMove, ...); a touch is a touchscreen's finger down.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -466,13 +465,16 @@ namespace UnityEngine.InputSystem.UI
   }
 
   /// <summary>UI navigation from actions: move (repeat delay 0.5 s, rate 0.1 s), submit and cancel go to
-  /// the selected object. Pointer actions are not processed (no raycasting).</summary>
+  /// the selected object. A pointer from the point and leftClick actions, as a touch gives it: what the
+  /// raycasters hit where it presses gets enter and down; the lift sends up, click and exit.</summary>
   public class InputSystemUIInputModule : BaseInputModule
   {
     [SerializeField] InputActionAsset m_ActionsAsset;
     [SerializeField] InputActionReference m_MoveAction;
     [SerializeField] InputActionReference m_SubmitAction;
     [SerializeField] InputActionReference m_CancelAction;
+    [SerializeField] InputActionReference m_PointAction;
+    [SerializeField] InputActionReference m_LeftClickAction;
     [SerializeField] float m_MoveRepeatDelay = 0.5f;
     [SerializeField] float m_MoveRepeatRate = 0.1f;
 
@@ -480,6 +482,9 @@ namespace UnityEngine.InputSystem.UI
     int m_ConsecutiveMoveCount;
     MoveDirection m_LastMoveDirection = MoveDirection.None;
     float m_LastMoveTime;
+    PointerEventData m_Pointer;
+    bool m_PointerDown;
+    readonly List<RaycastResult> m_RaycastResults = new List<RaycastResult>();
 
     public float moveRepeatDelay { get => m_MoveRepeatDelay; set => m_MoveRepeatDelay = value; }
     public float moveRepeatRate { get => m_MoveRepeatRate; set => m_MoveRepeatRate = value; }
@@ -497,12 +502,16 @@ namespace UnityEngine.InputSystem.UI
         m_MoveAction = Retarget(m_MoveAction);
         m_SubmitAction = Retarget(m_SubmitAction);
         m_CancelAction = Retarget(m_CancelAction);
+        m_PointAction = Retarget(m_PointAction);
+        m_LeftClickAction = Retarget(m_LeftClickAction);
         if (active) EnableActions();
       }
     }
     public InputActionReference move { get => m_MoveAction; set => SetReference(ref m_MoveAction, value); }
     public InputActionReference submit { get => m_SubmitAction; set => SetReference(ref m_SubmitAction, value); }
     public InputActionReference cancel { get => m_CancelAction; set => SetReference(ref m_CancelAction, value); }
+    public InputActionReference point { get => m_PointAction; set => SetReference(ref m_PointAction, value); }
+    public InputActionReference leftClick { get => m_LeftClickAction; set => SetReference(ref m_LeftClickAction, value); }
 
     void SetReference(ref InputActionReference field, InputActionReference value)
     {
@@ -520,7 +529,7 @@ namespace UnityEngine.InputSystem.UI
       return now == null ? null : InputActionReference.Create(now);
     }
 
-    IEnumerable<InputAction> Actions => new[] { m_MoveAction?.action, m_SubmitAction?.action, m_CancelAction?.action }.Where(a => a != null);
+    IEnumerable<InputAction> Actions => new[] { m_MoveAction?.action, m_SubmitAction?.action, m_CancelAction?.action, m_PointAction?.action, m_LeftClickAction?.action }.Where(a => a != null);
 
     void EnableActions()
     {
@@ -548,6 +557,7 @@ namespace UnityEngine.InputSystem.UI
 
     public override void Process()
     {
+      ProcessPointer();
       bool used = false;
       GameObject selected = eventSystem.currentSelectedGameObject;
       if (selected != null)
@@ -587,6 +597,56 @@ namespace UnityEngine.InputSystem.UI
         if (m_CancelAction?.action != null && m_CancelAction.action.PerformedThisFrame) ExecuteEvents.Execute(selected, data, ExecuteEvents.cancelHandler);
         if (!data.used && m_SubmitAction?.action != null && m_SubmitAction.action.PerformedThisFrame) ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.submitHandler);
       }
+    }
+
+    void ProcessPointer()
+    {
+      InputAction point = m_PointAction?.action, click = m_LeftClickAction?.action;
+      if (point == null || click == null) return;
+      bool down = click.ReadValue<float>() >= InputSystem.DefaultButtonPressPoint;
+      if (!down && !m_PointerDown) return;
+      PointerEventData data = m_Pointer ?? (m_Pointer = new PointerEventData(eventSystem));
+      if (down) data.position = point.ReadValue<Vector2>();
+      eventSystem.RaycastAll(data, m_RaycastResults);
+      GameObject over = m_RaycastResults.Count > 0 ? m_RaycastResults[0].gameObject : null;
+      if (down)
+      {
+        // The finger enters what it is on; where it touches, it presses that.
+        Hover(data, over);
+        if (!m_PointerDown)
+        {
+          data.eligibleForClick = true;
+          data.pointerPress = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+        }
+      }
+      else
+      {
+        // The finger lifts: up to what it pressed, a click if it is still over that, and it leaves.
+        if (data.pointerPress != null)
+        {
+          ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+          if (data.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(over) == data.pointerPress)
+            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
+        }
+        data.eligibleForClick = false;
+        data.pointerPress = null;
+        Hover(data, null);
+      }
+      m_PointerDown = down;
+    }
+
+    /// <summary>Exit to what the pointer leaves and enter to what it now is over, up to their common parent.</summary>
+    static void Hover(PointerEventData data, GameObject over)
+    {
+      GameObject old = data.pointerEnter;
+      if (old == over) return;
+      Transform common = over != null ? over.transform : null;
+      while (common != null && (old == null || !old.transform.IsChildOf(common))) common = common.parent;
+      for (Transform t = old != null ? old.transform : null; t != null && t != common; t = t.parent)
+        ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
+      data.pointerEnter = over;
+      for (Transform t = over != null ? over.transform : null; t != null && t != common; t = t.parent)
+        ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
     }
   }
 }
@@ -694,7 +754,7 @@ namespace UnityEngine.InputSystem.EnhancedTouch
     internal static void ResetAll() => s_Enabled = 0;
   }
 
-  /// <summary>A touch of the enhanced touch API. There is no touchscreen in the stand-in, so none are active.</summary>
+  /// <summary>A touch of the enhanced touch API: one is active on each touchscreen while its finger is down.</summary>
   public struct Touch
   {
     public static ReadOnlyArray<Touch> activeTouches
@@ -702,7 +762,7 @@ namespace UnityEngine.InputSystem.EnhancedTouch
       get
       {
         if (!EnhancedTouchSupport.enabled) throw new InvalidOperationException("EnhancedTouch API is not enabled; call EnhancedTouchSupport.Enable()");
-        return new Touch[0];
+        return InputSystem.devices.OfType<Touchscreen>().Where(t => t.press.isPressed).Select(t => new Touch()).ToArray();
       }
     }
   }

@@ -1,7 +1,8 @@
 // A plain stand-in for Unity's UnityEngine.UI (not Unity itself): RectTransform's rect values,
 // Canvas, Graphic, Image, Text, Selectable with its Navigation, Button, Toggle, Slider, Scrollbar,
 // ScrollRect and GraphicRaycaster. Values and events are kept for real (clamping,
-// onClick/onValueChanged, selection, navigation between selectables); nothing is laid out or drawn.
+// onClick/onValueChanged, selection, navigation between selectables, graphics hit by their rects);
+// nothing is laid out or drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -163,8 +164,31 @@ namespace UnityEngine.UI
     public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
   }
 
-  /// <summary>A Canvas's raycaster; there is no raycasting, only its enabled state.</summary>
-  public class GraphicRaycaster : BaseRaycaster { }
+  /// <summary>
+  /// A Canvas's raycaster. The canvas stands for the screen (its rect's bottom left at the screen's origin,
+  /// a unit a pixel, no scaling): it hits the raycast-target graphics of this canvas whose rects hold the
+  /// pointer's position, the last drawn (the topmost) first.
+  /// </summary>
+  public class GraphicRaycaster : BaseRaycaster
+  {
+    public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+    {
+      Canvas canvas = GetComponent<Canvas>();
+      if (canvas == null) return;
+      Rect screen = ((RectTransform)canvas.transform).rect;
+      Vector3 point = canvas.transform.TransformPoint(new Vector3(screen.x + eventData.position.x, screen.y + eventData.position.y, 0f));
+      Graphic[] graphics = canvas.GetComponentsInChildren<Graphic>();
+      for (int i = graphics.Length - 1; i >= 0; i--)
+      {
+        Graphic g = graphics[i];
+        if (!g.raycastTarget || !g.isActiveAndEnabled || g.GetComponentInParent<Canvas>() != canvas) continue;
+        Vector3 p = g.transform.InverseTransformPoint(point);
+        Rect r = g.rectTransform.rect;
+        if (p.x >= r.x && p.x <= r.x + r.width && p.y >= r.y && p.y <= r.y + r.height)
+          resultAppendList.Add(new RaycastResult { gameObject = g.gameObject });
+      }
+    }
+  }
 
   // ---- Selectables ----
 
