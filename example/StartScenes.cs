@@ -125,7 +125,7 @@ public static class StartScenes
 
     // Event systems: the menus' (WMenu.eventSystem) and the touch controls'.
     stuff.eventSystem = Build.Add<EventSystem>("EventSystem", root.transform);
-    stuff.touchEventSystem = Build.Add<EventSystem>("Touch EventSystem", root.transform);
+    stuff.touchEventSystem = SystemPrefab.TouchEventSystem(root.transform);
 
     stuff.uiInput = Build.Actions("UI");
     stuff.riderInput = Build.Actions("Rider");

@@ -6,6 +6,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using TMPro;
 
@@ -301,8 +303,55 @@ public static class SystemPrefab
     WMenu timeUp = Menu("Time Up", ui, system, labels, ("Retry", "timeo_retry"), ("Main Menu", "timeo_menu"));
     WMenu gameOver = Menu("Game Over", ui, system, labels, ("Retry", "gameo_retry"), ("Main Menu", "gameo_menu"));
 
-    // The touch controls stay empty: EnableTouchInput checks touchInput for null.
-    return new WQuatadexSystemUI { pauseBG = pauseBG, pauseMenu = pause, timeUp = timeUp, gameOver = gameOver };
+    return TouchControls(ui, new WQuatadexSystemUI { pauseBG = pauseBG, pauseMenu = pause, timeUp = timeUp, gameOver = gameOver });
+  }
+
+  /// <summary>The on-screen buttons: the rider action each presses, through the control the rider's actions bind, and its centre on the 1920×1080 screen.</summary>
+  public static readonly (string action, string control, Vector2 centre)[] TouchButtons =
+  {
+    ("Jump", "<Gamepad>/buttonSouth", new Vector2(1760, 200)),
+    ("Dash", "<Gamepad>/buttonWest", new Vector2(1580, 200)),
+    ("Turn", "<Gamepad>/buttonEast", new Vector2(1760, 380)),
+    ("Tag", "<Gamepad>/buttonNorth", new Vector2(1580, 380)),
+  };
+
+  /// <summary>
+  /// The touch controls, hidden until EnableTouchInput shows them (touchInput): a screen-sized canvas of
+  /// WTouchButtons, whose raycaster (touchRaycaster) finds the one under a finger, and the touch actions
+  /// (touch) that the touch event system's module points and clicks with.
+  /// </summary>
+  static WQuatadexSystemUI TouchControls(Transform parent, WQuatadexSystemUI ui)
+  {
+    Canvas canvas = Build.Canvas("Touch Input", parent);
+    ((RectTransform)canvas.transform).sizeDelta = new Vector2(1920, 1080);
+    foreach (var (action, control, centre) in TouchButtons)
+    {
+      RectTransform button = Build.Image(action, canvas.transform).rectTransform;
+      button.anchorMin = button.anchorMax = new Vector2(0, 0);
+      button.sizeDelta = new Vector2(160, 160);
+      button.anchoredPosition = centre;
+      button.gameObject.AddComponent<WTouchButton>().controlPath = control;
+    }
+    ui.touchInput = Build.Off(canvas.gameObject);
+    ui.touchRaycaster = canvas.GetComponent<GraphicRaycaster>();
+    ui.touch = Build.Actions("Touch");
+    return ui;
+  }
+
+  /// <summary>
+  /// The start scene's touch event system (WGameStuff.touchEventSystem), a MultiplayerEventSystem so that it
+  /// runs beside the menus' one. Its module points and clicks with the touch actions of the system prefab
+  /// (the asset both share), so the level's EnableTouchInput turns them on and off.
+  /// </summary>
+  public static EventSystem TouchEventSystem(Transform parent)
+  {
+    MultiplayerEventSystem events = Build.Add<MultiplayerEventSystem>("Touch EventSystem", parent);
+    InputSystemUIInputModule module = events.gameObject.AddComponent<InputSystemUIInputModule>();
+    InputActionAsset touch = Resources.Load<WQuatadexSystem>(GameBuilder.SystemPrefabPath).ui.touch;
+    module.actionsAsset = touch;
+    module.point = InputActionReference.Create(touch["UI/Point"]);
+    module.leftClick = InputActionReference.Create(touch["UI/Click"]);
+    return events;
   }
 
   /// <summary>A menu whose buttons send WQuatadexSystem.Call (or another target's Call) their strings; each label translates on open from a key "menu_(call)".</summary>
