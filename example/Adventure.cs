@@ -74,8 +74,8 @@ public static class Adventure
     level.bossMission = bossMission;
 
     // Free-roam spots (the level has one more) and the song pickup.
-    LevelScene.Spot("Spot Alley", r, new Vector3(70f, 2f, -40f), facesMinusX: true, segments: new GraffitiSpotSegment[0]);
-    LevelScene.Spot("Spot Bridge", r, new Vector3(70f, 2f, -60f), facesMinusX: true, segments: new GraffitiSpotSegment[0]);
+    LevelScene.Spot("Spot Alley", r, new Vector3(70f, 2f, -40f), facesMinusX: true);
+    LevelScene.Spot("Spot Bridge", r, new Vector3(70f, 2f, -60f), facesMinusX: true);
     level.songs = new[] { SongPickup(r, new Vector3(-30f, 1f, -40f)) };
   }
 

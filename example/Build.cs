@@ -71,10 +71,17 @@ public static class Build
     GameObject g = Ui(name, parent);
     Image image = g.AddComponent<Image>();
     image.sprite = Sprite(name);
-    Button b = g.AddComponent<Button>();
+    Button b = Placed(g.AddComponent<Button>());
     b.targetGraphic = image;
     foreach (var c in onClick) Send(b.onClick, c.target, c.method, c.arg);
     return b;
+  }
+
+  /// <summary>Places a selectable below those before it under its parent, so keys and pads navigate them in order.</summary>
+  static T Placed<T>(T s) where T : Selectable
+  {
+    s.transform.localPosition = new Vector3(0, -110f * s.transform.GetSiblingIndex(), 0);
+    return s;
   }
 
   /// <summary>A TextMesh Pro text showing <paramref name="text"/>.</summary>
@@ -118,7 +125,7 @@ public static class Build
 
   public static Slider Slider(string name, Transform parent, float value = 1f)
   {
-    Slider s = Ui(name, parent).AddComponent<Slider>();
+    Slider s = Placed(Ui(name, parent).AddComponent<Slider>());
     s.minValue = 0f;
     s.maxValue = 1f;
     s.value = value;
@@ -127,7 +134,7 @@ public static class Build
 
   public static Toggle Toggle(string name, Transform parent, bool isOn = false)
   {
-    Toggle t = Ui(name, parent).AddComponent<Toggle>();
+    Toggle t = Placed(Ui(name, parent).AddComponent<Toggle>());
     t.isOn = isOn;
     return t;
   }
@@ -135,7 +142,7 @@ public static class Build
   /// <summary>A dropdown with a caption text and these options.</summary>
   public static TMP_Dropdown Dropdown(string name, Transform parent, params string[] options)
   {
-    TMP_Dropdown d = Ui(name, parent).AddComponent<TMP_Dropdown>();
+    TMP_Dropdown d = Placed(Ui(name, parent).AddComponent<TMP_Dropdown>());
     d.captionText = Text("Label", d.transform);
     d.AddOptions(new System.Collections.Generic.List<string>(options));
     return d;

@@ -3,6 +3,7 @@
 // "Intro" and "Ending" (WCutscene, with the ending's credits). Made with blank placeholders for art;
 // only what the game's code reads.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -15,7 +16,6 @@ public static class MenuScenes
   static WScoreboard scoreboardPrefab;
   static GameObject trackItemPrefab;
   static WQuatadexMinimapPoint minimapStart, minimapPoint, minimapFinish;
-  static WQuatadexRaceTrack trackPrefab;
 
   /// <summary>The multiplayer modes: the call its button sends and the key of its flavour text.</summary>
   static readonly (string call, string flavour)[] MpModes =
@@ -30,7 +30,6 @@ public static class MenuScenes
     minimapStart = UnityHost.Asset(() => BuildMinimapPoint("Minimap Start", true));
     minimapPoint = UnityHost.Asset(() => BuildMinimapPoint("Minimap Point", true));
     minimapFinish = UnityHost.Asset(() => BuildMinimapPoint("Minimap Finish", false));
-    trackPrefab = UnityHost.Asset(BuildRaceTrack);
 
     UnityHost.RegisterScene(GameBuilder.MainMenuName, BuildMainMenu);
     UnityHost.RegisterScene(GameBuilder.IntroName, () => BuildCutscene("Intro", IntroDialogue(), false));
@@ -67,12 +66,15 @@ public static class MenuScenes
     TitleButton(menu, m.title, "Options", "menu_options", "options");
     TitleButton(menu, m.title, "Quit", "menu_quit", "quit");
 
-    // Adventure: the save files (load, or start a new game on the slot).
+    // Adventure: the player's save files 1 to 3, side by side (load, or start a new game on the
+    // slot). File 0 is the game's own (DataCheck skips it, a new game reads its rider there).
     m.adventure = Build.Menu("Adventure", c, "Back", Build.Call(menu, "Call", "backToMain"));
-    m.files = new WQuatadexFile[3];
-    for (int i = 0; i < m.files.Length; i++)
+    m.files = new WQuatadexFile[4];
+    m.files[0] = new WQuatadexFile();
+    for (int i = 1; i < m.files.Length; i++)
     {
-      GameObject slot = Build.Ui("File " + (i + 1), m.adventure.transform);
+      GameObject slot = Build.Ui("File " + i, m.adventure.transform);
+      slot.transform.localPosition = new Vector3(120f * i, 0, 0);
       Label("Label", slot.transform, "menu_file");
       m.files[i] = new WQuatadexFile
       {
@@ -82,8 +84,15 @@ public static class MenuScenes
       Build.Button("New Game", slot.transform, Build.Call(menu, "NewGame", i));
     }
 
-    // Challenge: the level's challenge leads on to the riders.
+    // Challenge: the levels, each selecting its level by a listener added in code (as the game's
+    // list items add theirs: a UI event can't pass a WQuatadexScene), then on to the riders.
     m.challenge = Build.Menu("Challenge", c, "Challenge 1", Build.Call(menu, "Call", "toRiders"));
+    Build.First(m.challenge).onClick.AddListener(() => menu.SelectLevel(WGame.game.scenes.level));
+    Build.Button("Race", m.challenge.transform).onClick.AddListener(() =>
+    {
+      menu.SelectLevel(WGame.game.scenes.additional.First(s => s.sceneName == ChallengeRace.RaceName));
+      menu.Call("toRiders");
+    });
     Build.Button("Back", m.challenge.transform, Build.Call(menu, "Call", "backToMain"));
 
     // Riders: one icon per rider (selecting it shows the rider), then ride.
@@ -123,6 +132,7 @@ public static class MenuScenes
     {
       string call = StartScenes.Riders[i].call;
       v.icons[i] = Build.Button("Icon " + call.Substring(2), ridersMenu, Build.Call(v, "Call", call)).gameObject;
+      Build.OnEvent(v.icons[i], EventTriggerType.Select, v, "Call", call);   // Next/Previous select it
       v.models[i] = Build.Go("Model " + call.Substring(2), v.transform);
       v.audioSources[i] = Build.Source(v.models[i]);
     }
@@ -184,7 +194,6 @@ public static class MenuScenes
     e.minimapFinishPrefab = minimapFinish;
 
     mp.tracks = g.AddComponent<WQuatadexMainMenuTracks>();
-    mp.tracks.tracks = new[] { new WQuatadexMainMenuTrack { name = Build.Key("track_park"), trackPrefab = trackPrefab } };
     MultiplayerPrefab.MenuTracks(mp.tracks);
     return mp;
   }
@@ -207,23 +216,6 @@ public static class MenuScenes
     Build.Image("Dot", p.transform);
     if (line) p.line = Build.Image("Line", p.transform).transform;
     return p;
-  }
-
-  /// <summary>A race track: a start (a start point under its marker) and three checkpoints, the last the finish.</summary>
-  static WQuatadexRaceTrack BuildRaceTrack()
-  {
-    WQuatadexRaceTrack track = Build.Add<WQuatadexRaceTrack>("Park Track");
-    GameObject start = Build.Go("Start", track.transform);
-    start.transform.localPosition = new Vector3(0, 0, -40);
-    track.startPoints = new[] { Build.Add<WQuatadexStartPoint>("Start Point", start.transform) };
-    Vector3[] checkpoints = { new Vector3(30, 0, 0), new Vector3(0, 0, 40), new Vector3(-30, 0, 0) };
-    track.triggers = new WQuatadexMPRaceTrigger[checkpoints.Length];
-    for (int i = 0; i < checkpoints.Length; i++)
-    {
-      track.triggers[i] = Build.Add<WQuatadexMPRaceTrigger>("Checkpoint " + (i + 1), track.transform);
-      track.triggers[i].transform.localPosition = checkpoints[i];
-    }
-    return track;
   }
 
   /// <summary>The scoreboard results screens instantiate: ten score lines and the menu that shows them.</summary>

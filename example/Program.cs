@@ -181,16 +181,32 @@ public static class Program
 
   // ---- the player's hands ----
 
-  /// <summary>Selects the button and presses submit on it, as a player with a pad or keyboard does.</summary>
+  /// <summary>
+  /// Walks the menu's selection up or down to the button with the arrow keys and presses Enter on it,
+  /// as a player with a keyboard does: the event system's input module sends the moves and the submit.
+  /// </summary>
   static void Press(Button b)
   {
     if (b == null) { Print("(no such button)"); return; }
-    EventSystem es = WMenu.eventSystem ?? EventSystem.current;
-    if (!es.alreadySelecting) es.SetSelectedGameObject(b.gameObject);
-    Print("press " + b.name);
-    ExecuteEvents.Execute(b.gameObject, new BaseEventData(es), ExecuteEvents.submitHandler);
-    UnityHost.RunFrames(1, Frame);
+    EventSystem es = WMenu.eventSystem;
+    string arrow = es.currentSelectedGameObject != null && b.transform.position.y > es.currentSelectedGameObject.transform.position.y ? "<Keyboard>/upArrow" : "<Keyboard>/downArrow";
+    for (GameObject last = null; es.currentSelectedGameObject != b.gameObject && es.currentSelectedGameObject != last; )
+    {
+      last = es.currentSelectedGameObject;
+      Key(arrow);
+    }
+    Print("press " + b.name + (es.currentSelectedGameObject == b.gameObject ? " (Enter)" : " (not reached: selected " + Name(es.currentSelectedGameObject) + ")"));
+    Key("<Keyboard>/enter");
     Watch();
+  }
+
+  /// <summary>A key pressed for a frame, then let go for longer than the UI's repeat time.</summary>
+  static void Key(string control)
+  {
+    UnityHost.PressControl(control);
+    UnityHost.RunFrames(1, Frame);
+    UnityHost.ReleaseControl(control);
+    UnityHost.RunSeconds(0.15f, Frame);
   }
 
   static Button Find(Component under, string name) =>

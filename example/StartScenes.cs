@@ -123,8 +123,10 @@ public static class StartScenes
     game.poolManager = Build.Add<WPoolManager>("Pool", root.transform);
     game.sound = BuildAudio(root.transform);
 
-    // Event systems: the menus' (WMenu.eventSystem) and the touch controls'.
+    // Event systems: the menus' (WMenu.eventSystem), whose module takes the keys and pads through
+    // the Input Manager's axes and Submit/Cancel (UI.inputactions has no submit), and the touch controls'.
     stuff.eventSystem = Build.Add<EventSystem>("EventSystem", root.transform);
+    stuff.eventSystem.gameObject.AddComponent<StandaloneInputModule>();
     stuff.touchEventSystem = Build.Add<EventSystem>("Touch EventSystem", root.transform);
 
     stuff.uiInput = Build.Actions("UI");

@@ -295,6 +295,7 @@ public static class SystemPrefab
     WMenu pauseBG = Build.Menu("Pause Background", ui, "Background");
     pauseBG.isMenu = false;
     pauseBG.noAutoSelect = true;
+    Build.First(pauseBG).navigation = new Navigation { mode = Navigation.Mode.None };   // a backdrop: keys and pads pass it by
 
     WMenu pause = Menu("Pause Menu", ui, system, labels,
       ("Continue", "pause_continue"), ("Retry", "pause_retry"), ("Options", "pause_options"), ("Main Menu", "pause_menu"), ("Quit", "pause_quit"));

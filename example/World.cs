@@ -348,10 +348,11 @@ public static class World
     return s;
   }
 
-  /// <summary>The projectile prefab: a body without gravity, a trigger that hits riders, an impact effect.</summary>
+  /// <summary>The projectile prefab: a body without gravity, a trigger that hits riders (a "Hazard", which hurts them), an impact effect.</summary>
   static WProjectile Projectile()
   {
     GameObject g = global::Build.Go("Bolt");
+    g.tag = "Hazard";
     Rigidbody body = g.AddComponent<Rigidbody>();
     body.useGravity = false;
     WProjectile p = g.AddComponent<WProjectile>();

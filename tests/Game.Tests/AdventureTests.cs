@@ -28,7 +28,9 @@ public class AdventureTests
         return menu;
     }
 
-    static Button Slot(WQuatadexMainMenu menu, int file, string button) => TestGame.ButtonNamed(menu.menus.files[file].loadButton.transform.parent, button);
+    /// <summary>The button of the slot the player sees as "File (n)".</summary>
+    static Button Slot(WQuatadexMainMenu menu, int n, string button) =>
+        TestGame.ButtonNamed(menu.menus.adventure.GetComponentsInChildren<Transform>(true).First(t => t.name == "File " + n), button);
 
     /// <summary>Presses a file's button, then the intro's next button whenever it shows, until the rider stands in the level.</summary>
     static void Play(Button fileButton)
@@ -43,8 +45,8 @@ public class AdventureTests
         UnityHost.RunSeconds(0.5f);
     }
 
-    /// <summary>"Load" on the first file, with nothing saved: the adventure from its defaults.</summary>
-    static void Start() => Play(Slot(Files(), 0, "Load"));
+    /// <summary>"New Game" on the first file: the adventure from its defaults.</summary>
+    static void Start() => Play(Slot(Files(), 1, "New Game"));
 
     /// <summary>Puts the rider on the ground at the thing, inside its trigger.</summary>
     static void Reach(Component thing)
@@ -60,16 +62,16 @@ public class AdventureTests
         UnityHost.RunSeconds(0.3f);
     }
 
-    /// <summary>Starts tagging the spot, then ends each bar level as WGraffiti.LevelDone does: the spot's value, then WQuatadexSystem.Tag.</summary>
+    /// <summary>Tags the spot on its rhythm bar: left alone, the cursor stops at a press zone; the spray held in the zones takes it to each level.</summary>
     static void Tag(WGraffitiSpot spot, params float[] levels)
     {
+        TestGame.RunUntil(() => System.rider.state.canInteract && !System.rider.state.invulnerable, 6f, "the rider never got back up");
         Interact(spot.interactable);
-        foreach (float v in levels)
-        {
-            spot.pattern.value = v;
-            System.Tag(spot);
-        }
-        UnityHost.RunFrames(1);
+        float before = spot.pattern.value;
+        UnityHost.RunSeconds(2f);
+        Assert.Equal(before, spot.pattern.value);
+        foreach (float v in levels) GraffitiTests.Play(System.graffiti, 4f, () => spot.pattern.value >= v);
+        Assert.Equal(levels.Last(), spot.pattern.value);
     }
 
     /// <summary>"UI/Pause", then these buttons of the menus that open.</summary>
@@ -122,21 +124,28 @@ public class AdventureTests
         Assert.True(Riders[4].unlocked);
         Assert.True(Songs[Adventure.PickupSong].unlocked);
         Assert.True(WGame.game.stuff.optionsMenu.menus.sound.songButtons[Adventure.PickupSong].interactable);
+
+        // A new game on another file rides the game's own rider, not the one saved on File 1.
+        Play(Slot(Files(true), 2, "New Game"));
+        Assert.StartsWith("Nat", System.rider.name);
         Assert.Empty(UnityHost.Errors);
     }
 
     [Fact]
-    public void LoadingAnEmptyFileGivesTheDefaults()
+    public void AnEmptyFileCannotBeLoadedAndANewGameGivesTheDefaults()
     {
         TestGame.Fresh();
         PlayerPrefs.SetInt(WQuatadexAdventure.S_RiderGame(4), 1);   // Anne, unlocked in another file
         WQuatadexMainMenu menu = Files(true);
         Assert.True(Riders[4].unlocked);
-        Assert.False(menu.menus.files[2].loadButton.interactable);
-        Assert.False(menu.menus.files[2].clearIndicator.gameObject.activeSelf);
+        // The player's files are those DataCheck checks: with nothing saved, none loads.
+        Assert.All(menu.menus.adventure.GetComponentsInChildren<Button>(true).Where(b => b.name == "Load"), b => Assert.False(b.interactable));
+        Assert.False(menu.menus.files[3].clearIndicator.gameObject.activeSelf);
+        TestGame.Press(Slot(menu, 1, "Load"));
+        UnityHost.RunFrames(2);
+        Assert.Same(menu.menus.adventure, WMenu.currentMenu);
 
-        // The first file's button is never greyed (DataCheck starts at file 1).
-        Play(Slot(menu, 0, "Load"));
+        Play(Slot(menu, 3, "New Game"));
 
         Assert.Equal(0, Adv.missionInterface.clearPoints);
         Assert.All(Adv.missions, m => Assert.False(m.cleared));

@@ -5,12 +5,18 @@ using Xunit;
 /// <summary>Challenge, checkpoint race, results and the high-score table, from the main menu.</summary>
 public class ChallengeRaceTests
 {
-    /// <summary>Challenge mode, the level given (else the menu's), Nat; returns the system once its clock runs.</summary>
-    static WQuatadexSystem Ride(WQuatadexMainMenu menu, string level = null)
+    /// <summary>The title's "Challenge": the level screen.</summary>
+    static WQuatadexMainMenu Challenge()
     {
-        menu.Call("mode_challenge");
-        if (level != null) menu.SelectLevel(WGame.game.scenes.additional.First(s => s.sceneName == level));
-        TestGame.Press(menu.menus.challenge, "Challenge 1");
+        WQuatadexMainMenu menu = TestGame.Boot();
+        TestGame.Press(menu.menus.title, "Challenge");
+        return menu;
+    }
+
+    /// <summary>From the level screen: the entry ("Challenge 1", or the race), Nat, Ride; returns the system once its clock runs.</summary>
+    static WQuatadexSystem Ride(WQuatadexMainMenu menu, string entry = "Challenge 1")
+    {
+        TestGame.Press(menu.menus.challenge, entry);
         TestGame.Press(menu.menus.riders, "Ride");
         TestGame.RunUntil(() => WGame.game.stuff.system != null && WGame.game.stuff.system.countdown, 60f, "play never started");
         return WGame.game.stuff.system;
@@ -25,7 +31,11 @@ public class ChallengeRaceTests
     [Fact]
     public void ChallengeClearedByTaggingShowsResultsAndTheLeaderboard()
     {
-        WQuatadexSystem system = Ride(TestGame.Boot());
+        WQuatadexMainMenu menu = Challenge();
+        TestGame.Press(menu.menus.challenge, ChallengeRace.RaceName);   // the race picked, then left from the riders:
+        TestGame.Press(menu.menus.riders, "Back");                      // "Challenge 1" picks the level again
+        WQuatadexSystem system = Ride(menu);
+        Assert.Same(WGame.game.scenes.level, WGame.game.scenes.current);
         WQuatadexChallenge challenge = system.challenge;
         Assert.Equal("0/1", challenge.ui.spotCounter.text);
         UnityHost.RunSeconds(1f);
@@ -57,7 +67,7 @@ public class ChallengeRaceTests
     [Fact]
     public void RaceCheckpointsRefillTheClockAndTheResultsCountThem()
     {
-        WQuatadexSystem system = Ride(TestGame.Boot(), ChallengeRace.RaceName);
+        WQuatadexSystem system = Ride(Challenge(), ChallengeRace.RaceName);
         Assert.Equal(WGame.WGameMode.race, WGame.game.gameMode);
         WQuatadexRace race = system.race;
         WObjectiveTrigger active = race.race.triggers.Single(t => t.trigger.enabled);

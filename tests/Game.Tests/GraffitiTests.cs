@@ -27,7 +27,7 @@ public class GraffitiTests
     /// segment (outside one when <paramref name="inZones"/> is false) and lets go otherwise, until
     /// <paramref name="stop"/> holds or the seconds run out.
     /// </summary>
-    static void Play(WGraffiti g, float seconds, Func<bool> stop, bool inZones = true)
+    internal static void Play(WGraffiti g, float seconds, Func<bool> stop, bool inZones = true)
     {
         bool down = false;
         for (int f = 0; f < seconds * 60 && !stop(); f++)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>The level's session through WQuatadexSystem: pause, retry, game over, time over, menu, quit, HUD.</summary>
@@ -16,8 +17,13 @@ public class LevelSessionTests
         Assert.Equal(system.ui.pauseMenu, WMenu.currentMenu);
         Assert.False(WGame.game.stuff.riderInput.enabled);
 
-        system.Call("pause_continue");
-        UnityHost.RunFrames(2);
+        // The pause menu by the pad: down to Retry, back up, South on Continue (pause_continue).
+        UnityHost.RunSeconds(0.2f);   // the menu's interaction delay
+        InputSystem.AddDevice<Gamepad>();
+        TestGame.Stick(new Vector2(0, -1));
+        Assert.Equal("Retry", WMenu.eventSystem.currentSelectedGameObject.name);
+        TestGame.Stick(new Vector2(0, 1));
+        TestGame.Key("<Gamepad>/buttonSouth");
         Assert.False(system.state.pause);
         Assert.Equal(1f, Time.timeScale);
         Assert.True(WGame.game.stuff.riderInput.enabled);

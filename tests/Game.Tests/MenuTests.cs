@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,11 +17,21 @@ public class MenuTests
         UnityHost.RunFrames(2);
         Assert.Same(m.title.firstSelected, Selected);
 
-        TestGame.Click(m.title, "Adventure");              // mode_adventure → files
+        // The event system's module moves the selection by the arrow keys and the pad's stick, and
+        // presses the selected button by Enter and the pad's South.
+        InputSystem.AddDevice<Gamepad>();
+        TestGame.Key("<Keyboard>/downArrow");
+        Assert.Equal("Challenge", Selected.name);
+        TestGame.Stick(new Vector2(0, -1));
+        Assert.Equal("Free Ride", Selected.name);
+        TestGame.Stick(new Vector2(0, 1));
+        TestGame.Key("<Keyboard>/upArrow");
+        Assert.Same(m.title.firstSelected, Selected);
+        TestGame.Key("<Keyboard>/enter");                  // Adventure: mode_adventure → files
         Assert.Equal(WGame.WGameMode.adventure, WGame.game.gameMode);
         Assert.Same(m.adventure, WMenu.currentMenu);
         Assert.Equal(1f, menu.anim.animator.GetLayerWeight(1));
-        TestGame.Click(m.adventure, "Back");               // backToMain
+        TestGame.Key("<Gamepad>/buttonSouth");             // Back: backToMain
         Assert.Same(m.title, WMenu.currentMenu);
         Assert.Equal(0f, menu.anim.animator.GetLayerWeight(1));
 
@@ -65,6 +76,7 @@ public class MenuTests
         TestGame.Click(menu.menus.riders, "Next");         // r_next wraps back to the first
         Assert.Same(v.icons[0], Selected);
         TestGame.Click(menu.menus.riders, "Next");
+        Assert.Equal("Zinnie", v.details.name.text);       // the panel shows the selected rider
         TestGame.Click(Build.First(menu.menus.riders));    // r_select: Zinnie rides in the level
         TestGame.RunUntil(() => !WGame.game.loading && WGame.game.stuff.system != null, 40f, "the level never started");
         Assert.Same(WGame.game.scenes.level, WGame.game.scenes.current);

@@ -6,9 +6,12 @@ using Xunit;
 /// <summary>The options menu from the running game: graphics, controls, music and language, each kept for the next start.</summary>
 public class OptionsTests
 {
+    /// <summary>Down the title to "Options" by the arrow key, and Enter.</summary>
     static WQuatadexOptionsMenu OpenOptions(WQuatadexMainMenu menu)
     {
-        TestGame.Click(menu.menus.title, "Options");
+        TestGame.RunUntil(() => WMenu.eventSystem.currentSelectedGameObject != null, 1f, "nothing selected");
+        for (int i = 0; i < 5; i++) TestGame.Key("<Keyboard>/downArrow");
+        TestGame.Key("<Keyboard>/enter");
         Assert.Same(WGame.game.stuff.optionsMenu.menu, WMenu.currentMenu);
         return WGame.game.stuff.optionsMenu;
     }
@@ -18,7 +21,11 @@ public class OptionsTests
     {
         WQuatadexOptionsMenu o = OpenOptions(TestGame.Boot());
         WQuatadexOptionsGraphical g = o.menus.graphical;
-        TestGame.Click(o.menu, "Graphics");
+        InputSystem.AddDevice<Gamepad>();
+        TestGame.Stick(new Vector2(0, -1));
+        Assert.Equal("Sound", WMenu.eventSystem.currentSelectedGameObject.name);
+        TestGame.Stick(new Vector2(0, 1));
+        TestGame.Key("<Gamepad>/buttonSouth");           // Graphics
         Assert.Equal(Screen.resolutions.Select(r => r.width + "x" + r.height + " 60hz"), g.resolution.options.Select(x => x.text.Replace("(N) ", "")));
         Assert.Equal("(N) 1920x1080 60hz", g.resolution.options[3].text);
         Assert.Equal(3, g.resolution.value);               // nothing saved: the last mode

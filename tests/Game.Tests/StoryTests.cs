@@ -1,16 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>Dialogues, the intro and ending cutscenes, the credits, tutorial hints and petting, from the main menu on.</summary>
 public class StoryTests
 {
     /// <summary>
-    /// Presses the window's next button whenever it shows (a press while a paragraph types shows it
-    /// whole, the next one goes on) until <paramref name="done"/>; returns each paragraph shown.
+    /// Presses Enter (or <paramref name="press"/>) on the window's next button whenever it shows (a
+    /// press while a paragraph types shows it whole, the next one goes on) until <paramref name="done"/>;
+    /// returns each paragraph shown.
     /// </summary>
-    static List<string> Talk(WDialogueWindow w, System.Func<bool> done, float seconds = 60f)
+    static List<string> Talk(WDialogueWindow w, System.Func<bool> done, float seconds = 60f, string press = "<Keyboard>/enter")
     {
         List<string> seen = new List<string>();
         TestGame.RunUntil(() =>
@@ -19,7 +21,7 @@ public class StoryTests
             if (w.nextButton.gameObject.activeInHierarchy)
             {
                 if (seen.Count == 0 || seen[seen.Count - 1] != w.window.text) seen.Add(w.window.text);
-                TestGame.Press(w.nextButton);
+                TestGame.Key(press);
             }
             return false;
         }, seconds, "the dialogue never ended");
@@ -31,7 +33,7 @@ public class StoryTests
     {
         WQuatadexMainMenu menu = TestGame.Boot();
         menu.Call("mode_adventure");
-        TestGame.Press(menu.menus.files[0].loadButton.transform.parent, "New Game");
+        TestGame.Press(menu.menus.files[1].loadButton.transform.parent, "New Game");
         TestGame.RunUntil(() => WGame.game.scenes.current == WGame.game.scenes.intro && !WGame.game.loading, 30f, "the intro never loaded");
         return Object.FindObjectOfType<WCutscene>().dialogueWindow;
     }
@@ -60,7 +62,8 @@ public class StoryTests
         TestGame.RunUntil(() => w.nextButton.gameObject.activeInHierarchy, 5f, "the intro's first line never showed");
         Assert.Equal("Nat", w.characterName.text);
 
-        List<string> lines = Talk(w, TestGame.InLevel);
+        InputSystem.AddDevice<Gamepad>();
+        List<string> lines = Talk(w, TestGame.InLevel, press: "<Gamepad>/buttonSouth");
 
         Assert.Equal(new[] { "The city wakes up grey again.", "Time to give it some colour.", "Grab your board. The park's waiting." }, lines);
         Assert.Equal(WGame.game.scenes.level, WGame.game.scenes.current);

@@ -87,6 +87,24 @@ public static class TestGame
     public static void Click(WMenu menu, string name) =>
         Click(menu.GetComponentsInChildren<Selectable>(true).First(s => s.name == name));
 
+    /// <summary>A key or pad button pressed for a frame, then let go for longer than the UI's repeat time.</summary>
+    public static void Key(string control)
+    {
+        UnityHost.PressControl(control);
+        UnityHost.RunFrames(1);
+        UnityHost.ReleaseControl(control);
+        UnityHost.RunSeconds(0.15f);
+    }
+
+    /// <summary>The pad's left stick pushed for a frame (up, down, left or right), then let go as Key does.</summary>
+    public static void Stick(Vector2 direction)
+    {
+        UnityHost.DriveControl("<Gamepad>/leftStick", direction);
+        UnityHost.RunFrames(1);
+        UnityHost.ReleaseControl("<Gamepad>/leftStick");
+        UnityHost.RunSeconds(0.15f);
+    }
+
     /// <summary>Puts the rider on the ground (y = 0) under the thing: inside its trigger.</summary>
     public static void StandAt(WRider rider, Component thing) =>
         rider.Teleport(new Vector3(thing.transform.position.x, 0, thing.transform.position.z));

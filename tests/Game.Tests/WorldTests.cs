@@ -200,16 +200,23 @@ public class WorldTests
         rider.Teleport(w.turret.transform.position + new Vector3(8, 0, 0));
         TestGame.RunUntil(() => ImpactNear(rider), 3f, "a turret shot hits the rider");
         Assert.True(Vector3.Angle(w.turret.eye.forward, rider.transform.position - w.turret.eye.position) < 15f, "the eye tracks the rider");
+        // A bolt is a hazard: its hit hurts and knocks down; those within the invulnerability window do nothing.
+        Assert.Equal(90f, rider.state.health);
+        Assert.True(rider.state.invulnerable);
         WProjectile bolt = Object.FindObjectOfType<WProjectile>();
         TestGame.RunUntil(() => !bolt.gameObject.activeSelf && bolt.transform.parent.name == "POOL.Bolt", 1f, "the bolt goes back to the pool");
         TestGame.RunUntil(() => bolt.gameObject.activeSelf, 2f, "the next shot reuses the pooled bolt");
         Assert.True(WGameStuff.pooling.transform.Find("POOL.Impact").childCount > 0, "the impact effect lived out its time in the pool");
+        Assert.Equal(90f, rider.state.health);
+        rider.Teleport(Vector3.zero);
+        TestGame.RunUntil(() => !rider.state.invulnerable, 6f, "the invulnerability never ended");
 
         // The homing shooter faces +x; the rider stands off to its side, where only a steered shot goes.
         rider.Teleport(new Vector3(-66, 0, -33));
         WShooterHoming homing = w.homingShooter.attachments.homing;
         TestGame.RunUntil(() => homing.lockon.Count > 0, 1f, "the homing sight sees the rider");
         TestGame.RunUntil(() => ImpactNear(rider), 3f, "a homing shot steers into the rider");
+        Assert.Equal(80f, rider.state.health);
         // Behind the wall, the rider is out of the homing sight.
         rider.Teleport(Vector3.zero);
         UnityHost.RunSeconds(0.1f);
