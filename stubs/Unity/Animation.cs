@@ -28,8 +28,6 @@ namespace UnityEngine
   public struct AnimatorStateInfo
   {
     internal string layerName, stateName;
-    public int fullPathHash => Animator.StringToHash(layerName + "." + stateName);
-    public int shortNameHash => Animator.StringToHash(stateName);
     /// <summary>Time in loops of the state: 0 at its start, 1 after one pass.</summary>
     public float normalizedTime { get; internal set; }
     /// <summary>The state's length in seconds (1 s in the stand-in).</summary>
@@ -63,14 +61,13 @@ namespace UnityEngine
   public class Animator : Behaviour
   {
     [SerializeField] RuntimeAnimatorController controller;
-    [SerializeField] bool rootMotion;
     [SerializeField] AnimatorUpdateMode mode;
     [SerializeField] internal List<HostAnimationEvent> hostEvents = new List<HostAnimationEvent>();
 
     readonly Dictionary<string, float> floats = new Dictionary<string, float>();
     readonly Dictionary<string, int> ints = new Dictionary<string, int>();
     readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-    readonly Dictionary<AvatarIKGoal, (Vector3 pos, float posWeight, Quaternion rot, float rotWeight)> goals = new Dictionary<AvatarIKGoal, (Vector3, float, Quaternion, float)>();
+    readonly Dictionary<AvatarIKGoal, (Vector3 pos, float posWeight)> goals = new Dictionary<AvatarIKGoal, (Vector3, float)>();
     readonly Dictionary<AvatarIKHint, (Vector3 pos, float weight)> hints = new Dictionary<AvatarIKHint, (Vector3, float)>();
     readonly List<(HostAnimationEvent ev, float elapsed)> timers = new List<(HostAnimationEvent, float)>();
     AnimatorStateInfo[] states;
@@ -81,7 +78,6 @@ namespace UnityEngine
     bool entered;
 
     public float speed { get; set; } = 1f;
-    public bool applyRootMotion { get => rootMotion; set => rootMotion = value; }
     /// <summary>Normal and AnimatePhysics step with scaled time, UnscaledTime with real time (a paused game's menus).</summary>
     public AnimatorUpdateMode updateMode { get => mode; set => mode = value; }
     public RuntimeAnimatorController runtimeAnimatorController
@@ -167,13 +163,7 @@ namespace UnityEngine
 
     public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { var g = Goal(goal); g.pos = goalPosition; goals[goal] = g; }
     public void SetIKPositionWeight(AvatarIKGoal goal, float value) { var g = Goal(goal); g.posWeight = value; goals[goal] = g; }
-    public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { var g = Goal(goal); g.rot = goalRotation; goals[goal] = g; }
-    public void SetIKRotationWeight(AvatarIKGoal goal, float value) { var g = Goal(goal); g.rotWeight = value; goals[goal] = g; }
-    public Vector3 GetIKPosition(AvatarIKGoal goal) => Goal(goal).pos;
-    public float GetIKPositionWeight(AvatarIKGoal goal) => Goal(goal).posWeight;
-    public Quaternion GetIKRotation(AvatarIKGoal goal) => Goal(goal).rot;
-    public float GetIKRotationWeight(AvatarIKGoal goal) => Goal(goal).rotWeight;
-    (Vector3 pos, float posWeight, Quaternion rot, float rotWeight) Goal(AvatarIKGoal goal) => goals.TryGetValue(goal, out var g) ? g : (Vector3.zero, 0f, Quaternion.identity, 0f);
+    (Vector3 pos, float posWeight) Goal(AvatarIKGoal goal) => goals.TryGetValue(goal, out var g) ? g : (Vector3.zero, 0f);
 
     public void SetIKHintPosition(AvatarIKHint hint, Vector3 hintPosition) => hints[hint] = (hintPosition, GetIKHintPositionWeight(hint));
     public void SetIKHintPositionWeight(AvatarIKHint hint, float value) => hints[hint] = (GetIKHintPosition(hint), value);

@@ -53,7 +53,6 @@ namespace UnityEngine
     }
     public void Stop() { touched = true; playing = false; paused = false; clipTime = 0f; oneShots.Clear(); }
     public void Pause() { touched = true; if (playing || oneShots.Count > 0) paused = true; }
-    public void UnPause() { paused = false; }
 
     /// <summary>Plays the clip once beside the source's own clip.</summary>
     public void PlayOneShot(AudioClip clip, float volumeScale = 1f)

@@ -271,9 +271,6 @@ namespace UnityEngine
     public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time));
     public void CancelInvoke() => invokes.Clear();
     public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
-    public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
-
-    public static void print(object message) => Debug.Log(message);
   }
 
   /// <summary>Finds the message methods (Awake, Update, OnTriggerEnter, ...) by name, private ones too.</summary>

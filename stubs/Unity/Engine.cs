@@ -416,7 +416,6 @@ namespace UnityEngine
     public static float deltaTime => inFixed ? fixedStep : deltaTimeScaled;
     public static float fixedDeltaTime { get => fixedStep; set => fixedStep = value; }
     public static float fixedUnscaledDeltaTime => timeScale > 0 ? fixedStep / timeScale : fixedStep;
-    public static float smoothDeltaTime => deltaTime;
     internal static void ResetAll()
     {
       time = unscaledTime = realtimeSinceStartup = fixedTime = unscaledDeltaTime = deltaTimeScaled = 0;

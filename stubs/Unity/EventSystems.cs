@@ -26,7 +26,6 @@ namespace UnityEngine.EventSystems
   {
     protected bool m_Used;
     public virtual bool used => m_Used;
-    public virtual void Use() { m_Used = true; }
     public virtual void Reset() { m_Used = false; }
   }
 
@@ -46,23 +45,12 @@ namespace UnityEngine.EventSystems
   public class PointerEventData : BaseEventData
   {
     public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-    public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
     public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-    public GameObject pointerEnter { get; set; }
-    public GameObject pointerPress { get; set; }
-    public GameObject rawPointerPress { get; set; }
-    public GameObject pointerDrag { get; set; }
     public List<GameObject> hovered = new List<GameObject>();
-    public int pointerId { get; set; } = -1;
     public Vector2 position { get; set; }
     public Vector2 delta { get; set; }
-    public Vector2 pressPosition { get; set; }
-    public Vector2 scrollDelta { get; set; }
-    public float clickTime { get; set; }
-    public int clickCount { get; set; }
-    public bool eligibleForClick { get; set; }
     public bool dragging { get; set; }
     public InputButton button { get; set; }
   }
@@ -146,23 +134,6 @@ namespace UnityEngine.EventSystems
       }
       return handlers.Count > 0;
     }
-
-    /// <summary>Executes on the first object from <paramref name="root"/> up its parents that handles <typeparamref name="T"/>; returns it.</summary>
-    public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-    {
-      for (Transform t = root == null ? null : root.transform; t != null; t = t.parent)
-        if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-      return null;
-    }
-
-    public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler => Handlers<T>(go).Count > 0;
-
-    public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-    {
-      for (Transform t = root == null ? null : root.transform; t != null; t = t.parent)
-        if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-      return null;
-    }
   }
 
   // ---- EventSystem and input modules ----
@@ -177,7 +148,6 @@ namespace UnityEngine.EventSystems
 
     [SerializeField] GameObject m_FirstSelected;
     [SerializeField] bool m_sendNavigationEvents = true;
-    [SerializeField] int m_DragThreshold = 10;
 
     GameObject m_CurrentSelected;
     BaseInputModule m_CurrentInputModule;
@@ -196,13 +166,11 @@ namespace UnityEngine.EventSystems
     }
 
     public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
-    public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
     public BaseInputModule currentInputModule => m_CurrentInputModule;
     public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
     public GameObject currentSelectedGameObject => m_CurrentSelected;
     /// <summary>True while SetSelectedGameObject is sending its deselect and select events.</summary>
     public bool alreadySelecting => m_SelectionGuard;
-    public bool isFocused => true;
 
     BaseEventData baseEventDataCache => m_DummyData ?? (m_DummyData = new BaseEventData(this));
 
@@ -382,9 +350,6 @@ namespace UnityEngine.EventSystems
     public string verticalAxis { get => m_VerticalAxis; set => m_VerticalAxis = value; }
     public string submitButton { get => m_SubmitButton; set => m_SubmitButton = value; }
     public string cancelButton { get => m_CancelButton; set => m_CancelButton = value; }
-    public float inputActionsPerSecond { get => m_InputActionsPerSecond; set => m_InputActionsPerSecond = value; }
-    public float repeatDelay { get => m_RepeatDelay; set => m_RepeatDelay = value; }
-    public bool forceModuleActive { get => m_ForceModuleActive; set => m_ForceModuleActive = value; }
 
     static bool Approximately(float a, float b) => Mathf.Abs(b - a) < Mathf.Max(1E-06f * Mathf.Max(Mathf.Abs(a), Mathf.Abs(b)), Mathf.Epsilon * 8);
 

@@ -60,13 +60,6 @@ namespace UnityEngine.Events
       });
     }
 
-    public int GetPersistentEventCount() => persistentCalls.Count;
-    public Object GetPersistentTarget(int index) => persistentCalls[index].target;
-    public string GetPersistentMethodName(int index) => persistentCalls[index].methodName;
-
-    /// <summary>Removes the runtime listeners (AddListener); the persistent calls stay.</summary>
-    public void RemoveAllListeners() => runtimeCalls.Clear();
-
     internal void AddCall(Delegate d) { if (d != null) runtimeCalls.Add(d); }
     internal void RemoveCall(Delegate d) { runtimeCalls.RemoveAll(x => x.Equals(d)); }
 

@@ -243,11 +243,8 @@ namespace UnityEngine.InputSystem
   {
     public string interfaceName { get; set; }
     public string deviceClass { get; set; }
-    public string manufacturer { get; set; }
     public string product { get; set; }
-    public string serial { get; set; }
     public string version { get; set; }
-    public string capabilities { get; set; }
     public bool empty => string.IsNullOrEmpty(interfaceName) && string.IsNullOrEmpty(deviceClass) && string.IsNullOrEmpty(product);
   }
 
@@ -256,16 +253,11 @@ namespace UnityEngine.InputSystem
   /// <summary>An input device. Its controls keep the values the input updates wrote.</summary>
   public class InputDevice : InputControl
   {
-    internal int m_DeviceId;
-    internal int m_LastUpdate = -1;
     internal List<InputControl> m_All = new List<InputControl>();
-    public int deviceId => m_DeviceId;
     public InputDeviceDescription description { get; internal set; }
     public bool added => InputState.devices.Contains(this);
     public bool enabled => added;
     public ReadOnlyArray<InputControl> allControls => m_All.ToArray();
-    /// <summary>The device received input in this frame's input update.</summary>
-    public bool wasUpdatedThisFrame => m_LastUpdate == InputState.updateCount;
     public override object ReadValueAsObject() => throw new NotSupportedException("A device has no single value; read its controls");
     /// <summary>Makes this the device that Keyboard.current / Gamepad.current / Mouse.current return.</summary>
     public virtual void MakeCurrent() { }
@@ -303,20 +295,7 @@ namespace UnityEngine.InputSystem
     public ReadOnlyArray<KeyControl> allKeys => keyControls.Where(k => k != null).ToArray();
     public KeyControl this[Key key] => key > Key.None && (int)key < keyControls.Length ? keyControls[(int)key] : throw new ArgumentOutOfRangeException(nameof(key));
 
-    public KeyControl spaceKey => this[Key.Space];
-    public KeyControl enterKey => this[Key.Enter];
     public KeyControl escapeKey => this[Key.Escape];
-    public KeyControl tabKey => this[Key.Tab];
-    public KeyControl backspaceKey => this[Key.Backspace];
-    public KeyControl leftShiftKey => this[Key.LeftShift];
-    public KeyControl upArrowKey => this[Key.UpArrow];
-    public KeyControl downArrowKey => this[Key.DownArrow];
-    public KeyControl leftArrowKey => this[Key.LeftArrow];
-    public KeyControl rightArrowKey => this[Key.RightArrow];
-    public KeyControl wKey => this[Key.W];
-    public KeyControl aKey => this[Key.A];
-    public KeyControl sKey => this[Key.S];
-    public KeyControl dKey => this[Key.D];
 
     public Keyboard()
     {
@@ -452,7 +431,6 @@ namespace UnityEngine.InputSystem
   {
     internal static readonly List<InputDevice> devices = new List<InputDevice>();
     static readonly List<(InputControl control, object value)> queue = new List<(InputControl, object)>();
-    static int nextDeviceId = 1;
     /// <summary>Counts the input updates (one per frame); "this frame" means the latest one.</summary>
     internal static int updateCount;
     /// <summary>Bumped whenever what bindings resolve to may have changed (devices, overrides, masks).</summary>
@@ -489,7 +467,6 @@ namespace UnityEngine.InputSystem
       string unique = baseName;
       for (int i = 1; devices.Any(d => string.Equals(d.m_Name, unique, StringComparison.OrdinalIgnoreCase)); i++) unique = baseName + i;
       device.m_Name = unique;
-      device.m_DeviceId = nextDeviceId++;
       devices.Add(device);
       version++;
       device.MakeCurrent();
@@ -626,7 +603,6 @@ namespace UnityEngine.InputSystem
       }
       try { control.Write(value); }
       catch (Exception e) { Engine.Report(e); return; }
-      dev.m_LastUpdate = updateCount;
       dev.MakeCurrent();
       List<InputControl> changedControls = new List<InputControl>();
       for (int i = 0; i < all.Count; i++)
@@ -663,7 +639,6 @@ namespace UnityEngine.InputSystem
       queue.Clear();
       devices.Clear();
       Keyboard.current = null; Mouse.current = null; Gamepad.current = null;
-      nextDeviceId = 1;
       updateCount = 0;
       version++;
       AddDefaults();

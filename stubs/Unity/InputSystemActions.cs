@@ -365,7 +365,6 @@ namespace UnityEngine.InputSystem
     public InputActionMap actionMap => m_Singleton ? null : m_ActionMap;
     public bool enabled => m_Enabled;
     public InputActionPhase phase => m_Phase;
-    public InputControl activeControl => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed ? m_ActiveControl : null;
 
     /// <summary>The action's bindings, composites and their parts included, in the map's order.</summary>
     public ReadOnlyArray<InputBinding> bindings => BindingIndices().Select(i => m_ActionMap.m_Bindings[i]).ToArray();
@@ -577,7 +576,7 @@ namespace UnityEngine.InputSystem
       m_Value = value;
       m_Phase = phase;
       if (phase == InputActionPhase.Performed) m_PerformedUpdate = InputState.updateCount;
-      CallbackContext ctx = new CallbackContext { m_Action = this, m_Control = control, m_Phase = phase, m_Value = value, m_Magnitude = magnitude, m_Time = Now, m_StartTime = m_StartTime };
+      CallbackContext ctx = new CallbackContext { m_Action = this, m_Control = control, m_Phase = phase, m_Value = value, m_Time = Now, m_StartTime = m_StartTime };
       Action<CallbackContext> handlers = phase == InputActionPhase.Started ? started : phase == InputActionPhase.Performed ? performed : canceled;
       // The phase the action stays in after the callbacks.
       InputActionPhase after = phase == InputActionPhase.Canceled ? InputActionPhase.Waiting
@@ -609,7 +608,6 @@ namespace UnityEngine.InputSystem
       internal InputControl m_Control;
       internal InputActionPhase m_Phase;
       internal object m_Value;
-      internal float m_Magnitude;
       internal double m_Time, m_StartTime;
 
       public InputAction action => m_Action;
@@ -619,11 +617,9 @@ namespace UnityEngine.InputSystem
       public bool performed => m_Phase == InputActionPhase.Performed;
       public bool canceled => m_Phase == InputActionPhase.Canceled;
       public double time => m_Time;
-      public double startTime => m_StartTime;
       public double duration => m_Time - m_StartTime;
       public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value, m_Control, m_Action);
       public object ReadValueAsObject() => m_Value;
-      public bool ReadValueAsButton() => m_Magnitude >= ((m_Control as ButtonControl)?.pressPointOrDefault ?? InputSystem.DefaultButtonPressPoint);
       public override string ToString() => "{ action=" + m_Action + " phase=" + m_Phase + " control=" + m_Control + " value=" + m_Value + " }";
     }
   }
@@ -684,7 +680,7 @@ namespace UnityEngine.InputSystem
       float m_Timeout;
       float m_WaitAfterMatch;
       float m_Threshold = 0.2f;
-      Action<RebindingOperation> m_OnComplete, m_OnCancel;
+      Action<RebindingOperation> m_OnCancel;
       readonly List<(InputControl control, float score)> m_Candidates = new List<(InputControl, float)>();
       double m_StartTime = -1, m_LastMatchTime = -1;
 
@@ -706,7 +702,6 @@ namespace UnityEngine.InputSystem
         else if (action.type == InputActionType.Button) m_ExpectedLayout = "Button";
         return this;
       }
-      public RebindingOperation WithExpectedControlType(string layoutName) { m_ExpectedLayout = layoutName; return this; }
       public RebindingOperation WithTargetBinding(int bindingIndex) { m_TargetBindingIndex = bindingIndex; return this; }
       public RebindingOperation WithBindingMask(InputBinding? bindingMask) { m_BindingMask = bindingMask; return this; }
       /// <summary>The override goes to the first binding of this group (the last group given counts).</summary>
@@ -718,8 +713,6 @@ namespace UnityEngine.InputSystem
       public RebindingOperation WithTimeout(float timeInSeconds) { m_Timeout = timeInSeconds; return this; }
       /// <summary>After a match, waits this many (real) seconds for a better one before completing.</summary>
       public RebindingOperation OnMatchWaitForAnother(float seconds) { m_WaitAfterMatch = seconds; return this; }
-      public RebindingOperation WithMagnitudeHavingToBeGreaterThan(float magnitude) { m_Threshold = magnitude; return this; }
-      public RebindingOperation OnComplete(Action<RebindingOperation> callback) { m_OnComplete = callback; return this; }
       public RebindingOperation OnCancel(Action<RebindingOperation> callback) { m_OnCancel = callback; return this; }
 
       public RebindingOperation Start()
@@ -764,7 +757,6 @@ namespace UnityEngine.InputSystem
         try
         {
           ApplyRebind();
-          m_OnComplete?.Invoke(this);
         }
         catch (Exception e) { Engine.Report(e); }
       }

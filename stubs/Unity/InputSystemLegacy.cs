@@ -12,7 +12,6 @@ namespace UnityEngine
   /// <summary>A touch of the old Input API.</summary>
   public struct Touch
   {
-    public int fingerId;
     public Vector2 position;
   }
 

@@ -64,14 +64,12 @@ namespace UnityEngine.InputSystem
 
     int m_PlayerIndex = -1;
     bool m_Enabled;
-    bool m_InputActive;
     bool m_ActionsCopied;
     InputUser m_User;
     string m_CurrentControlScheme;
     InputActionMap m_CurrentActionMap;
 
     public static ReadOnlyArray<PlayerInput> all => s_All.ToArray();
-    public static PlayerInput GetPlayerByIndex(int playerIndex) => s_All.FirstOrDefault(p => p.m_PlayerIndex == playerIndex);
 
     /// <summary>The player's actions (its own copy once a second player uses the same asset).</summary>
     public InputActionAsset actions
@@ -91,13 +89,11 @@ namespace UnityEngine.InputSystem
         ActivateInput();
       }
     }
-    public string defaultControlScheme { get => m_DefaultControlScheme; set => m_DefaultControlScheme = value; }
     public string defaultActionMap { get => m_DefaultActionMap; set => m_DefaultActionMap = value; }
     public PlayerNotifications notificationBehavior { get => m_NotificationBehavior; set => m_NotificationBehavior = value; }
     public int playerIndex => m_PlayerIndex;
     public InputUser user => m_User;
     public string currentControlScheme => m_CurrentControlScheme;
-    public bool inputIsActive => m_InputActive;
     public ReadOnlyArray<InputDevice> devices => m_User.valid ? m_User.pairedDevices : new ReadOnlyArray<InputDevice>(new InputDevice[0]);
 
     /// <summary>The UI module driven by this player's actions.</summary>
@@ -149,7 +145,6 @@ namespace UnityEngine.InputSystem
 
     public void ActivateInput()
     {
-      m_InputActive = true;
       if (m_CurrentActionMap == null && m_Actions != null && !string.IsNullOrEmpty(m_DefaultActionMap)) SwitchCurrentActionMap(m_DefaultActionMap);
       else m_CurrentActionMap?.Enable();
     }
@@ -157,7 +152,6 @@ namespace UnityEngine.InputSystem
     public void DeactivateInput()
     {
       m_CurrentActionMap?.Disable();
-      m_InputActive = false;
     }
 
     /// <summary>Instantiates a player prefab, giving it this index, scheme and device.</summary>
@@ -293,23 +287,17 @@ namespace UnityEngine.InputSystem
     [SerializeField] internal PlayerJoinBehavior m_JoinBehavior;
     [SerializeField] internal PlayerNotifications m_NotificationBehavior;
     [SerializeField] internal int m_MaxPlayerCount = -1;
-    [SerializeField] internal bool m_AllowJoining = true;
 
     public static PlayerInputManager instance { get; private set; }
     public GameObject playerPrefab { get => m_PlayerPrefab; set => m_PlayerPrefab = value; }
     public PlayerJoinBehavior joinBehavior { get => m_JoinBehavior; set => m_JoinBehavior = value; }
     public PlayerNotifications notificationBehavior { get => m_NotificationBehavior; set => m_NotificationBehavior = value; }
-    /// <summary>At most this many players join (-1: no limit).</summary>
-    public int maxPlayerCount => m_MaxPlayerCount;
     public int playerCount => PlayerInput.all.Count;
-    public bool joiningEnabled => m_AllowJoining;
 
     public event Action<PlayerInput> onPlayerJoined;
     public event Action<PlayerInput> onPlayerLeft;
 
     public void SetMaximumPlayerCount(int count) => m_MaxPlayerCount = count;
-    public void EnableJoining() => m_AllowJoining = true;
-    public void DisableJoining() => m_AllowJoining = false;
 
     public PlayerInput JoinPlayer(int playerIndex = -1, int splitScreenIndex = -1, string controlScheme = null, InputDevice pairWithDevice = null)
     {
@@ -368,7 +356,7 @@ namespace UnityEngine.InputSystem
     internal static void OnControlsChanged(List<InputControl> changed)
     {
       PlayerInputManager m = instance;
-      if (m == null || !m.isActiveAndEnabled || !m.m_AllowJoining || m.m_JoinBehavior != PlayerJoinBehavior.JoinPlayersWhenButtonIsPressed) return;
+      if (m == null || !m.isActiveAndEnabled || m.m_JoinBehavior != PlayerJoinBehavior.JoinPlayersWhenButtonIsPressed) return;
       if (m.m_MaxPlayerCount >= 0 && m.playerCount >= m.m_MaxPlayerCount) return;
       foreach (InputControl c in changed)
       {
@@ -481,8 +469,6 @@ namespace UnityEngine.InputSystem.UI
     MoveDirection m_LastMoveDirection = MoveDirection.None;
     float m_LastMoveTime;
 
-    public float moveRepeatDelay { get => m_MoveRepeatDelay; set => m_MoveRepeatDelay = value; }
-    public float moveRepeatRate { get => m_MoveRepeatRate; set => m_MoveRepeatRate = value; }
 
     /// <summary>Setting another asset points the references at its actions of the same names.</summary>
     public InputActionAsset actionsAsset

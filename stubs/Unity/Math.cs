@@ -659,37 +659,6 @@ namespace UnityEngine
       return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
     }
 
-    public bool Intersects(Bounds bounds)
-    {
-      Vector3 lo = min, hi = max, olo = bounds.min, ohi = bounds.max;
-      return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-    }
-
-    /// <summary>The point of the box nearest to point (point itself when inside).</summary>
-    public Vector3 ClosestPoint(Vector3 point)
-    {
-      Vector3 lo = min, hi = max;
-      return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-    }
-
-    /// <summary>Squared distance from point to the box; 0 inside.</summary>
-    public float SqrDistance(Vector3 point)
-    {
-      Vector3 lo = min, hi = max;
-      float d = 0F;
-      d += Outside(point.x, lo.x, hi.x);
-      d += Outside(point.y, lo.y, hi.y);
-      d += Outside(point.z, lo.z, hi.z);
-      return d;
-    }
-
-    static float Outside(float v, float lo, float hi)
-    {
-      if (v < lo) return (lo - v) * (lo - v);
-      if (v > hi) return (v - hi) * (v - hi);
-      return 0F;
-    }
-
     public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 
     /// <summary>
@@ -731,8 +700,6 @@ namespace UnityEngine
 
     public Vector3 origin { get => m_Origin; set => m_Origin = value; }
     public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-
-    public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 
     public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
   }
@@ -876,9 +843,6 @@ namespace UnityEngine
       if (string.IsNullOrEmpty(layerName)) return -1;
       return Array.IndexOf(layerNames, layerName);
     }
-
-    /// <summary>The name of a layer, "" when it has none.</summary>
-    public static string LayerToName(int layer) => layer >= 0 && layer < layerNames.Length ? layerNames[layer] : "";
 
     /// <summary>The mask of the named layers; unknown names are skipped.</summary>
     public static int GetMask(params string[] layerNames)

@@ -28,24 +28,20 @@ namespace UnityEngine
   {
     [SerializeField] float m_Mass = 1f;
     [SerializeField] float m_Drag;
-    [SerializeField] float m_AngularDrag = 0.05f;
     [SerializeField] bool m_UseGravity = true;
     [SerializeField] bool m_IsKinematic;
     [SerializeField] RigidbodyConstraints m_Constraints;
-    Vector3 linear, angular;
+    Vector3 linear;
     Vector3 force, accel, impulse, velocityChange;
     Vector3? movePosition;
     Quaternion? moveRotation;
 
     public float mass { get => m_Mass; set => m_Mass = Mathf.Max(value, 1e-7f); }
     public float drag { get => m_Drag; set => m_Drag = Mathf.Max(value, 0f); }
-    public float angularDrag { get => m_AngularDrag; set => m_AngularDrag = Mathf.Max(value, 0f); }
     public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
     public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
     public RigidbodyConstraints constraints { get => m_Constraints; set => m_Constraints = value; }
     public Vector3 velocity { get => linear; set => linear = value; }
-    /// <summary>Radians per second around each world axis.</summary>
-    public Vector3 angularVelocity { get => angular; set => angular = value; }
 
     public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
     {
@@ -71,8 +67,6 @@ namespace UnityEngine
       else transform.rotation = rot;
     }
 
-    const float MaxAngularVelocity = 7f;
-
     /// <summary>One fixed step: forces, gravity and drag change the velocity, which then moves the body.</summary>
     internal void Simulate(float dt)
     {
@@ -91,17 +85,8 @@ namespace UnityEngine
       if ((c & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
       if ((c & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
 
-      Vector3 w = angular * Mathf.Clamp01(1f - dt * angularDrag);
-      if ((c & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0;
-      if ((c & RigidbodyConstraints.FreezeRotationY) != 0) w.y = 0;
-      if ((c & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0;
-      if (w.magnitude > MaxAngularVelocity) w = w.normalized * MaxAngularVelocity;
-
       linear = v;
-      angular = w;
       if (v != Vector3.zero) t.position += v * dt;
-      float speed = w.magnitude;
-      if (speed > 0) t.rotation = Quaternion.AngleAxis(speed * dt * Mathf.Rad2Deg, w / speed) * t.rotation;
     }
 
     internal void ClearPending() { force = accel = impulse = velocityChange = Vector3.zero; movePosition = null; moveRotation = null; }

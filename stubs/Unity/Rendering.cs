@@ -97,12 +97,10 @@ namespace UnityEngine
     [SerializeField] bool m_Enabled = true;
     [SerializeField] Material[] m_Materials = new Material[0];
     [SerializeField] string m_SortingLayerName = "Default";
-    [SerializeField] int m_SortingOrder;
     readonly HashSet<Material> owned = new HashSet<Material>();
 
     public bool enabled { get => m_Enabled; set => m_Enabled = value; }
     public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value; }
-    public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
 
     public Material sharedMaterial
     {
@@ -142,7 +140,7 @@ namespace UnityEngine
   {
     public Sprite sprite;
     public Color color = Color.white;
-    public bool flipX, flipY;
+    public bool flipX;
   }
 
   public class TrailRenderer : Renderer
@@ -150,8 +148,6 @@ namespace UnityEngine
     /// <summary>How long a point of the trail lasts, in seconds.</summary>
     public float time = 5f;
     public float startWidth = 1f;
-    public float endWidth = 1f;
-    public bool emitting = true;
   }
 
   // ---- particles ----
@@ -187,7 +183,6 @@ namespace UnityEngine
       public MinMaxCurve(float min, float max) { m_Mode = ParticleSystemCurveMode.TwoConstants; m_ConstantMin = min; m_ConstantMax = max; }
       public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
       public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
-      public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
       public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
       public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
     }
@@ -201,8 +196,6 @@ namespace UnityEngine
       public MinMaxGradient(Color color) { m_Mode = ParticleSystemGradientMode.Color; m_ColorMin = Color.black; m_ColorMax = color; }
       public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
       public Color color { get => m_ColorMax; set => m_ColorMax = value; }
-      public Color colorMin { get => m_ColorMin; set => m_ColorMin = value; }
-      public Color colorMax { get => m_ColorMax; set => m_ColorMax = value; }
       public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
     }
 
@@ -212,7 +205,6 @@ namespace UnityEngine
       readonly ParticleSystem ps;
       internal MainModule(ParticleSystem ps) { this.ps = ps; }
       public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
-      public MinMaxCurve startSize { get => ps.m_StartSize; set => ps.m_StartSize = value; }
       public MinMaxCurve startSpeed { get => ps.m_StartSpeed; set => ps.m_StartSpeed = value; }
       /// <summary>For a constant start size, the constant itself.</summary>
       public float startSizeMultiplier { get => ps.m_StartSize.constantMax; set => ps.m_StartSize.constantMax = value; }
@@ -238,10 +230,7 @@ namespace UnityEngine
     public float fieldOfView = 60f;
     public bool orthographic;
     public float orthographicSize = 5f;
-    public float nearClipPlane = 0.3f;
-    public float farClipPlane = 1000f;
     public float depth;
-    public int cullingMask = -1;
     /// <summary>The viewport rect, normalised (0..1) on the screen.</summary>
     public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
@@ -250,8 +239,6 @@ namespace UnityEngine
       && c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera"));
 
     public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height);
-    public int pixelWidth => (int)pixelRect.width;
-    public int pixelHeight => (int)pixelRect.height;
     public float aspect => pixelRect.height > 0 ? pixelRect.width / pixelRect.height : 1f;
 
     /// <summary>Screen pixels (x, y) and the distance in front of the camera (z).</summary>
@@ -301,7 +288,6 @@ namespace UnityEngine
     public static float dpi { get; set; }
     public static int sleepTimeout { get; set; }
     public static bool fullScreen { get => mode != FullScreenMode.Windowed; set => mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-    public static FullScreenMode fullScreenMode { get => mode; set => mode = value; }
     /// <summary>The display's own mode (the desktop's).</summary>
     public static Resolution currentResolution => desktop;
     /// <summary>The full-screen modes the display supports.</summary>

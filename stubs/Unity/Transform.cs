@@ -27,10 +27,7 @@ namespace UnityEngine
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
     public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-    public int GetSiblingIndex() => parentTf == null ? 0 : parentTf.children.IndexOf(this);
     public void SetSiblingIndex(int index) { if (parentTf == null) return; parentTf.children.Remove(this); parentTf.children.Insert(Mathf.Clamp(index, 0, parentTf.children.Count), this); }
-    public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
 
     public Transform Find(string n)
     {

@@ -126,7 +126,6 @@ namespace UnityEngine.UI
   public abstract class Graphic : UIBehaviour
   {
     [SerializeField] protected Color m_Color = Color.white;
-    [SerializeField] bool m_RaycastTarget = true;
 
     internal override void Attach(GameObject go)
     {
@@ -135,7 +134,6 @@ namespace UnityEngine.UI
     }
 
     public virtual Color color { get => m_Color; set => m_Color = value; }
-    public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
     public RectTransform rectTransform => transform as RectTransform;
   }
 
@@ -408,13 +406,11 @@ namespace UnityEngine.UI
 
     public bool isOn { get => m_IsOn; set => Set(value); }
 
-    public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-    void Set(bool value, bool sendCallback = true)
+    void Set(bool value)
     {
       if (m_IsOn == value) return;
       m_IsOn = value;
-      if (sendCallback) onValueChanged.Invoke(m_IsOn);
+      onValueChanged.Invoke(m_IsOn);
     }
 
     void InternalToggle()
