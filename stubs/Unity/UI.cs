@@ -432,13 +432,11 @@ namespace UnityEngine.UI
 
     public bool isOn { get => m_IsOn; set => Set(value); }
 
-    public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-    void Set(bool value, bool sendCallback = true)
+    void Set(bool value)
     {
       if (m_IsOn == value) return;
       m_IsOn = value;
-      if (sendCallback) onValueChanged.Invoke(m_IsOn);
+      onValueChanged.Invoke(m_IsOn);
     }
 
     void InternalToggle()
