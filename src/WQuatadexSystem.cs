@@ -216,10 +216,10 @@ public class WQuatadexSystem : MonoBehaviour
 
 		rider.StartPoint(startPoint);
 
+		game.stuff.SwitchToUI(false);
 		// A time of -1 skips the delayed countdown and starts play at once.
 		if (time == -1) GameStart();
 		else StartCoroutine(PlayCountdown(startPoint));
-		game.stuff.SwitchToUI(false);
 		EnableTouchInput(true);
 	}
 	

@@ -80,7 +80,15 @@ public class LevelSessionTests
         WQuatadexMainMenu menu = TestGame.Boot();
         WQuatadexSystem system = TestGame.Ride(menu, "mode_challenge");
         Assert.False(system.state.canPause);
+        // W held through the countdown: the rider stays at its start point, then rides.
+        Vector3 start = system.rider.transform.position;
+        UnityHost.PressControl("<Keyboard>/w");
+        UnityHost.RunSeconds(0.5f);
+        Assert.Equal(start, system.rider.transform.position);
         TestGame.RunUntil(() => system.countdown, 5f, "the start countdown never ended");
+        UnityHost.RunSeconds(0.5f);
+        UnityHost.ReleaseControl("<Keyboard>/w");
+        Assert.True(system.rider.transform.position.z > start.z + 1f, "the rider does not ride after the countdown");
         float before = system.remainingTime;
         UnityHost.RunSeconds(1f);
         Assert.True(system.remainingTime < before - 0.5f, "the clock does not run");
