@@ -946,10 +946,10 @@ public class WRider : MonoBehaviour
         // All one-shot press and release flags are cleared after each fixed step, so each press
         // acts once. Movement axes persist until the input is released.
         vinput.movement.Clear(false, false, true, true);
-        vinput.jump.Clear();
-        vinput.dash.Clear();
-        vinput.turn.Clear();
-        vinput.tag.Clear();
+        vinput.jump.Clear(true, false);
+        vinput.dash.Clear(true, false);
+        vinput.turn.Clear(true, false);
+        vinput.tag.Clear(true, false);
         vinput.tagPress.Clear(true, false); // held until released (canceled clears it): the bar reads the hold
     }
 
@@ -1094,10 +1094,10 @@ public class WRider : MonoBehaviour
             }
         }
         vinput.movement.Clear(false, false, true, true);
-        vinput.jump.Clear();
-        vinput.dash.Clear();
-        vinput.turn.Clear();
-        vinput.tag.Clear();
+        vinput.jump.Clear(true, false);
+        vinput.dash.Clear(true, false);
+        vinput.turn.Clear(true, false);
+        vinput.tag.Clear(true, false);
         vinput.tagPress.Clear(true, false); // held until released (canceled clears it): the bar reads the hold
     }
 

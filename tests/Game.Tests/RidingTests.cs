@@ -92,15 +92,38 @@ public class RidingTests
         Assert.Equal(r.state.comboScore.ToString(), s.HUD.addedScore.text);
 
         int combo = 0;
+        float peak = 0, timer = 0, dash = r.state.dash;
         TestGame.RunUntil(() =>
         {
             if (r.state.inCombo) combo = r.state.comboScore;
+            peak = Mathf.Max(peak, r.transform.position.y);
+            if (r.state.state == WRider.s_inAir) timer = r.state.trickTimer;
             return r.state.state == WRider.s_onGround;
         }, 3f, "gravity never brought the rider back down");
         Assert.Equal(combo, s.score);              // landing banks the combo (EndCombo)
         Assert.Equal(0, r.state.comboScore);
         Assert.False(r.state.inCombo);
+        Assert.True(timer < 1.01f && r.state.dash <= dash, "a tapped grab should end before the landing and fill nothing");
         TestGame.RunUntil(() => s.HUD.score.text == combo.ToString(), 2f, "the HUD score never showed the banked combo");
+
+        // The same jump and grab held: the rider rises higher, and the grab lasts and fills the meter.
+        r.Teleport(Vector3.zero);
+        UnityHost.RunSeconds(1f);
+        UnityHost.Drive(Jump, 1f);
+        UnityHost.RunSeconds(0.1f);
+        UnityHost.Drive(Dash, 1f);
+        float held = 0;
+        dash = r.state.dash;
+        TestGame.RunUntil(() =>
+        {
+            held = Mathf.Max(held, r.transform.position.y);
+            if (r.state.state == WRider.s_inAir) timer = r.state.trickTimer;
+            return r.state.state == WRider.s_onGround;
+        }, 4f, "the held jump never came down");
+        UnityHost.Release(Jump);
+        UnityHost.Release(Dash);
+        Assert.True(held > peak + 1f, "the held jump peaked at " + held + ", the tap at " + peak);
+        Assert.True(timer == 1.01f && r.state.dash > dash + 0.5f, "the held grab should last to the landing and fill the meter");
         Assert.Empty(UnityHost.Errors);
     }
 
@@ -164,6 +187,14 @@ public class RidingTests
         Assert.False(r.sound.sources.footL.isPlaying || r.sound.sources.footR.isPlaying || r.anim.model.GetBool("Triggers/Grind/Grind"));
         Assert.True(combo >= s.scoring.pointValues.grind);
         Assert.Equal(combo, s.score);
+
+        // Held after the press, dash dashes again at the next stride (autoDash).
+        TestGame.RunUntil(() => r.state.canDash > 0, 2f, "no stride opened a dash window");
+        UnityHost.Drive(Dash, 1f);
+        UnityHost.RunFrames(2);
+        float pressed = r.state.dash;
+        TestGame.RunUntil(() => r.state.dash > pressed, 1f, "holding dash after the press never dashed again");
+        UnityHost.Release(Dash);
         Assert.Empty(UnityHost.Errors);
     }
 
