@@ -110,7 +110,7 @@ public class WQuatadexAdventure : MonoBehaviour
         // here.
         if (boss != null) boss.Init();
 
-        foreach (WQuatadexMission m in launchOnStart) LaunchMission(m);
+        foreach (WQuatadexMission m in launchOnStart) if (!m.cleared) LaunchMission(m);
     }
 
     private void Update()

@@ -112,6 +112,8 @@ public class AdventureTests
 
         Assert.Equal(60, Adv.missionInterface.clearPoints);
         Assert.True(Mission("Mission 1 Warm Up").cleared);
+        Assert.Null(Adv.currentMission);                              // cleared, Warm Up is not launched again
+        Assert.True(WQuatadexSceneLevel.level.switchPoints[0].gameObject.activeSelf);
         Assert.False(Mission("Mission 2 Two Step").locked);
         WGraffitiSpot spot = Spot("Spot Alley");
         Assert.Equal(new[] { spot }, Adv.clearedSpots);
