@@ -18,6 +18,7 @@ public class WQuatadexRaceStatus
 {
     public bool running;
     public float timer;
+    public WObjectiveTrigger inside;
 }
 
 [Serializable]
@@ -93,9 +94,12 @@ public class WQuatadexRace : MonoBehaviour
 
     public void Trigger(WObjectiveTrigger trig)
     {
+        // Each of the rider's colliders sends its own enter: only the active checkpoint counts, once
+        // until the rider leaves it (WRider.OnTriggerExit), even when the shuffle lights it again.
+        if (!trig.trigger.enabled || trig == state.inside) return;
+        state.inside = trig;
         trig.Trigger();
-        // Each of the rider's colliders sends its own enter; only the active checkpoint counts.
-        if (trig.trigger.enabled) WQuatadexRaceResultsStatic.checkpointsHit++;
+        WQuatadexRaceResultsStatic.checkpointsHit++;
         ShuffleTriggers();
         system.AddTime(rules.baseTime);
     }

@@ -365,6 +365,10 @@ public class WRider : MonoBehaviour
         {
             switch (other.tag)
             {
+                case "Objective":
+                    if (system.race != null && system.race.state.inside == other.GetComponent<WObjectiveTrigger>()) system.race.state.inside = null;
+                    break;
+
                 case "Interactable":
                     WQuatadexInteractable i = other.GetComponent<WQuatadexInteractable>();
                     if (i != null)

@@ -64,11 +64,29 @@ public class ChallengeRaceTests
         UnityHost.RunSeconds(2f);
         Assert.True(system.remainingTime < system.time - 1.9f);
 
-        system.rider.transform.position = active.transform.position - new Vector3(0, 1.5f, 0);
-        TestGame.RunUntil(() => WQuatadexRaceResultsStatic.checkpointsHit > 0, 1f, "the checkpoint was not hit");
+        // Ridden through, the lit checkpoint counts once and refills the clock (each of the rider's
+        // colliders enters it), whether the shuffle lights it again or the other.
+        bool again = false, other = false;
+        WObjectiveTrigger last = null;
+        for (int n = 1; n < 20 && !(again && other); n++)
+        {
+            again |= active == last;
+            other |= last != null && active != last;
+            Vector3 at = active.transform.position - new Vector3(0, 1.5f, 0);
+            system.rider.Teleport(at + new Vector3(0, 0, -6f));
+            system.rider.Rotate(Quaternion.identity);
+            UnityHost.Drive("Rider/Move", new Vector2(0, 1));
+            TestGame.RunUntil(() => WQuatadexRaceResultsStatic.checkpointsHit >= n, 3f, "the checkpoint was not hit");
+            Assert.True(system.remainingTime > system.time - 0.1f);
+            TestGame.RunUntil(() => system.rider.transform.position.z > at.z + 3f, 3f, "the rider never rode through");
+            UnityHost.Release("Rider/Move");
+            Assert.Equal(n, WQuatadexRaceResultsStatic.checkpointsHit);
+            Assert.Single(race.race.triggers, t => t.trigger.enabled && t.marker.activeSelf);
+            last = active;
+            active = race.race.triggers.Single(t => t.trigger.enabled);
+        }
+        Assert.True(again && other);
         int hits = WQuatadexRaceResultsStatic.checkpointsHit;
-        Assert.True(system.remainingTime > system.time - 0.1f);
-        Assert.Single(race.race.triggers, t => t.trigger.enabled && t.marker.activeSelf);
 
         WQuatadexRaceResults results = Wait<WQuatadexRaceResults>(system.time + 8f, "no race results");
         float survived = race.state.timer;
