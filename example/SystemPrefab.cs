@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.OnScreen;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using TMPro;
@@ -192,7 +193,7 @@ public static class SystemPrefab
     UnityHost.RegisterAnimationEvent(barAnim, "Bar/In", 0.5f, "Run");
     AudioSource barSource = Build.Source(g);
 
-    Canvas canvas = Build.Canvas("Graffiti Bar", g.transform);
+    Canvas canvas = Build.Ui("Graffiti Bar", g.transform).AddComponent<Canvas>();   // shown only: no raycaster to take a finger
     GraffitiRhythmSegment[] segments = new GraffitiRhythmSegment[3];
     for (int i = 0; i < segments.Length; i++)
     {
@@ -316,27 +317,38 @@ public static class SystemPrefab
     ("Tag", "<Gamepad>/buttonNorth", new Vector2(1580, 380)),
   };
 
+  /// <summary>The on-screen stick, on the pad's left stick that Rider/Move binds: its centre and how far (pixels) a finger moves it to full tilt.</summary>
+  public static readonly Vector2 TouchStick = new Vector2(240, 240);
+  public const float TouchStickRange = 100;
+
   /// <summary>
   /// The touch controls, hidden until EnableTouchInput shows them (touchInput): a screen-sized canvas of
-  /// WTouchButtons, whose raycaster (touchRaycaster) finds the one under a finger, and the touch actions
-  /// (touch) that the touch event system's module points and clicks with.
+  /// WTouchButtons and a stick, whose raycaster (touchRaycaster) finds the one under a finger, and the touch
+  /// actions (touch) that the touch event system's module points and clicks with.
   /// </summary>
   static WQuatadexSystemUI TouchControls(Transform parent, WQuatadexSystemUI ui)
   {
     Canvas canvas = Build.Canvas("Touch Input", parent);
     ((RectTransform)canvas.transform).sizeDelta = new Vector2(1920, 1080);
     foreach (var (action, control, centre) in TouchButtons)
-    {
-      RectTransform button = Build.Image(action, canvas.transform).rectTransform;
-      button.anchorMin = button.anchorMax = new Vector2(0, 0);
-      button.sizeDelta = new Vector2(160, 160);
-      button.anchoredPosition = centre;
-      button.gameObject.AddComponent<WTouchButton>().controlPath = control;
-    }
+      TouchImage(action, canvas, centre).AddComponent<WTouchButton>().controlPath = control;
+    OnScreenStick stick = TouchImage("Stick", canvas, TouchStick).AddComponent<OnScreenStick>();
+    stick.movementRange = TouchStickRange;
+    stick.controlPath = "<Gamepad>/leftStick";
     ui.touchInput = Build.Off(canvas.gameObject);
     ui.touchRaycaster = canvas.GetComponent<GraphicRaycaster>();
     ui.touch = Build.Actions("Touch");
     return ui;
+  }
+
+  /// <summary>A 160-pixel image on the touch canvas, centred there.</summary>
+  static GameObject TouchImage(string name, Canvas canvas, Vector2 centre)
+  {
+    RectTransform image = Build.Image(name, canvas.transform).rectTransform;
+    image.anchorMin = image.anchorMax = new Vector2(0, 0);
+    image.sizeDelta = new Vector2(160, 160);
+    image.anchoredPosition = centre;
+    return image.gameObject;
   }
 
   /// <summary>

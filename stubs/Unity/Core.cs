@@ -233,7 +233,7 @@ namespace UnityEngine
       }
     }
     internal void SetEnabledSilently(bool value) { isEnabled = value; }
-    public bool isActiveAndEnabled => !IsNull(this) && isEnabled && gameObject.activeInHierarchy;
+    public bool isActiveAndEnabled => !IsNull(this) && isEnabled && gameObject.activeInHierarchy && !gameObject.isAsset;
   }
 
   public class MonoBehaviour : Behaviour

@@ -51,6 +51,7 @@ namespace UnityEngine.EventSystems
 
     public GameObject pointerEnter { get; set; }
     public GameObject pointerPress { get; set; }
+    public GameObject pointerDrag { get; set; }
     public List<GameObject> hovered = new List<GameObject>();
     public Vector2 position { get; set; }
     public Vector2 delta { get; set; }

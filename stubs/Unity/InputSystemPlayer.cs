@@ -454,7 +454,8 @@ namespace UnityEngine.InputSystem.UI
 
   /// <summary>UI navigation from actions: move (repeat delay 0.5 s, rate 0.1 s), submit and cancel go to
   /// the selected object. A pointer from the point and leftClick actions, as a touch gives it: what the
-  /// raycasters hit where it presses gets enter and down; the lift sends up, click and exit.</summary>
+  /// raycasters hit where it presses gets enter and down, and drag while the finger moves; the lift sends
+  /// up, click and exit.</summary>
   public class InputSystemUIInputModule : BaseInputModule
   {
     [SerializeField] InputActionAsset m_ActionsAsset;
@@ -592,6 +593,7 @@ namespace UnityEngine.InputSystem.UI
       bool down = click.ReadValue<float>() >= InputSystem.DefaultButtonPressPoint;
       if (!down && !m_PointerDown) return;
       PointerEventData data = m_Pointer ?? (m_Pointer = new PointerEventData(eventSystem));
+      Vector2 was = data.position;
       if (down) data.position = point.ReadValue<Vector2>();
       eventSystem.RaycastAll(data, m_RaycastResults);
       GameObject over = m_RaycastResults.Count > 0 ? m_RaycastResults[0].gameObject : null;
@@ -603,7 +605,10 @@ namespace UnityEngine.InputSystem.UI
         {
           data.eligibleForClick = true;
           data.pointerPress = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+          data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
         }
+        else if (data.pointerDrag != null && data.position != was)
+          ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);   // the finger moves: drag to what it pressed
       }
       else
       {
@@ -615,7 +620,7 @@ namespace UnityEngine.InputSystem.UI
             ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
         }
         data.eligibleForClick = false;
-        data.pointerPress = null;
+        data.pointerPress = data.pointerDrag = null;
         Hover(data, null);
       }
       m_PointerDown = down;
@@ -726,6 +731,34 @@ namespace UnityEngine.InputSystem.OnScreen
     protected override string controlPathInternal { get => m_ControlPath; set => m_ControlPath = value; }
     public void OnPointerDown(PointerEventData eventData) => SendValueToControl(1.0f);
     public void OnPointerUp(PointerEventData eventData) => SendValueToControl(0.0f);
+  }
+
+  /// <summary>A stick on the screen: dragged from where the finger went down, it moves up to movementRange
+  /// pixels and feeds its control that offset over the range; pointer up puts it back at centre.</summary>
+  public class OnScreenStick : OnScreenControl, IPointerDownHandler, IPointerUpHandler, IDragHandler
+  {
+    [SerializeField] string m_ControlPath;
+    [SerializeField] float m_MovementRange = 50;
+    Vector2 m_StartPos, m_PointerDownPos;
+    protected override string controlPathInternal { get => m_ControlPath; set => m_ControlPath = value; }
+    public float movementRange { get => m_MovementRange; set => m_MovementRange = value; }
+
+    void Start() => m_StartPos = ((RectTransform)transform).anchoredPosition;
+
+    public void OnPointerDown(PointerEventData eventData) => m_PointerDownPos = eventData.position;
+
+    public void OnDrag(PointerEventData eventData)
+    {
+      Vector2 delta = Vector3.ClampMagnitude(eventData.position - m_PointerDownPos, movementRange);
+      ((RectTransform)transform).anchoredPosition = m_StartPos + delta;
+      SendValueToControl(delta / movementRange);
+    }
+
+    public void OnPointerUp(PointerEventData eventData)
+    {
+      ((RectTransform)transform).anchoredPosition = m_StartPos;
+      SendValueToControl(new Vector2(0, 0));
+    }
   }
 }
 
