@@ -465,6 +465,7 @@ public static class SystemPrefab
     for (int i = 0; i < n; i++)
     {
       icons.icons[i] = Build.Button("Rider " + i, icons.transform, Build.Call(adv, "Call", "r_" + i)).gameObject;
+      Build.OnEvent(icons.icons[i], EventTriggerType.Select, adv, "Call", "r_" + i);   // Next/Previous select it
       icons.models[i] = Build.Go("Rider Model " + i, icons.transform);
       icons.audioSources[i] = Build.Source(icons.models[i]);
     }

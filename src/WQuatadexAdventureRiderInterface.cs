@@ -70,6 +70,7 @@ public class WQuatadexAdventureRiderInterface
     {
         selectedRider = r;
         // r indexes riderData.riders, not availableRiders.
+        touchRider = availableRiders.IndexOf(riderData.riders[r]);
         riderData.icons.ChangeRider(riderData.riders, riderData.riders[r]);
     }
 

@@ -312,7 +312,7 @@ public class WQuatadexMainMenu : MonoBehaviour
         // The audio source is picked by the rider's position in the full rider list, not in
         // availableRiders.
         WAudio.PlayInterruptible(availableRiders[r].selectSound, riderData.icons.audioSources[riderData.riders.IndexOf(availableRiders[r])]);
-        selectedRider = r;
+        selectedRider = touchRider = r;
         Call("sound1");
     }
 

@@ -322,8 +322,13 @@ public class AdventureTests
         UnityHost.RunFrames(2);
         Assert.Same(points[1].exitPoint, ri.respawnPoint);
 
-        TestGame.Press(ri.riderMenu, "Rider " + Adventure.WarmUpUnlocks);
-        TestGame.Press(ri.riderMenu, "Select");
+        TestGame.Click(TestGame.ButtonNamed(ri.riderMenu, "Rider 2"));   // a rider picked, then Previous: the one before it
+        TestGame.Press(ri.riderMenu, "Previous");
+        Assert.Equal("Zinnie", ri.riderIcons.details.name.text);
+        for (int i = 1; i < Adventure.WarmUpUnlocks; i++) TestGame.Press(ri.riderMenu, "Next");
+        Assert.Same(ri.riderIcons.icons[Adventure.WarmUpUnlocks], WMenu.eventSystem.currentSelectedGameObject);
+        Assert.Equal("Anne", ri.riderIcons.details.name.text);
+        TestGame.Press(ri.riderMenu, "Select");                           // the focused rider comes
         TestGame.RunUntil(() => System.rider != null, 5f, "the new rider never came");
         UnityHost.RunSeconds(0.3f);
 

@@ -71,12 +71,14 @@ public class MenuTests
         Assert.Equal(2, menu.anim.animator.GetInteger("Rider"));
         Assert.True(v.audioSources[2].isPlaying);
 
-        TestGame.Click(menu.menus.riders, "Previous");     // r_prev from the first wraps to the last offered
-        Assert.Same(v.icons[3], Selected);
-        TestGame.Click(menu.menus.riders, "Next");         // r_next wraps back to the first
+        TestGame.Click(menu.menus.riders, "Previous");     // r_prev steps back from the rider picked
+        Assert.Same(v.icons[1], Selected);
+        Assert.Equal("Zinnie", v.details.name.text);       // the panel shows the selected rider
+        TestGame.Click(v.icons[3].GetComponent<Button>()); // r_nns, the last offered
+        TestGame.Click(menu.menus.riders, "Next");         // r_next wraps to the first
         Assert.Same(v.icons[0], Selected);
         TestGame.Click(menu.menus.riders, "Next");
-        Assert.Equal("Zinnie", v.details.name.text);       // the panel shows the selected rider
+        Assert.Equal("Zinnie", v.details.name.text);
         TestGame.Click(Build.First(menu.menus.riders));    // r_select: Zinnie rides in the level
         TestGame.RunUntil(() => !WGame.game.loading && WGame.game.stuff.system != null, 40f, "the level never started");
         Assert.Same(WGame.game.scenes.level, WGame.game.scenes.current);
