@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -18,10 +19,15 @@ public static class TestGame
 {
     public static string PrefsFolder;
 
-    /// <summary>A new host with nothing loaded, PlayerPrefs empty unless <paramref name="keepPrefs"/>.</summary>
+    static (FieldInfo field, object value)[] gameStatics;
+
+    /// <summary>A new host with nothing loaded, the game's statics as a new process has them (the test order is not fixed), PlayerPrefs empty unless <paramref name="keepPrefs"/>.</summary>
     public static void Fresh(bool keepPrefs = false)
     {
         UnityHost.Reset();
+        gameStatics ??= typeof(WGame).Assembly.GetTypes().SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly && !f.DeclaringType.ContainsGenericParameters).Select(f => (f, f.GetValue(null))).ToArray();
+        foreach (var (field, value) in gameStatics) field.SetValue(null, value is Array a ? a.Clone() : value);
         if (!keepPrefs || PrefsFolder == null)
         {
             PrefsFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
