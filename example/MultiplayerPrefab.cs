@@ -107,9 +107,9 @@ public static class MultiplayerPrefab
   /// <summary>
   /// A lobby window (player p): waiting for a device, the rider select (one button per rider of
   /// the rider data: selecting one sends "P(n) r_num_(k)", pressing it "P(n) r_select"; below them
-  /// Main Menu sends "P(n) mp_mainMenu"), and ready (Back goes back, Start below it tries to start
-  /// the match), each reached with the player's own device. Its event system and UI input module
-  /// sit outside the select canvas, as the match still uses them.
+  /// Main Menu sends "P(n) mp_mainMenu" and Leave frees the window), and ready (Back goes back,
+  /// Start below it tries to start the match), each reached with the player's own device. Its
+  /// event system and UI input module sit outside the select canvas, as the match still uses them.
   /// </summary>
   static WQuatadexMPSelectWindow Window(WQuatadexMultiplayer mp, int p, Transform canvas, Transform eventSystems, InputActionAsset actions)
   {
@@ -143,7 +143,10 @@ public static class MultiplayerPrefab
         selectOnRight = k < riders - 1 ? w.charButtons[k + 1] : null,
         selectOnDown = leave,
       };
-    leave.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = w.charButtons[0] };
+    // Below it, Leave gives the window back to the next device that joins (RemovePlayer).
+    Button free = Build.Button("Leave", w.characterSelect.transform, Build.Call(mp, "RemovePlayer", p));
+    leave.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = w.charButtons[0], selectOnDown = free };
+    free.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = leave };
     w.charName = Build.Text("Name", w.characterSelect.transform);
     w.charSpecialty = Build.Text("Specialty", w.characterSelect.transform);
 

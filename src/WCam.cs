@@ -57,7 +57,7 @@ if (effects.FOV) FOVUpdate();
 else
 movement.lastPos=transform.position;
 }
-if (effects.speedWind) WindUpdate();
+if (effects.speedWind&&effects.wind!=null) WindUpdate();
 }
 private void FOVUpdate()
 {

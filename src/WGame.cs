@@ -381,7 +381,6 @@ public class WGame : MonoBehaviour
     yield return new WaitUntil(() => (sceneLoader.isDone));
 
     //Now we need to load the new scene and all its stuff, in the mean time, we have the loading screen
-    sceneLoader.allowSceneActivation = false;
 
     if (scene.stringFile != "")
     {     
@@ -393,6 +392,7 @@ public class WGame : MonoBehaviour
 
     //We load the current scene, the level itself
     sceneLoader = SceneManager.LoadSceneAsync(scene.sceneName, LoadSceneMode.Additive);
+    sceneLoader.allowSceneActivation = false;
 
     // With allowSceneActivation false, progress stops at 0.9 and isDone stays false, so waiting on
     // isDone here would never end; 0.9 is the point where the load is finished but not yet

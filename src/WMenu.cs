@@ -104,7 +104,7 @@ public class WMenu : MonoBehaviour
 
         if (!back)
         {
-            // May push null when nothing was open; Back would then call Open on null.
+            // Pushes null when nothing was open; Back then only closes this one.
             previousMenus.Add(currentMenu);
         }
 
@@ -142,6 +142,11 @@ public class WMenu : MonoBehaviour
         yield return new WaitUntil(() => !mpEventSystems[player].alreadySelecting);
 
         mpEventSystems[player].SetSelectedGameObject(firstSelected);
+
+        if (raycaster != null)
+        {
+            raycaster.enabled = true;
+        }
     }
 
     IEnumerator OpenDelay(float delay)
@@ -185,19 +190,20 @@ public class WMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Needs a current menu and a non-empty history; otherwise this throws.
+    /// Needs a current menu and a non-empty history; otherwise this throws. A null entry (nothing
+    /// was open before) leaves no menu open.
     /// </summary>
     public static void Back()
     {
         currentMenu.Close();
-        previousMenus[previousMenus.Count - 1].Open(true);
+        if (previousMenus[previousMenus.Count - 1] != null) previousMenus[previousMenus.Count - 1].Open(true);
         previousMenus.RemoveAt(previousMenus.Count - 1);
     }
 
     public static void BackMP(int player)
     {
         mpCurrentMenus[player].Close();
-        mpPreviousMenus[player][mpPreviousMenus[player].Count - 1].Open(true);
+        if (mpPreviousMenus[player][mpPreviousMenus[player].Count - 1] != null) mpPreviousMenus[player][mpPreviousMenus[player].Count - 1].Open(true);
         mpPreviousMenus[player].RemoveAt(mpPreviousMenus[player].Count - 1);
     }
 

@@ -200,9 +200,8 @@ public class WQuatadexAdventure : MonoBehaviour
 
         // then alphabetize
         missions.Sort(ByName);
-        // With no bossMission set, a null is added here; ByName, the foreach over missions and the
-        // counters then see that null.
-        missions.Add(boss);
+        // A level with no bossMission adds nothing here.
+        if (boss != null) missions.Add(boss);
 
         // with debug unlocks on, make every mission available
         if (WGame.game.debug.debugMode && WGame.game.debug.unlockAllMissions)

@@ -29,8 +29,8 @@ public class WQuatadexMultiplayer : MonoBehaviour
 
 
     /// <summary>
-    /// One device array per join, in join order; RemovePlayer empties its entry rather than
-    /// removing it, so later indices keep their positions.
+    /// One device array per player slot; RemovePlayer empties its entry rather than removing it,
+    /// so later indices keep their positions and the next join fills it.
     /// </summary>
     private List<InputDevice[]> playerDevices = new List<InputDevice[]>();
 
@@ -96,13 +96,14 @@ public class WQuatadexMultiplayer : MonoBehaviour
 
     /// <summary>
     /// Join callback; it is ignored until OnLoaded runs and after the lobby fills or the match
-    /// begins, and the new player takes the next free slot, numbered by playerCount.
+    /// begins, and the new player takes the first slot a player left, else the next one.
     /// </summary>
     private void OnPlayerJoined(PlayerInput input)
     {
         if (listening == false)
             return;
-        AssignDevices(input, input.devices.ToArray(), playerCount);
+        int left = playerDevices.FindIndex(d => d.Length == 0);
+        AssignDevices(input, input.devices.ToArray(), left >= 0 ? left : playerCount);
     }
 
     //extra characters
@@ -415,7 +416,8 @@ public class WQuatadexMultiplayer : MonoBehaviour
 
         players[player].playerInput = playerInput;
 
-        playerDevices.Add(devices);
+        if (player < playerDevices.Count) playerDevices[player] = devices;
+        else playerDevices.Add(devices);
         AddPlayer(player);
         UnitySucks();
 
@@ -447,6 +449,7 @@ public class WQuatadexMultiplayer : MonoBehaviour
     {
         playerDevices[player] = new InputDevice[0];
         playerCount--;
+        listening = true;
         players[player].characterSelect.Close();
         players[player].deviceSelect.OpenMP(player, false);
     }

@@ -57,7 +57,7 @@ public class WQuatadexRaceResults : MonoBehaviour
     {
         for (float i = 0; i < 10; i+=Time.fixedUnscaledDeltaTime)
         {
-            timeDisplay = (int)Mathf.Lerp(0, time, i / 10);
+            timeDisplay = Mathf.Lerp(0, time, i / 10);
             visual.score.text = timeDisplay.ToString("F2");
             yield return null;
         }

@@ -123,14 +123,14 @@ public class WQuatadexSystem : MonoBehaviour
 
 	/// <summary>
 	/// While paused, Escape held down does not unpause, so the key press that opened the pause menu
-	/// can't also close it.
+	/// can't also close it. Without a keyboard nothing holds it.
 	/// </summary>
 	void TryPause(InputAction.CallbackContext context)
 	{
 		
 		if (state.pause)
 		{
-			if (Keyboard.current.escapeKey.isPressed == false) Pause(true);
+			if (Keyboard.current == null || Keyboard.current.escapeKey.isPressed == false) Pause(true);
 		}
 		else if (state.canPause)
 		{
@@ -251,7 +251,7 @@ public class WQuatadexSystem : MonoBehaviour
 
 	void FogInit(Color colour, bool force = false)
 	{
-		if (overrideShading)
+		if (overrideShading || force)
 		{
 			RenderSettings.fogColor = colour;
 
@@ -754,7 +754,7 @@ public class WQuatadexSystem : MonoBehaviour
 			Time.timeScale = t;
 			yield return null;
 			// Uses unscaled time because scaled time shrinks as timeScale falls.
-			t -= Time.fixedUnscaledDeltaTime / over;
+			t -= Time.unscaledDeltaTime / over;
 		}
 
 		Time.timeScale = 0;

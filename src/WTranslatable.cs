@@ -19,9 +19,9 @@ public class WTranslatable : MonoBehaviour
 
         string newString = "";
         var stringHolder = scene ? WTranslations.game.sceneStrings : WTranslations.game.strings;
-        // Unlike TranslateText, this does no existence check: a key missing from the table gives
-        // IndexOf -1 and an out-of-range exception.
-        newString = stringHolder.strings[stringHolder.keys.IndexOf(t.stringKey)];
+        // A key missing from the table gives an empty string.
+        int index = stringHolder.keys.IndexOf(t.stringKey);
+        if (index > -1) newString = stringHolder.strings[index];
         return newString;
     }
 
@@ -42,9 +42,9 @@ public class WTranslatableField
 
         string newString = "";
         var stringHolder = scene ? WTranslations.game.sceneStrings : WTranslations.game.strings;
-        // A missing key makes IndexOf return -1, so this indexing throws instead of returning an
-        // empty string.
-        newString = stringHolder.strings[stringHolder.keys.IndexOf(stringKey)];
+        // A missing key gives an empty string.
+        int index = stringHolder.keys.IndexOf(stringKey);
+        if (index > -1) newString = stringHolder.strings[index];
         return newString;
     }
 }

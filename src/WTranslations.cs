@@ -158,11 +158,12 @@ public class WTranslations : MonoBehaviour
 
             for (int i = 1; i < txts.Length; i++)
             {
-                // Entry format is key###text. Empty pieces are dropped, so an entry without both a
-                // key and a text throws on x[1]; a text containing ### keeps only its first piece.
+                // Entry format is key###text. Empty pieces are dropped, so an entry of one piece gets
+                // an empty text (an empty entry an empty key too); a text containing ### keeps only
+                // its first piece.
                 var x = txts[i].Split(new string[] { separator }, StringSplitOptions.RemoveEmptyEntries);
-                keys.Add(x[0].Trim());
-                newStrings[i - 1] = x[1].Trim();
+                keys.Add(x.Length > 0 ? x[0].Trim() : "");
+                newStrings[i - 1] = x.Length > 1 ? x[1].Trim() : "";
             }
 
             if (scene)

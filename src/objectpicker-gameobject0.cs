@@ -266,10 +266,10 @@ public class WQuatadexOptionsInput
                 .OnMatchWaitForAnother(0.1f)
                 .WithBindingGroup("Mouse and Keyboard")
                 .WithBindingGroup("Generic Gamepad")
-                .WithControlsExcluding("UI/Pointer")
-                .WithControlsExcluding("UI/Mouse Moved")
-                .WithControlsExcluding("UI/Move")
-                .WithControlsExcluding("Rider/Camera")
+                .WithControlsExcluding("<Mouse>/position")
+                .WithControlsExcluding("<Mouse>/delta")
+                .WithControlsExcluding("<Gamepad>/leftStick")
+                .WithControlsExcluding("<Gamepad>/rightStick")
                 .WithCancelingThrough("UI/Move")
                 .WithCancelingThrough("<Keyboard>/escape");
         rebind.Start();
@@ -544,7 +544,7 @@ public class WQuatadexOptionsAudio
         templateNavigation.mode = Navigation.Mode.Explicit;
         templateNavigation.selectOnLeft = songButtons[1];
         templateNavigation.selectOnRight = songButtons[listIndex - 1];
-        if (vertIndex > 0)
+        if (songButtons.Count > songSelectorMaxColumns)
         {
             templateNavigation.selectOnDown = songButtons[songSelectorMaxColumns];
         }

@@ -19,10 +19,10 @@ public class AdventureTests
     static List<WSong> Songs => WGame.game.sound.music.playlist.playlist;
     static bool InLevel() => Adv != null && TestGame.InLevel();
 
-    /// <summary>Boots to the main menu and presses "Adventure" (mode_adventure): the save files.</summary>
-    static WQuatadexMainMenu Files(bool keepPrefs = false)
+    /// <summary>Boots to the main menu (see TestGame.Boot) and presses "Adventure" (mode_adventure): the save files.</summary>
+    static WQuatadexMainMenu Files(bool keepPrefs = false, System.Action built = null)
     {
-        WQuatadexMainMenu menu = TestGame.Boot(keepPrefs);
+        WQuatadexMainMenu menu = TestGame.Boot(keepPrefs, built);
         TestGame.Press(Build.First(WMenu.currentMenu));
         UnityHost.RunFrames(2);
         return menu;
@@ -157,6 +157,16 @@ public class AdventureTests
         Assert.False(Riders[4].unlocked);
         Assert.False(Songs[Adventure.PickupSong].unlocked);
         Assert.StartsWith("Nat", System.rider.name);
+        Assert.Empty(UnityHost.Errors);
+    }
+
+    [Fact]
+    public void ALevelWithNoBossMissionRunsItsOtherMissions()
+    {
+        Play(Slot(Files(built: () => UnityHost.RegisterScene(LevelScene.LevelName, () => LevelScene.Make(false).bossMission = null)), 1, "New Game"));
+        Assert.Equal(new[] { "Mission 1 Warm Up", "Mission 2 Two Step", "Mission 3 Rival Race" }, Adv.missions.Select(m => m.name));
+        Assert.Same(Mission("Mission 1 Warm Up"), Adv.currentMission);
+        Assert.Equal("0 / 3", Adv.missionInterface.missionCounter.text);
         Assert.Empty(UnityHost.Errors);
     }
 

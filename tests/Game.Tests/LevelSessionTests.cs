@@ -33,6 +33,16 @@ public class LevelSessionTests
         UnityHost.RunFrames(2);
         Assert.False(system.state.pause);
         Assert.Equal(1f, Time.timeScale);
+
+        // With only the pad left, its Start pauses and unpauses.
+        system.state.canPause = true;
+        InputSystem.RemoveDevice(Keyboard.current);
+        TestGame.Key("<Gamepad>/start");
+        Assert.True(system.state.pause);
+        TestGame.Key("<Gamepad>/start");
+        Assert.False(system.state.pause);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(UnityHost.Errors);
     }
 
     [Fact]

@@ -122,6 +122,28 @@ public class MultiplayerTests
         TestGame.RunUntil(TestGame.AtMainMenu, 30f, "the main menu never came back");
     }
 
+    [Fact]
+    public void APlayerWhoLeavesGivesTheirWindowToTheNextPadThatJoins()
+    {
+        WQuatadexMultiplayer mp = Lobby("mode_mp_free");
+        Join(0);
+        Join(1);
+        // P1 goes down past Main Menu to Leave: the window waits for a device again.
+        Press(Pad(0, "dpad/down"));
+        Press(Pad(0, "dpad/down"));
+        Press(Pad(0, "buttonSouth"));
+        Assert.Equal(1, mp.playerCount);
+        Assert.True(mp.players[0].deviceSelect.gameObject.activeSelf);
+
+        // A third pad takes it; P2 keeps theirs.
+        Join(2);
+        Assert.Equal(2, mp.playerCount);
+        Assert.Contains(pads[2], mp.players[0].playerInput.devices);
+        Assert.Contains(pads[1], mp.players[1].playerInput.devices);
+        Assert.True(mp.players[0].characterSelect.gameObject.activeSelf);
+        Assert.Empty(UnityHost.Errors);
+    }
+
     // ---- the matches ----
 
     [Fact]

@@ -120,6 +120,14 @@ public class OptionsTests
         Assert.Equal(0.4f, s.bgmVolume.value);
         Assert.Equal(0.4f, WGame.game.sound.music.source.volume);
         Assert.True(s.songButtons[2].interactable);
+
+        // A playlist exactly as long as a row: the first song's down leaves the grid as the others' do.
+        TestGame.Boot(built: () => WGame.game.stuff.optionsMenu.menus.sound.songSelectorMaxColumns = StartScenes.Songs.Length);
+        s = WGame.game.stuff.optionsMenu.menus.sound;
+        Assert.Equal(StartScenes.Songs.Length, s.songButtons.Count);
+        Assert.Same(s.songButtonTemplate.navigation.selectOnDown, s.songButtons[0].navigation.selectOnDown);
+        Assert.Same(s.songButtons[1], s.songButtons[0].navigation.selectOnLeft);
+        Assert.Empty(UnityHost.Errors);
     }
 
     [Fact]

@@ -35,12 +35,17 @@ public static class TestGame
         Application.persistentDataPath = PrefsFolder;
     }
 
-    /// <summary>Boots to the main menu; <paramref name="keepPrefs"/> keeps the previous run's saved settings.</summary>
-    public static WQuatadexMainMenu Boot(bool keepPrefs = false)
+    /// <summary>
+    /// Boots to the main menu; <paramref name="keepPrefs"/> keeps the previous run's saved settings,
+    /// and <paramref name="built"/> changes the start scene just built (or what later scenes and
+    /// files hold) before its first frame.
+    /// </summary>
+    public static WQuatadexMainMenu Boot(bool keepPrefs = false, Action built = null)
     {
         Fresh(keepPrefs);
         GameBuilder.Register();
         GameBuilder.Boot();
+        built?.Invoke();
         RunUntil(AtMainMenu, 30f, "the main menu never opened");
         return UnityEngine.Object.FindObjectOfType<WQuatadexMainMenu>();
     }

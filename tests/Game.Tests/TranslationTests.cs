@@ -29,4 +29,14 @@ public class TranslationTests
         Assert.Equal("", title.textField.text);
         Assert.Empty(UnityHost.Errors);
     }
+
+    [Fact]
+    public void AnEntryWithNoTextOrNoSeparatorLoadsEmptyAndTheRestLoads()
+    {
+        WQuatadexMainMenu menu = TestGame.Boot(built: () => UnityHost.RegisterResource("Locales/en/MainMenu",
+            new TextAsset("English - MainMenu\n§menu_adventure###Adventure\n§menu_free###\n§menu_quit\n§menu_options###Options\n")));
+        string Text(string key) => menu.menus.title.GetComponentsInChildren<WTranslatable>(true).First(t => t.stringKey == key).textField.text;
+        Assert.Equal(("Adventure", "", "", "Options"), (Text("menu_adventure"), Text("menu_free"), Text("menu_quit"), Text("menu_options")));
+        Assert.Empty(UnityHost.Errors);
+    }
 }
