@@ -81,6 +81,8 @@ public static class RiderPrefab
     GameObject modelRoot = Build.Go("Model", root.transform);
     SkinnedMeshRenderer mesh = Build.Add<SkinnedMeshRenderer>("Mesh", modelRoot.transform);
     mesh.sharedMaterials = new[] { Build.Material(name + " Body"), Build.Material(name + " Wheels"), Build.Material(name + " Eyes") };
+    // The outline colour the rider's shader draws (RiderAnimController.Shade tints it while hurt).
+    foreach (Material m in mesh.sharedMaterials) m.SetColor("_OutlineColour", new Color(0.2f, 0.15f, 0.1f));
 
     Transform spine = Child("Spine", modelRoot.transform, new Vector3(0, 1.1f, 0)).transform;
     Transform head = Child("Head", spine, new Vector3(0, 0.55f, 0.05f)).transform;

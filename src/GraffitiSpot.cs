@@ -108,8 +108,8 @@ public class WGraffitiSpot : MonoBehaviour
             decals[0].transform.localScale = scale / s.pixelsPerUnit;
         }
         // At value 3 the frame is the last stage, so blend stays 0 and the second layer is fully
-        // transparent.
-        if (frame < max) {
+        // transparent; so it does when the next stage is null.
+        if (frame < max && stages[frame+1] != null) {
             var s = stages[frame+1];
             scale = new Vector3(s.texture.width, decals[0].transform.localScale.y*s.pixelsPerUnit, s.texture.height);
             decals[1].material.mainTexture = s.texture;

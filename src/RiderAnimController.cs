@@ -116,15 +116,15 @@ public class RiderAnimController
         wheelRadius = Mathf.Clamp(wheelRadius, 0.01f, Mathf.Infinity);
 
         //Shaders
-        shades = new Color[mesh.materials.Length];
-        // Shade multiplies by baseShades, and every one starts black, so a relative Shade gives
-        // black RGB until baseShades is changed.
-        baseShades = new Color[mesh.materials.Length];
+        shades = new Color[mesh != null ? mesh.materials.Length : 0];
+        // Shade multiplies by baseShades, each material's own outline colour, so a relative Shade
+        // of white gives that colour back.
+        baseShades = new Color[shades.Length];
 
         for (int i = 0; i < shades.Length; i++)
         {
             shades[i] = Color.white;
-            baseShades[i] = Color.black;
+            baseShades[i] = mesh.materials[i].GetColor("_OutlineColour");
         }
     }
 
@@ -381,7 +381,7 @@ public class RiderAnimController
 
             // Scaled to 60 frames per second so that emission per second does not depend on the
             // frame rate.
-            fx.Emit((int)(speed * effects.grindL.emission.rateOverTime.constantMax * Time.deltaTime * 60f));
+            fx.Emit((int)(speed * fx.emission.rateOverTime.constantMax * Time.deltaTime * 60f));
 
             ParticleSystem.MainModule m = fx.main;
             // A negative start speed fires the particles backward along dir.

@@ -51,9 +51,11 @@ public class WGraffiti : MonoBehaviour {
     public WSprayable sprayTarget;
 
     public void Init() {
-        game = GameObject.FindWithTag("GameController").GetComponent<WGame>();
+        GameObject controller = GameObject.FindWithTag("GameController");
+        game = controller != null ? controller.GetComponent<WGame>() : null;
 
-        // Catches a tagged object that has no WGame component. The bar then turns itself off.
+        // Catches no tagged object, or one that has no WGame component. The bar then turns itself
+        // off.
         if (game == null) {
             Debug.Log("No supercontroller in scene to get input from. Disabling.");
             gameObject.SetActive(false);

@@ -34,7 +34,7 @@ public class WIKLimb : MonoBehaviour
         {
             eyes.overrideTarget = limb.target;
             limb.Grab(limb.target);
-            eyes.SetWeight(limb.enabled ? headTorsoBase : headTorsoRatio);
+            eyes.SetWeight(limb.enabled ? headTorsoRatio : headTorsoBase);
         }
     }
 }

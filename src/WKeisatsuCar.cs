@@ -91,10 +91,12 @@ public class WKeisatsuCar : MonoBehaviour
     void Drive()
     {
         nav.speed = speed;
-        // Only the first path corner is used as the next steering goal.
+        // The first path corner past the agent's own position is the next steering goal; while
+        // there is none yet, the target itself.
         secondaryNav.destination = target.position;
 
-        Vector3 dest = secondaryNav.path.corners[0];
+        Vector3[] corners = secondaryNav.path.corners;
+        Vector3 dest = corners.Length > 1 ? corners[1] : target.position;
 
         RaycastHit wallTestResult = WallTest();
         if (wallTestResult.collider != null)
@@ -105,15 +107,14 @@ public class WKeisatsuCar : MonoBehaviour
             {
                 // When not facing straight into the wall, the goal is pushed along the reflected
                 // heading, five capsule heights past the hit point.
-                if (Vector3.Dot(car.transform.forward, wallTestResult.normal) < 0.5f)
+                if (Vector3.Dot(car.transform.forward, -wallTestResult.normal) < 0.5f)
                 {
                     dest = wallTestResult.point + WGameStuff.Flatten(Vector3.Reflect(car.transform.forward, wallTestResult.normal)) * car.properties.capsule.height * 5f;
                 }
                 else if (reverse)
                 {
-                    // This is a direction, not a point, so the goal lies just behind the world
-                    // origin offset by the facing.
-                    dest = -car.transform.forward;
+                    // The goal lies just behind the car.
+                    dest = car.transform.position - car.transform.forward;
                 }
                 else if (nav.velocity.sqrMagnitude < 5 * 5)
                 {

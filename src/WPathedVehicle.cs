@@ -103,8 +103,8 @@ public class WPathedVehicle : MonoBehaviour {
 		Vector3 line3 = nextPoint.position - nextPoint.forward * pointMag * 0.25f;
 		Vector3 line4 = nextPoint.position;
 		
-		Vector3 line5 = Vector3.Lerp(line1, line2, t);
-		Vector3 line6 = Vector3.Lerp(line3, line4, t);
+		Vector3 line5 = Vector3.Lerp(Vector3.Lerp(line1, line2, t), Vector3.Lerp(line2, line3, t), t);
+		Vector3 line6 = Vector3.Lerp(Vector3.Lerp(line2, line3, t), Vector3.Lerp(line3, line4, t), t);
 		Vector3 line7 = Vector3.Lerp(line5, line6, t);
 		
 		vehicle.transform.position = line7;

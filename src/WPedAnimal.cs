@@ -63,8 +63,9 @@ public class WPedAnimal : MonoBehaviour
 
     IEnumerator FlyAwayDisable()
     {
-        // Waits for the length of the state that is current just after Play("fly"), then culls the
-        // animal.
+        // Waits a frame, so the animator has entered "fly", then for that state's length, then
+        // culls the animal.
+        yield return null;
         yield return new WaitForSeconds(model.GetCurrentAnimatorStateInfo(0).length);
         cullable.Cull();
     }

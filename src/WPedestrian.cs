@@ -50,6 +50,10 @@ public class WPedestrian : MonoBehaviour {
      /// -1 means no return is pending; any other value counts down in Stand.
      /// </summary>
      private float retraceTimer = -1;
+     /// <summary>
+     /// Set while walking back to the retrace position, which is no waypoint to advance past.
+     /// </summary>
+     private bool retracing;
 
      private Transform tf;
 
@@ -165,6 +169,7 @@ public class WPedestrian : MonoBehaviour {
           if(retraceTimer <= 0) {
                retraceTimer = -1;
                // Heads to the saved retrace position instead of the next waypoint.
+               retracing = true;
                Diff(true);    //Go back after waiting
           }
      }
@@ -233,6 +238,10 @@ public class WPedestrian : MonoBehaviour {
      private void WaypointSystem() {
           //Head to the next point
           if(path.Length > 1) {
+               // Back where the dodge began, the waypoint it was heading to is still ahead.
+               if(retracing) {
+                    retracing = false;
+               } else
                //Backnforth code
                if(properties.backAndForth) {
                     // Turns around at either end; this needs at least two points, which the caller

@@ -74,6 +74,7 @@ public class WQuatadexDrone : MonoBehaviour
     void Awake()
     {
         basePos = prevPoint = transform.position;
+        prevFwd = transform.forward;
     }
 
     void DoSpray()

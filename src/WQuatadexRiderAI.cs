@@ -31,6 +31,9 @@ public class WQuatadexRiderAINode : MonoBehaviour
 
         if (startNode != null && endNode != null)
         {
+            // The start is marked too, so no branch leads back through it.
+            startNode.visited = true;
+            visitedChain.Add(startNode);
             SearchConnectedNodes(ref path, ref visitedChain, startNode, endNode, startNode.connectedTo, ref hasPath, ref recursionLevel, maxRecursion);
         }
 

@@ -421,8 +421,8 @@ public class WRider : MonoBehaviour
     {
         if (state.canInteractWith.Count > 0)
         {
-            // Only the first entry's icon is hidden before the list is cleared.
-            state.canInteractWith[0].Icon(false, Color.clear);
+            // Every entry's icon is hidden before the list is cleared.
+            foreach (WQuatadexInteractable i in state.canInteractWith) i.Icon(false, Color.clear);
         }
         state.canInteractWith.Clear();
     }
@@ -3815,13 +3815,13 @@ public class WRider : MonoBehaviour
 
     public void Stride(int side)
     {
-        // Side values other than ±1 are normalised before being stored. Stride only changes on the
-        // ground with no action playing.
+        // Side values other than ±1 are normalised before being stored: 0 switches to the other
+        // foot. Stride only changes on the ground with no action playing.
         if ((side != 1) && (side != -1))
         {
             if (side == 0)
             {
-                side = -side;
+                side = -anim.stride;
             }
             else
             {
@@ -4373,7 +4373,8 @@ public class WRider : MonoBehaviour
 
     private void OnDisable()
     {
-        if (state.ai == false)
+        // A player that PreInit turned off before Init has no input yet.
+        if (state.ai == false && input != null)
         {
             input.Disable();
         }

@@ -75,7 +75,11 @@ public class WRiderAI : MonoBehaviour {
             Hitboxes(false);
 
             currentPath = path;
-            if (teleport) GetNode(path.nodes[0].transform.position, path.nodes[1]);
+            if (teleport) {
+                GetNode(path.nodes[0].transform.position, path.nodes[1]);
+                // The rider leaves from the first node, so Move has a segment to follow.
+                currentNode = path.nodes[0];
+            }
             else JumpToNode(rider.transform.position, switchCandidates[0]);
         }
     }
@@ -99,6 +103,11 @@ public class WRiderAI : MonoBehaviour {
             rider.Rotate(currentNode.transform.rotation);
 
             nodeTime = 0;
+            // The segment starts again from node 0.
+            startPos = endPos = currentNode.transform.position;
+            if (nextNode != null) endPos = nextNode.transform.position;
+            nodeDir = endPos - startPos;
+            nodeDist = nodeDir.magnitude;
         }
     }
     public void PausePath(bool pause = true) {
@@ -189,6 +198,7 @@ public class WRiderAI : MonoBehaviour {
         startPos = fromPos;
         nextNode = node;
         endPos = node.transform.position;
+        prevDir = nodeDir;
         nodeDir = endPos - startPos;
         nodeDist = nodeDir.magnitude;
         currentPath = node.path;
@@ -241,6 +251,7 @@ public class WRiderAI : MonoBehaviour {
     }
     void PathEnd() {
         rider.AIStop();
+        Hitboxes(true);
         currentPath = null;
         currentNode = null;
         nodeDir = Vector3.zero;

@@ -143,7 +143,8 @@ public class WRiderAudio : WSoundLibrary {
     public void UpdateSource(AudioSource source, WLoopable sound, float volume, float pitch = 1, float delta = 1) {
         source.enabled = !pause;
 
-        source.clip = sound.loop.clips[Random.Range(0, sound.loop.clips.Length)];
+        // The clip is only swapped for another loop's, as a new clip stops a playing source.
+        if (System.Array.IndexOf(sound.loop.clips, source.clip) < 0) source.clip = sound.loop.clips[Random.Range(0, sound.loop.clips.Length)];
         source.volume = Mathf.Lerp(source.volume, volume, delta);
         source.pitch = Mathf.Lerp(source.pitch, pitch, delta);
     }

@@ -19,8 +19,8 @@ public class WSprayable : MonoBehaviour
     public GameObject user;
 
     /// <summary>
-    /// Tagging also tags every linked spot. Two spots linked to each other would recurse without
-    /// end.
+    /// Tagging also tags every linked one not yet done, so two linked to each other are each tagged
+    /// once.
     /// </summary>
     public void Spray(WRider by)
     {
@@ -38,7 +38,7 @@ public class WSprayable : MonoBehaviour
 
         foreach (WSprayable linkedSpot in linkedTo)
         {
-            linkedSpot.Spray(by);
+            if (!linkedSpot.done) linkedSpot.Spray(by);
         }
     }
 

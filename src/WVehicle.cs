@@ -150,7 +150,8 @@ public class WVehicle : MonoBehaviour
             Brake();
         }
 
-        properties.hazardCollider.enabled = true;
+        // Only a driving vehicle is a hazard; Stand has switched it off while stopped.
+        properties.hazardCollider.enabled = state == s_driving;
 
         // The lerp t is vel.sqrMagnitude clamped to 0..1. Standing still gives pitch 1; one unit
         // per step or more gives enginePitch.

@@ -91,6 +91,18 @@ public class GraffitiTests
     }
 
     [Fact]
+    public void ASpotDrawsTheStageItHasWhenTheRidersArtLacksTheNext()
+    {
+        var (system, spot) = AtSpot();
+        Sprite[] stages = system.rider.handling.tagging.stages;
+        stages[2] = null;
+        Play(system.graffiti, 4f, () => spot.pattern.value >= 1f);
+        Assert.Equal(1f, spot.pattern.value);
+        Assert.Same(stages[1].texture, spot.decals[0].material.mainTexture);   // value 1 of 3 on 5 stages: frame 1
+        Assert.Empty(UnityHost.Errors);
+    }
+
+    [Fact]
     public void PressingOutsideTheZonesSlowsTheCursorAndScoresNothing()
     {
         var (system, spot) = AtSpot();
@@ -145,6 +157,7 @@ public class GraffitiTests
         WQuatadexSystem system = TestGame.Ride(TestGame.Boot());
         WRider rider = system.rider;
         WSprayable sign = TestGame.Named<WSprayable>("Linked Sign"), linked = TestGame.Named<WSprayable>("Linked Sign 2");
+        linked.linkedTo = new[] { sign };   // linked both ways, each is sprayed once
         WQuatadexInteractable i = sign.GetComponentInChildren<WQuatadexInteractable>();
         Reach(rider, i);
         Assert.Same(sign, system.graffiti.sprayTarget);

@@ -231,10 +231,22 @@ public class RidingTests
     }
 
     [Fact]
+    public void ARiderWhoseModelHasNoMeshRides()
+    {
+        WQuatadexSystem s = TestGame.Ride(TestGame.Boot(built: () => Resources.Load<GameObject>(GameBuilder.RiderPrefabPaths[0]).GetComponent<WRider>().anim.mesh = null));
+        Assert.Null(s.rider.anim.mesh);
+        UnityHost.Drive(Move, new Vector2(0, 1));
+        UnityHost.RunSeconds(1f);
+        Assert.True(s.rider.state.speed > 5f, "the rider did not ride");
+        Assert.Empty(UnityHost.Errors);
+    }
+
+    [Fact]
     public void TheHazardHurtsKnocksDownAndAtZeroEndsTheGame()
     {
         WRider r = Ride();
         WQuatadexSystem s = r.system;
+        Color outline = r.anim.mesh.materials[0].GetColor("_OutlineColour");
         Vector3 hazard = RidingCourse.hazard.bounds.center + Vector3.down;
         r.Teleport(hazard + new Vector3(0, 0, -5));
         UnityHost.Drive(Move, new Vector2(0, 1));
@@ -265,6 +277,7 @@ public class RidingTests
         TestGame.RunUntil(() => !r.state.invulnerable, 3f, "invulnerability never ended");
         Assert.Equal(r.handling.misc.hitInvulTime, Time.time - restarted, 0.1);
         Assert.True(Time.time - up > r.handling.misc.hitInvulTime + 0.5f);
+        Assert.Equal(outline, r.anim.mesh.materials[0].GetColor("_OutlineColour"));   // the hurt flash is over
 
         // Landing a trick heals.
         UnityHost.Tap(Jump);

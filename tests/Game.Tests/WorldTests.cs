@@ -57,6 +57,17 @@ public class WorldTests
         Assert.True(step[0] < 0.5f && step[2] > 5f, "only the teleporting ped jumps back to its first waypoint");
         Assert.Equal(still, w.pedStill.transform.position);   // one waypoint: it stays put
 
+        // Stepping aside mid-leg, a ped walks back to where it was, then on to the waypoint it was heading to.
+        WPedestrian ped = w.pedLoop;
+        TestGame.RunUntil(() => Flat(ped.transform.position, w.loopPath[0].position) < 1f, 10f, "the loop ped never came by A");
+        UnityHost.RunSeconds(1.5f);
+        rider.Teleport(ped.transform.position + rider.transform.right * 2f);
+        UnityHost.RunSeconds(0.5f);
+        rider.Teleport(Vector3.zero);
+        string next = "";
+        TestGame.RunUntil(() => (next = Visit("", ped.transform.position, w.loopPath)) != "", 20f, "the loop ped never reached a waypoint again");
+        Assert.Equal("B", next);
+
         // The crowd spawned its copies inside its box.
         WPedestrian[] crowd = w.crowd.GetComponentsInChildren<WPedestrian>();
         Assert.Equal(6, crowd.Length);
@@ -106,7 +117,7 @@ public class WorldTests
         Transform[] path = w.traffic.path.waypoints;
         Vector3 policeAt = w.police.transform.position;
         string seen = "";
-        float still = 0, longest = 0;
+        float still = 0, longest = 0, leaving = 0;
         Vector3 stoppedAt = Vector3.zero;
         for (float t = 0; t < 15f; t += Frame)
         {
@@ -115,12 +126,26 @@ public class WorldTests
             seen = Visit(seen, car.transform.position, path);
             still = car.transform.position == before ? still + Frame : 0;
             if (still > longest) { longest = still; stoppedAt = before; }
+            // Each leg leaves its waypoint along the waypoint's forward.
+            foreach (Transform p in path)
+                if (before == p.position && car.transform.position != before) leaving = Mathf.Max(leaving, Vector3.Angle(car.transform.position - before, p.forward));
         }
         Assert.Contains("BCDAB", seen);
+        Assert.True(leaving < 5f, "a leg left its waypoint " + leaving + " degrees off the waypoint's forward");
         Assert.True(longest > 1.8f && longest < 2.3f, "the car pauses 2 s, not " + longest);
         Assert.Equal(path[2].position, stoppedAt);   // at the third waypoint (stopAt names the fourth)
         Assert.Equal(0.4f, car.properties.wheels[0].position.y, 2);   // the wheels rest on the ground
         Assert.True(car.properties.engine.enabled && car.properties.engine.volume > 0.9f);
+
+        // Braked by a rider ahead, the car is no hazard until it drives again.
+        rider.Teleport(car.transform.position + car.transform.forward * 3.5f);
+        TestGame.RunUntil(() => car.state == WVehicle.s_stopped, 1f, "the car never braked for the rider");
+        UnityHost.RunFrames(1);
+        Assert.False(car.properties.hazardCollider.enabled);
+        rider.Teleport(Vector3.zero);
+        TestGame.RunUntil(() => car.state == WVehicle.s_driving, 2f, "the car never drove on");
+        UnityHost.RunFrames(1);
+        Assert.True(car.properties.hazardCollider.enabled);
 
         // The police car waits until the rider enters its trigger, then chases.
         Assert.Null(w.police.target);
@@ -232,11 +257,14 @@ public class WorldTests
     {
         Ride();
         WRiderAI ai = World.parts.aiRider;
-        Transform end = ai.currentPath.nodes.Last().transform;
-        // What a sub-mission does with its AI riders: EnableStuff, then Init.
+        Transform start = ai.currentPath.nodes[0].transform, second = ai.currentPath.nodes[1].transform, end = ai.currentPath.nodes.Last().transform;
+        // Switched on, it sets off on the path its inspector gives it (WRider.OnEnable, WRiderAI.Init).
         ai.gameObject.SetActive(true);
+        TestGame.RunUntil(() => ai.rider.transform.position.z > second.position.z, 4f, "the AI rider never set off on its path");
+        // Reset mid-path, as a sub-mission does with its AI riders, it sets off again from the first node.
         ai.ResetPath();
-        UnityHost.RunFrames(1);
+        UnityHost.RunFrames(2);
+        Assert.True(Flat(ai.rider.transform.position, start.position) < 1f, "the reset rider is not at its first node");
         string states = "";
         TestGame.RunUntil(() =>
         {
@@ -246,6 +274,8 @@ public class WorldTests
         }, 6f, "the AI rider reaches the end of its path");
         Assert.Equal("garg", states);   // ground, the jump, the rail, landed
         Assert.True(Flat(ai.rider.transform.position, end.position) < 0.1f);
+        Assert.True(ai.rider.handling.body.gameObject.activeSelf, "its hitboxes stay off after the path");
+        Assert.Equal(ai.rider.handling.misc.moving, ai.rider.rigidBody.constraints);
         UnityHost.RunSeconds(0.5f);
         Assert.True(Flat(ai.rider.transform.position, end.position) < 0.1f, "it stays stopped");
         Assert.Empty(UnityHost.Errors);
