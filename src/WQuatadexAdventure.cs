@@ -343,28 +343,28 @@ public class WQuatadexAdventure : MonoBehaviour
 
         // A locked entry shows its price in slot 0, an open one in slot 1; slot 2 is the cleared
         // layout.
-        TextMeshProUGUI priceText = item.score[m.locked ? 0 : 1];
+        TextMeshProUGUI priceText = item.score[m.locked ? WQuatadexListMission.m_locked : WQuatadexListMission.m_unlocked];
 
         item.button.onClick.AddListener(() => SelectMission(m));
 
         if (m.cleared)
         {
-            WTranslations.TranslateField(item.text[2], m.title, true);
+            WTranslations.TranslateField(item.text[WQuatadexListMission.m_cleared], m.title, true);
             // A mission worth 0 or fewer points shows an empty score instead of "0".
             if (m.clearPoints <= 0)
             {
-                item.score[2].text = "";
+                item.score[WQuatadexListMission.m_cleared].text = "";
             }
             else
             {
-                item.score[2].text = m.clearPoints.ToString();
+                item.score[WQuatadexListMission.m_cleared].text = m.clearPoints.ToString();
             }
 
             item.Clear(m);
         }
         else if (m.locked)
         {
-            WTranslations.TranslateField(item.text[0], missionInterface.lockedString, false);
+            WTranslations.TranslateField(item.text[WQuatadexListMission.m_locked], missionInterface.lockedString, false);
             item.button.interactable = false;
 
             // Missions whose requirements are unmet say "locked" with no price; once the
@@ -410,9 +410,9 @@ public class WQuatadexAdventure : MonoBehaviour
             }
         }
 
-        EventTrigger.Entry hoverTrigger = new EventTrigger.Entry();
-        hoverTrigger.eventID = EventTriggerType.Select;
-        hoverTrigger.callback.AddListener((BaseEventData eventdata) =>
+        EventTrigger.Entry selectTrigger = new EventTrigger.Entry();
+        selectTrigger.eventID = EventTriggerType.Select;
+        selectTrigger.callback.AddListener((BaseEventData eventdata) =>
         {
             // The index is looked up when the event fires, so it matches the current list.
             missionInterface.OnSelectInList(missionsOrdered.IndexOf(m), missionsOrdered.Count);
@@ -424,7 +424,7 @@ public class WQuatadexAdventure : MonoBehaviour
             system.Call("missions_back");
         });
 
-        item.GetComponent<EventTrigger>().triggers.Add(hoverTrigger);
+        item.GetComponent<EventTrigger>().triggers.Add(selectTrigger);
         item.GetComponent<EventTrigger>().triggers.Add(cancelTrigger);
 
         missionInterface.listItems.Add(item);
@@ -660,7 +660,7 @@ public class WQuatadexAdventure : MonoBehaviour
         else
         {
             // update the lock to show how much it costs
-            WTranslations.TranslateFieldWithValue(mission.listEntry.score[0], missionInterface.unlockAt, mission.price.ToString(), false);
+            WTranslations.TranslateFieldWithValue(mission.listEntry.score[WQuatadexListMission.m_locked], missionInterface.unlockAt, mission.price.ToString(), false);
         }
     }
 
@@ -670,7 +670,7 @@ public class WQuatadexAdventure : MonoBehaviour
 
         if  (mission.clearPoints <= 0)
         {
-            mission.listEntry.score[1].text = "";
+            mission.listEntry.score[WQuatadexListMission.m_unlocked].text = "";
         }
 
         mission.Enable(true);
@@ -877,7 +877,7 @@ public class WQuatadexAdventure : MonoBehaviour
         WGame.game.sound.MuteSFX(true, .25f);
         riderInterface.availableRiders = riderInterface.GetRiders();
         riderInterface.riderMenu.Open(false);
-        HUD.PlaySound(0);
+        HUD.PlaySound(WQuatadexAdventureHUD.s_missionStart);
 
         system.rider.Remove();
         system.cameras.riderCam.enabled = false;
@@ -1194,7 +1194,7 @@ public class WQuatadexAdventure : MonoBehaviour
     private void AllPointsClear()
     {
         HUD.Action("All Points");
-        HUD.PlaySound(4);
+        HUD.PlaySound(WQuatadexAdventureHUD.s_allClear);
 
         UnlockAllRiders();
     }
@@ -1202,13 +1202,13 @@ public class WQuatadexAdventure : MonoBehaviour
     private void AllMissionsClear()
     {
         HUD.Action("All Clear");
-        HUD.PlaySound(4);
+        HUD.PlaySound(WQuatadexAdventureHUD.s_allClear);
     }
 
     public void NewSong()
     {
         HUD.Action("New Song");
-        HUD.PlaySound(3);
+        HUD.PlaySound(WQuatadexAdventureHUD.s_newMissions);
     }
 
     public string S_ClearPoints(int file)
