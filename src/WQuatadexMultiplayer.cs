@@ -109,12 +109,12 @@ public class WQuatadexMultiplayer : MonoBehaviour
     //extra characters
     public void LockCharacters()
     {
-        // canUnlock[k] is true when rider k is usable, meaning it is not locked or it has already
+        // usable[k] is true when rider k is usable, meaning it is not locked or it has already
         // been unlocked.
-        bool[] canUnlock = new bool[WGame.game.stuff.riderData.riders.Count];
+        bool[] usable = new bool[WGame.game.stuff.riderData.riders.Count];
         for (int i = 0; i < WGame.game.stuff.riderData.riders.Count; i++)
         {
-            canUnlock[i] = !WGame.game.stuff.riderData.riders[i].locked || WGame.game.stuff.riderData.riders[i].unlocked;
+            usable[i] = !WGame.game.stuff.riderData.riders[i].locked || WGame.game.stuff.riderData.riders[i].unlocked;
         }
 
         foreach (WQuatadexMPSelectWindow player in players)
@@ -145,7 +145,7 @@ public class WQuatadexMultiplayer : MonoBehaviour
                             //look for acceptable button left
                             for (int k = j - 1; k >= 0; k--)
                             {
-                                if(canUnlock[k] != false)
+                                if(usable[k] != false)
                                 {
                                     nav.selectOnLeft = player.charButtons[k];
                                     break;
@@ -156,9 +156,9 @@ public class WQuatadexMultiplayer : MonoBehaviour
                         {
                             nav.selectOnRight = null;
                             //look for acceptable button to the right
-                            for (int k = j + 1; k < canUnlock.Length; k++)
+                            for (int k = j + 1; k < usable.Length; k++)
                             {
-                                if (canUnlock[k])
+                                if (usable[k])
                                 {
                                     nav.selectOnRight = player.charButtons[k];
                                     break;
@@ -223,16 +223,16 @@ public class WQuatadexMultiplayer : MonoBehaviour
                 // Free and race modes use start point i; tag and survival pick a random start
                 // point that no earlier player has taken, so there must be at least as many spawn
                 // points as players.
-                int whichRandom = i; //which point to use
+                int startIndex = i; //which point to use
                 switch (gameMode)
                 {
                     case WGame.WGameMode.mpSurvival:
                     case WGame.WGameMode.mpTag:
-                        whichRandom = WGameStuff.RandomBut(0, settings.startPoints.Length, used);
-                        used.Add(whichRandom);
+                        startIndex = WGameStuff.RandomBut(0, settings.startPoints.Length, used);
+                        used.Add(startIndex);
                         break;
                 }
-                players[i].player = RiderInit(players[i].character, i, settings.startPoints[whichRandom]);
+                players[i].player = RiderInit(players[i].character, i, settings.startPoints[startIndex]);
                 players[i].eventSystem.playerRoot = players[i].player.cameras.uiCam.gameObject;
             }
         }
@@ -400,17 +400,17 @@ public class WQuatadexMultiplayer : MonoBehaviour
     public void AssignDevices(PlayerInput playerInput, InputDevice[] devices, int player)
     {
         //set control scheme
-        string conRings = "Generic Gamepad"; //default control scheme
+        string controlScheme = "Generic Gamepad"; //default control scheme
         for (int d = 0; d < devices.Length; d++)
         {
             if (devices[d] == Keyboard.current)
             {
-                conRings = "Mouse and Keyboard";
+                controlScheme = "Mouse and Keyboard";
                 break;
             }
         }
 
-        playerInput.SwitchCurrentControlScheme(conRings, devices);
+        playerInput.SwitchCurrentControlScheme(controlScheme, devices);
 
         playerInput.uiInputModule = players[player].inputModule;
 
@@ -419,7 +419,7 @@ public class WQuatadexMultiplayer : MonoBehaviour
         if (player < playerDevices.Count) playerDevices[player] = devices;
         else playerDevices.Add(devices);
         AddPlayer(player);
-        UnitySucks();
+        EnableUIMaps();
 
         if(playerCount >= maxPlayers)
         {
@@ -428,7 +428,7 @@ public class WQuatadexMultiplayer : MonoBehaviour
     }
 
     //Unity sucks!
-    private void UnitySucks()
+    private void EnableUIMaps()
     {
         for(int i = 0; i < playerCount; i++)
         {
@@ -571,14 +571,14 @@ public class WQuatadexMultiplayer : MonoBehaviour
     /// </summary>
     public void SortPlayers()
     {
-        List<WQuatadexMPSelectWindow> players_int = new List<WQuatadexMPSelectWindow>();
+        List<WQuatadexMPSelectWindow> readyPlayers = new List<WQuatadexMPSelectWindow>();
         for (int i = 0; i < players.Length; i++)
         {
             if (ready[i])
-                players_int.Add(players[i]);
+                readyPlayers.Add(players[i]);
         }
 
-        players = players_int.ToArray();
+        players = readyPlayers.ToArray();
     }
 
     public int CountPaused()

@@ -12,10 +12,10 @@ public class WQuatadexResultsStatic
 {
     public static WGame game;
     public static WQuatadexSystem sys;
-	public static float field1;
-	public static float field2;
-	public static float field3;
-	public static float field4;
+	public static float tags;
+	public static float throwups;
+	public static float pieces;
+	public static float unfinished;
     public static float health;
     public static int baseScore;
     public static int score;
@@ -63,10 +63,10 @@ public class WQuatadexResults : MonoBehaviour
         // The per-category fields are shown only outside race and challenge modes.
         if (WGame.game.gameMode != WGame.WGameMode.race && WGame.game.gameMode!=WGame.WGameMode.challenge)
         {
-            visual.tags.text = WQuatadexResultsStatic.field1.ToString("F0");
-            visual.throwups.text = WQuatadexResultsStatic.field2.ToString("F0");
-            visual.pieces.text = WQuatadexResultsStatic.field3.ToString("F0");
-            visual.unfinished.text = WQuatadexResultsStatic.field4.ToString("F0");
+            visual.tags.text = WQuatadexResultsStatic.tags.ToString("F0");
+            visual.throwups.text = WQuatadexResultsStatic.throwups.ToString("F0");
+            visual.pieces.text = WQuatadexResultsStatic.pieces.ToString("F0");
+            visual.unfinished.text = WQuatadexResultsStatic.unfinished.ToString("F0");
             // health is a fraction; 0.75 shows as "75%".
             visual.healthBonus.text = (WQuatadexResultsStatic.health*100).ToString("F0")+"%";
         }

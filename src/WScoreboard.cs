@@ -18,14 +18,14 @@ public class WScoreboard : MonoBehaviour
 
     public Color newScoreColour;
 
-    int newScore;
+    int newScoreIndex;
     bool hasNewScore;
 
     private void Update()
     {
         if (hasNewScore)
         {
-            scoreParams.scoreText[newScore].color = newScoreColour;
+            scoreParams.scoreText[newScoreIndex].color = newScoreColour;
         }
     }
 
@@ -73,7 +73,7 @@ public class WScoreboard : MonoBehaviour
         if (scoreParams.scores.Contains(score))
         {
             // With duplicates this finds the first equal value, which may be an older entry.
-            newScore = scoreParams.scores.IndexOf(score);
+            newScoreIndex = scoreParams.scores.IndexOf(score);
 
             hasNewScore = true;
         }
@@ -86,8 +86,7 @@ public class WScoreboard : MonoBehaviour
         for (int i = 0; i < 10; i++)
         {
             // Missing keys read as 0, so the list always has exactly ten entries.
-            float score = PlayerPrefs.GetFloat(PrefsName(name, i));
-            scores.Add(score);
+            scores.Add(PlayerPrefs.GetFloat(PrefsName(name, i)));
         }
 
         return scores;

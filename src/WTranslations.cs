@@ -140,15 +140,15 @@ public class WTranslations : MonoBehaviour
 
         // If the resource is missing or not a TextAsset, the previous table is kept (empty for
         // scenes) and loading still ends.
-        TextAsset request = (TextAsset)loader.loader.asset;
+        TextAsset textAsset = (TextAsset)loader.loader.asset;
 
-        if (request != null)
+        if (textAsset != null)
         {
             char c = char.Parse("§");
 
             // Each entry starts with a section sign, so the text before the first one is a header
             // and is skipped by starting the loop at 1.
-            string[] txts = request.text.Split(c);
+            string[] txts = textAsset.text.Split(c);
 
             // One slot per entry after the header; a file with no section sign yields an empty
             // table.

@@ -38,15 +38,15 @@ public class WTurretCam : MonoBehaviour
 
     void Track(Transform target)
     {
-        Vector3 go = target.position - eye.position;
+        Vector3 toTarget = target.position - eye.position;
         // trackingPower is degrees per physics step, turned into radians for RotateTowards; 90
         // gives PI/2. A zero magnitude delta keeps the result at unit length.
-        Vector3 rot = Vector3.RotateTowards(eye.forward, go, (Mathf.PI * trackingPower) / 180.0f, 0.0f);
+        Vector3 lookDir = Vector3.RotateTowards(eye.forward, toTarget, (Mathf.PI * trackingPower) / 180.0f, 0.0f);
         // The eye only turns while the lock is inside the field's bounds. Otherwise it holds its
         // last rotation.
         if (detectionField.bounds.Contains(lockon.position))
         {
-            eye.rotation = Quaternion.LookRotation(rot, transform.up);
+            eye.rotation = Quaternion.LookRotation(lookDir, transform.up);
         }
     }
 
