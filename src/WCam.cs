@@ -114,7 +114,7 @@ if (collide)
 {
 Vector3 tPos=orbit.target.transform.position;
 Vector3 deltaPos=newPos-tPos;
-if (Physics.Linecast(tPos,newPos,out contact,(int)collideWith))
+if (Physics.Linecast(tPos,newPos,out contact,collideWith))
 {
 Vector3 offUp=WGameStuff.Flatten(orbit.closeOffset)+YToUp(orbit.closeOffset,orbit.target,1);//ignore pitch offset entirely
 // Vector3.Lerp clamps t, so contacts farther than orbit.radius use the contact-point end only.

@@ -37,7 +37,7 @@ public class WQuatadexAdventureMissions
     {
         // Mission 0 maps to 1 (top of a vertical scrollbar) and the value falls toward 0 as the
         // index grows, e.g. mission 3 of 12 gives 0.75. totalMissions of 0 yields infinity or NaN.
-        targetScroll = 1f - (float) mission / (float) totalMissions;
+        targetScroll = 1f - (float) mission / totalMissions;
     }
     public void Scroll(float value)
     {

@@ -110,7 +110,7 @@ public class WQuatadexMainMenuMultiplayer : MonoBehaviour
 	/// </summary>
 	void ScrollTo(int num)
 	{
-		menu.raceScroller.verticalScrollbar.value = 1 - (float)num / (float)tracks.tracks.Length;
+		menu.raceScroller.verticalScrollbar.value = 1 - (float)num / tracks.tracks.Length;
 	}
 
 	/// <summary>

@@ -465,7 +465,7 @@ public class WQuatadexOptionsAudio
                 entry.callback.AddListener((eventData) => {
                     if (playlist.IndexOf(song) != currentSong)
                     {
-                        ChangeTrack((int)int.Parse(button.name));
+                        ChangeTrack(int.Parse(button.name));
                     }
                 }
                 );

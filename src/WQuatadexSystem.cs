@@ -310,9 +310,7 @@ public class WQuatadexSystem : MonoBehaviour
 	{
 		if (t < universalTricks.Length)
 		{
-			WRiderTrick trick = universalTricks[t];
-
-			Trick(trick, prefix);
+			Trick(universalTricks[t], prefix);
 		}
 	}
 
