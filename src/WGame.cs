@@ -102,7 +102,7 @@ public class WGame : MonoBehaviour
     ///were multitouch is disabled by default on iOS.
     Input.simulateMouseWithTouches = false;
     Input.multiTouchEnabled = true;
-    Screen.sleepTimeout = -1; //SleepTimeout.NeverSleep;
+    Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
     WMenu.previousMenus = new List<WMenu>();
     

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 /// </summary>
 public class WMenu : MonoBehaviour
 {
-    public static MultiplayerEventSystem[] mpEventSystems = new MultiplayerEventSystem[4];
+    public static MultiplayerEventSystem[] mpEventSystems = new MultiplayerEventSystem[WQuatadexMultiplayer.maxPlayers];
     public GraphicRaycaster raycaster;
     public static EventSystem eventSystem;
     public GameObject firstSelected;
@@ -21,8 +21,8 @@ public class WMenu : MonoBehaviour
     /// Never created here, so Open, Back and Clear need it assigned elsewhere first.
     /// </summary>
     public static List<WMenu> previousMenus;
-    public static WMenu[] mpCurrentMenus = new WMenu[4];
-    public static List<WMenu>[] mpPreviousMenus = new List<WMenu>[4];
+    public static WMenu[] mpCurrentMenus = new WMenu[WQuatadexMultiplayer.maxPlayers];
+    public static List<WMenu>[] mpPreviousMenus = new List<WMenu>[WQuatadexMultiplayer.maxPlayers];
 
     public float interactionDelay;
 

@@ -277,6 +277,12 @@ namespace UnityEngine
 
   public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
+  /// <summary>The values Screen.sleepTimeout takes besides a number of seconds.</summary>
+  public static class SleepTimeout
+  {
+    public const int NeverSleep = -1;
+  }
+
   /// <summary>The screen: its size and mode are plain values the host or SetResolution change.</summary>
   public static class Screen
   {
