@@ -50,25 +50,22 @@ public class WPoolManager : MonoBehaviour
 
     public GameObject Unpool(GameObject what, Transform tf)
     {
-        var gameObject = Unpool(what);
-        var tf2 = gameObject.transform;
-        PlaceUnpooled(tf2, tf, true);
-        return gameObject;
+        var obj = Unpool(what);
+        PlaceUnpooled(obj.transform, tf, true);
+        return obj;
     }
 
     public WProjectile Unpool(WProjectile what, Transform tf)
     {
         var proj = Unpool(what.gameObject).GetComponent<WProjectile>();
-        var tf2 = proj.transform;
-        PlaceUnpooled(tf2, tf, true);
+        PlaceUnpooled(proj.transform, tf, true);
         return proj;
     }
 
     public WEffect Unpool(WEffect what, Transform tf)
     {
         var eff = Unpool(what.gameObject).GetComponent<WEffect>();
-        var tf2 = eff.transform;
-        PlaceUnpooled(tf2, tf, true);
+        PlaceUnpooled(eff.transform, tf, true);
         return eff;
     }
 

@@ -15,15 +15,15 @@ public class WProjectileHoming : MonoBehaviour {
 
      //Find target
      private void Seek(Transform target) {
-          Vector3 projectileForward = attachedTo.rigidBody.velocity;
+          Vector3 velocity = attachedTo.rigidBody.velocity;
 
           Vector3 aim = target.position - transform.position;
           // A maxMagnitudeDelta of 0 only turns the velocity, keeping its speed.
-          Vector3 relativedirection = Vector3.RotateTowards(projectileForward, aim, Mathf.Deg2Rad * homingPower, 0);
+          Vector3 turnedVelocity = Vector3.RotateTowards(velocity, aim, Mathf.Deg2Rad * homingPower, 0);
           
           // Applies exactly the change needed to swap the old velocity for the turned one.
-          attachedTo.rigidBody.AddForce(relativedirection - projectileForward, ForceMode.VelocityChange);
+          attachedTo.rigidBody.AddForce(turnedVelocity - velocity, ForceMode.VelocityChange);
 
-          attachedTo.transform.rotation = Quaternion.LookRotation(relativedirection, transform.up);
+          attachedTo.transform.rotation = Quaternion.LookRotation(turnedVelocity, transform.up);
      }
 }

@@ -220,15 +220,15 @@ public class WQuatadexDrone : MonoBehaviour
         }
 
         //stop chasing once we are close to the last known position of the target
-        float distance = (pos - transform.position).sqrMagnitude;
-        if(distance < (avoidanceSphere.radius * avoidanceSphere.radius))
+        float sqrDistance = (pos - transform.position).sqrMagnitude;
+        if(sqrDistance < (avoidanceSphere.radius * avoidanceSphere.radius))
         {
             Lose();
         }
 
 
         // A last known position beyond the culling radius sends the drone home.
-        if(distance > (cullingSphere.radius*cullingSphere.radius))
+        if(sqrDistance > (cullingSphere.radius*cullingSphere.radius))
         {
             Reset();
         }
@@ -327,9 +327,9 @@ public class WQuatadexDrone : MonoBehaviour
         if(target != null)
         {
             // The taser is active only while a visible target is within range.
-            bool chasing = (target.position - transform.position).sqrMagnitude < taser.range*taser.range;
-            taser.particles.gameObject.SetActive(chasing);
-            taser.sound.enabled = chasing;
+            bool inTaserRange = (target.position - transform.position).sqrMagnitude < taser.range*taser.range;
+            taser.particles.gameObject.SetActive(inTaserRange);
+            taser.sound.enabled = inTaserRange;
         }
         else
         {

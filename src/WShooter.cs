@@ -70,27 +70,27 @@ public class WShooter : MonoBehaviour
         }
 
         //Projectile
-        WProjectile projory = WGameStuff.pooling.Unpool(projectile, transform);
+        WProjectile proj = WGameStuff.pooling.Unpool(projectile, transform);
 
         // Zero or negative values keep the projectile prefab's own speed and range.
         if (speed > 0)
         {
-            projory.speed = speed;
+            proj.speed = speed;
         }
 
         if (range > 0)
         {
-            projory.range = range;
+            proj.range = range;
         }
 
-        projory.physical.enabled = true;
+        proj.physical.enabled = true;
         // The projectile is unparented so it no longer follows the turret.
-        projory.transform.SetParent(null);
+        proj.transform.SetParent(null);
 
         //Attachments
         if (attachments.homing != null)
         {
-            attachments.homing.AttachTo(projory);
+            attachments.homing.AttachTo(proj);
         }
 
         Cooldown();
@@ -99,7 +99,7 @@ public class WShooter : MonoBehaviour
 
     public bool TestSight(Transform eye, Transform other)
     {
-        return see == (see | (1 << other.gameObject.layer)) && !Physics.Linecast(eye.position, other.position, ~(int)see);
+        return see == (see | (1 << other.gameObject.layer)) && !Physics.Linecast(eye.position, other.position, ~see);
     }
 
     #region Pooling

@@ -155,9 +155,9 @@ public class WVehicle : MonoBehaviour
 
         // The lerp t is vel.sqrMagnitude clamped to 0..1. Standing still gives pitch 1; one unit
         // per step or more gives enginePitch.
-        float pitchDiv = Mathf.Lerp(1.0f, properties.enginePitch, vel.sqrMagnitude);
-        properties.engine.pitch = Mathf.Lerp(properties.engine.pitch, pitchDiv, properties.pathSmoothing);
-        properties.engine.pitch = Mathf.Lerp(properties.engine.pitch, pitchDiv, properties.pathSmoothing);
+        float targetPitch = Mathf.Lerp(1.0f, properties.enginePitch, vel.sqrMagnitude);
+        properties.engine.pitch = Mathf.Lerp(properties.engine.pitch, targetPitch, properties.pathSmoothing);
+        properties.engine.pitch = Mathf.Lerp(properties.engine.pitch, targetPitch, properties.pathSmoothing);
 
         properties.engine.volume = Mathf.Lerp(properties.engine.volume, properties.engineVolume, 0.1f);
     }
