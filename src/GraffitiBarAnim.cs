@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Line = UnityEngine.RectTransform;
 using UnityEngine.Events;
 using TMPro;
 
@@ -78,7 +77,7 @@ using TMPro;
             can.SetFloat("Press", press);
         }
         bar.SetFloat("Bar/Press", press, 0.1f, 0.1f);
-        canPress.Emit((int)((float)canPress.emission.rateOverTime.constantMax * press));
+        canPress.Emit((int)(canPress.emission.rateOverTime.constantMax * press));
             
     }
 

@@ -90,12 +90,12 @@ public class WGraffitiSpot : MonoBehaviour
     public void DecalUpdate()
     {
         var max = stages.Length-1;
-        // Maps value 0..3 onto the stage indices. For 5 stages, value 1.2 gives numi 1.6: frame 1
+        // Maps value 0..3 onto the stage indices. For 5 stages, value 1.2 gives stagePos 1.6: frame 1
         // at 40% alpha with stage 2 over it at 60%.
-        float numi = pattern.value / 3f * max;
+        float stagePos = pattern.value / 3f * max;
 
         // What frame to display
-        int frame = Mathf.FloorToInt(numi);
+        int frame = Mathf.FloorToInt(stagePos);
         float blend = 0;
         Vector3 scale;
         // A null stage leaves the previous texture on decal 0.
@@ -114,7 +114,7 @@ public class WGraffitiSpot : MonoBehaviour
             scale = new Vector3(s.texture.width, decals[0].transform.localScale.y*s.pixelsPerUnit, s.texture.height);
             decals[1].material.mainTexture = s.texture;
             decals[1].transform.localScale = scale / s.pixelsPerUnit;
-            blend = Mathf.Repeat(numi, 1);
+            blend = Mathf.Repeat(stagePos, 1);
         }
 
         alphaColour = colour;
@@ -134,8 +134,8 @@ public class WGraffitiSpot : MonoBehaviour
     public void SpriteUpdate()
     {
         var max = stages.Length-1;
-        float numi = pattern.value / 3f * max;
-        int frame = Mathf.FloorToInt(numi);
+        float stagePos = pattern.value / 3f * max;
+        int frame = Mathf.FloorToInt(stagePos);
         float blend = 0;
 
         // Needs at least one stage, because frame is used as an index.
@@ -143,7 +143,7 @@ public class WGraffitiSpot : MonoBehaviour
         
         if (frame < max) {
             sprites[1].sprite = stages[frame+1];
-            blend = Mathf.Repeat(numi, 1);
+            blend = Mathf.Repeat(stagePos, 1);
         }
         alphaColour = colour;
         alphaColour.a *= blend;

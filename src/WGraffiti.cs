@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Line = UnityEngine.RectTransform;
 using UnityEngine.Events;
 using TMPro;
 
@@ -91,7 +90,7 @@ public class WGraffiti : MonoBehaviour {
     void SegUpdate() {
         if (running) {
             GraffitiRhythmSegment curSeg = bar.segments[bar.current];
-            bool levelDone = true;
+            bool advance = true;
             float segValue = Mathf.Clamp01(bar.value - bar.current);
             inZone = false;
             canPress = false;
@@ -120,7 +119,7 @@ public class WGraffiti : MonoBehaviour {
                 if (perfectTimer <= 0) {
                     // The cursor stops advancing only once the grace timer has run out.
                     if (failTimer <= 0) {
-                        levelDone = false; //don't advance
+                        advance = false; //don't advance
                     }
                     if (inZone) //on the line, but failed to press
                     {
@@ -153,7 +152,7 @@ public class WGraffiti : MonoBehaviour {
 
             //move along the rail
             float incrementAmount = Time.fixedDeltaTime / curSeg.time * baseSpeed;
-            if (levelDone) {
+            if (advance) {
                 accelLerp = accelFactor;
             }
             else {
@@ -179,7 +178,7 @@ public class WGraffiti : MonoBehaviour {
     void Effect(ParticleSystem effect, int number = 1)
     {
         // The int cast rounds down, so a low rate can emit nothing.
-        effect.Emit((int)((float)effect.emission.rateOverTime.constantMax * number));
+        effect.Emit((int)(effect.emission.rateOverTime.constantMax * number));
     }
 
     public void Run() {
@@ -246,9 +245,8 @@ public class WGraffiti : MonoBehaviour {
     public void EnableBar(bool enable) {
         accelFactor = 1f;
         onscreen = enable;
-        string anim = $"Bar/{(onscreen ? "In" : "Out")}";
-        this.anim.bar.SetTrigger(anim);
-        this.anim.Can(onscreen);
+        anim.bar.SetTrigger($"Bar/{(onscreen ? "In" : "Out")}");
+        anim.Can(onscreen);
     }
 
     /// <summary>
