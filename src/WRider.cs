@@ -1549,7 +1549,7 @@ public class WRider : MonoBehaviour
 
         float friction = 1f;
         float gravity = 1f;
-        float controlDropOff = 0f;
+        float dashDecay = 0f;
 
         // direction stuff
 
@@ -1611,21 +1611,21 @@ public class WRider : MonoBehaviour
             ApplyPhysics(RiderPhysics.Lerp(handling.physics.ground, handling.physics.dash, state.dash));
 
             // DASH DECAY
-            bool keepDash = true;
+            bool decayDash = true;
             if (stairs == true)
             {
                 // Going down stairs faster than a quarter of the dash cap stops dash from
-                // decaying. Decay only applies when keepDash stays true.
+                // decaying. Decay only applies when decayDash stays true.
                 float stairsForce = Vector3.Dot(flat.raw, WGameStuff.Flatten(state.ground.normal));
                 float cap = handling.physics.SpeedCap(handling.physics.dash) * 0.25f;
                 if (stairsForce > cap)
                 {
-                    keepDash = false;
+                    decayDash = false;
                 }
             }
-            if (keepDash == true)
+            if (decayDash == true)
             {
-                controlDropOff = handling.misc.dash.ground.decay;
+                dashDecay = handling.misc.dash.ground.decay;
             }
             Vector4 gravityTolerances = handling.misc.ground.groundStickAngleTolerance;
             if (stairs == true)
@@ -1635,7 +1635,7 @@ public class WRider : MonoBehaviour
             if (vert == true)
             {
                 gravityTolerances = handling.misc.ground.groundStickVertTolerance;
-                controlDropOff = 0f;
+                dashDecay = 0f;
                 // On vert, rising speed is added back along the motion. Descending gives no
                 // launch, since the clamp keeps it at 0 or above.
                 float launch = Mathf.Clamp(vel.dir.y, 0, vel.dir.y);
@@ -1673,7 +1673,7 @@ public class WRider : MonoBehaviour
         if (state.state == s_onRail) // is grinding
         {
             gravity = 0f;
-            controlDropOff = handling.misc.dash.grind.decay;
+            dashDecay = handling.misc.dash.grind.decay;
         }
         if (state.state == s_onWall) // is wallriding
         {
@@ -1693,7 +1693,7 @@ public class WRider : MonoBehaviour
                 DashGain(Mathf.Clamp01(factor) * handling.misc.dash.wallride.gain);
                 state.wallrideTimer = WGameStuff.Countdown(state.wallrideTimer, handling.misc.wallride.time);
             }
-            controlDropOff = handling.misc.dash.wallride.decay;
+            dashDecay = handling.misc.dash.wallride.decay;
             if (GroundCheck(0, -1f, -1f, -1f, -1f) == true)
             {
                 Land(false, false);
@@ -1708,7 +1708,7 @@ public class WRider : MonoBehaviour
         if (state.state == s_inAir) // is in air
         {
             // physics
-            bool keepDashing = true;
+            bool runTrickTimer = true;
             if (vinput.jump.isDown == true)
             {
                 ApplyPhysics(handling.physics.jump);
@@ -1725,7 +1725,7 @@ public class WRider : MonoBehaviour
                 {
                     if (state.trickTimer == 1.01f)
                     {
-                        keepDashing = false;
+                        runTrickTimer = false;
                     }
                     DashGain(handling.misc.dash.air.gain);
                 }
@@ -1736,17 +1736,17 @@ public class WRider : MonoBehaviour
             }
             else
             {
-                controlDropOff = handling.misc.dash.air.decay;
+                dashDecay = handling.misc.dash.air.decay;
             }
             // A timer of -1 means no trick is running, so the countdown is skipped and -1 stays
             // the "idle" marker.
             if (state.trickTimer <= -1)
             {
-                keepDashing = false;
+                runTrickTimer = false;
             }
 
             // tricks
-            if (keepDashing == true)
+            if (runTrickTimer == true)
             {
                 // timing
                 float length = handling.misc.air.trickTime;
@@ -1769,7 +1769,7 @@ public class WRider : MonoBehaviour
             // stuff
             if (vertAir == true)
             { // if mid-air trigger, force a landing on this height
-                controlDropOff = 0f;
+                dashDecay = 0f;
                 // A vert launch tilts the camera up while the rider still rises, and keeps
                 // velocity within the ramp plane so the rider comes back down onto it.
                 if (cam.orbit.degrees.x < 0)
@@ -2004,7 +2004,7 @@ public class WRider : MonoBehaviour
         totalForce -= vel.raw * friction;
         ApplyForce(totalForce, false);
 
-        DashDecay(controlDropOff);
+        DashDecay(dashDecay);
         // Gravity is taken back out so gVel is the rider's own motion. This keeps the animation
         // and sound speeds free of the gravity added this step.
         gVel.Update(vel.raw - gForce);
@@ -2217,19 +2217,19 @@ public class WRider : MonoBehaviour
             {
                 case "Vehicle":
                 case "Platform":
-                    Rigidbody npc = state.ground.collider.attachedRigidbody;
+                    Rigidbody groundBody = state.ground.collider.attachedRigidbody;
                     // A Vehicle counts as ground but is only parented to when its rigidbody has a
                     // WPathedVehicle. Otherwise the method returns early, leaving the terrain flag
                     // from the previous hit.
-                    if (state.ground.collider.tag == "Vehicle" && (npc == null || npc.GetComponent<WPathedVehicle>() == null))
+                    if (state.ground.collider.tag == "Vehicle" && (groundBody == null || groundBody.GetComponent<WPathedVehicle>() == null))
                     {
                         return ret;
                     }
                     // Parenting to a scaled rigidbody would scale the rider, so only unit-scale
                     // platforms are followed. Deparent later resets localScale to one.
-                    if (npc != null && npc.transform.localScale == Vector3.one && transform.parent != npc.transform)
+                    if (groundBody != null && groundBody.transform.localScale == Vector3.one && transform.parent != groundBody.transform)
                     {
-                        transform.SetParent(npc.transform, true);
+                        transform.SetParent(groundBody.transform, true);
                     }
                     break;
 
@@ -2362,7 +2362,7 @@ public class WRider : MonoBehaviour
             // Only layers in canWallride are probed. A hit below the bottom of the body capsule
             // means a ledge to vault over. A hit higher up with a steep enough normal is a wall,
             // unless a rail is in reach.
-            if (Physics.SphereCast(handling.body.transform.position, handling.body.radius * 0.5f, flat.dir, out RaycastHit hit, (handling.body.radius * 1.5f), ((int)handling.misc.wallride.canWallride)))
+            if (Physics.SphereCast(handling.body.transform.position, handling.body.radius * 0.5f, flat.dir, out RaycastHit hit, (handling.body.radius * 1.5f), handling.misc.wallride.canWallride))
             {
                 Vector3 bottom = handling.body.transform.position - handling.body.transform.up * (handling.body.height * 0.5f - handling.body.radius);
                 if (hit.point.y < bottom.y)
@@ -2378,7 +2378,7 @@ public class WRider : MonoBehaviour
             {
                 // With nothing ahead along the motion, a short probe toward the contact point from
                 // the grind trigger catches low obstacles to vault.
-                if (Physics.SphereCast(handling.misc.grind.trigger.transform.position, handling.body.radius * 0.75f, flatPos, out RaycastHit thit, 0.25f, ((int)handling.misc.wallride.canWallride)))
+                if (Physics.SphereCast(handling.misc.grind.trigger.transform.position, handling.body.radius * 0.75f, flatPos, out RaycastHit thit, 0.25f, handling.misc.wallride.canWallride))
                 {
                     VaultCheck(thit);
                 }
@@ -2399,7 +2399,7 @@ public class WRider : MonoBehaviour
         Vector3 flatPos = WGameStuff.Flatten(contact.point - handling.body.transform.position);
         // A vault only happens when the space just past the contact is clear, so the rider is not
         // launched into a wall that continues upward.
-        if (Physics.SphereCast(handling.body.transform.position, handling.body.radius * 0.75f, flatPos, out RaycastHit thit, 0.5f, ((int)handling.misc.wallride.canWallride)) == false)
+        if (Physics.SphereCast(handling.body.transform.position, handling.body.radius * 0.75f, flatPos, out RaycastHit thit, 0.5f, handling.misc.wallride.canWallride) == false)
         {
             Vault(contact);
         }
@@ -2673,8 +2673,8 @@ public class WRider : MonoBehaviour
         railVel = wayTransform.TransformVector(railVel);
         float gForce = slant * (handling.physics.Gravity(handling.physics.grind) * 0.5f) * state.currentRail.gravity;
         ApplyForce(-(railVel + (wayTransform.forward * gForce)), false);
-        float substanceFlatten = handling.physics.NormByCap(gVel.speed, handling.physics.grind);
-        DashGain(Mathf.Clamp01(substanceFlatten) * handling.misc.dash.grind.gain);
+        float grindFlatten = handling.physics.NormByCap(gVel.speed, handling.physics.grind);
+        DashGain(Mathf.Clamp01(grindFlatten) * handling.misc.dash.grind.gain);
 
         if (action != 0)
         {
@@ -2710,7 +2710,7 @@ public class WRider : MonoBehaviour
                 {
                     if (wp.next.material != state.currentRail.material)
                     {
-                        sound.Grind2(wp.next, anim.footing, true);
+                        sound.GrindMaterialChange(wp.next, anim.footing, true);
                     }
                     state.currentRail = wp.next;
                     wp = state.currentRail;
@@ -2744,7 +2744,7 @@ public class WRider : MonoBehaviour
                 {
                     if (wp.previous.material != state.currentRail.material)
                     {
-                        sound.Grind2(wp.previous, anim.footing, true);
+                        sound.GrindMaterialChange(wp.previous, anim.footing, true);
                     }
                     state.currentRail = wp.previous;
                     wp = state.currentRail;
@@ -2845,12 +2845,12 @@ public class WRider : MonoBehaviour
 
     private void CenterCamera()
     {
-        Vector3 adding = transform.forward;
+        Vector3 facing = transform.forward;
         if (state.fakie == true)
         {
-            adding = -transform.forward;
+            facing = -transform.forward;
         }
-        cam.orbit.Center(adding);
+        cam.orbit.Center(facing);
     }
 
     public void DashWindow(float seconds)
@@ -3358,8 +3358,7 @@ public class WRider : MonoBehaviour
         grindTimer = 1f;
         anim.air = 1f;
         anim.model.SetFloat("Grind/Grind", 0f);
-        Vector3 jmpForce = JumpForce(state.currentRail.transform.up);
-        Jump(jmpForce);
+        Jump(JumpForce(state.currentRail.transform.up));
         state.currentRail = null;
         sound.voice.Voice(sound.voice.jump);
     }
@@ -3448,10 +3447,10 @@ public class WRider : MonoBehaviour
         ActionCancel();
         // The direction along the wall is the cross of the flat wall normal with up. Its sign
         // follows mostly the current flat motion, with motion weighted double against the stick.
-        Vector3 up = Vector3.Cross(new Vector3(normal.x, 0f, normal.z).normalized, Vector3.up);
-        up *= Mathf.Sign(Vector3.Dot(((rFlat.dir * 2) + targetDir).normalized, up));
+        Vector3 alongWall = Vector3.Cross(new Vector3(normal.x, 0f, normal.z).normalized, Vector3.up);
+        alongWall *= Mathf.Sign(Vector3.Dot(((rFlat.dir * 2) + targetDir).normalized, alongWall));
         float speed = Mathf.Clamp(gVel.speed * handling.physics.Speed(handling.physics.wallride), 0, handling.physics.SpeedCap(handling.physics.wallride));
-        Vector3 force = up * (speed + handling.misc.wallride.boost);
+        Vector3 force = alongWall * (speed + handling.misc.wallride.boost);
         // Moving onto a new wall face keeps vertical speed. Re-entering the same face does not.
         if (state.state == s_onWall)
         {
@@ -3961,7 +3960,7 @@ public class WRider : MonoBehaviour
         rRide = (targetDir).magnitude;
         ride = Mathf.Clamp01(rRide + dashAction);
 
-        float friction = 0f;
+        float dashDecay = 0f;
 
         if (state.state == s_onGround)
         {
@@ -4001,23 +4000,23 @@ public class WRider : MonoBehaviour
         if (state.state == s_onGround) // on ground
         {      
             // DASH DECAY
-            bool keepDash = true;
+            bool decayDash = true;
             if (stairs == true)
             {
                 float stairsForce = Vector3.Dot(flat.raw, WGameStuff.Flatten(state.ground.normal));
                 float cap = handling.physics.SpeedCap(handling.physics.dash) * 0.25f;
                 if (stairsForce > cap)
                 {
-                    keepDash = false;
+                    decayDash = false;
                 }
             }
-            if (keepDash == true)
+            if (decayDash == true)
             {
-                friction = handling.misc.dash.ground.decay;
+                dashDecay = handling.misc.dash.ground.decay;
             }
             if (vert == true)
             {
-                friction = 0f;
+                dashDecay = 0f;
                 // On vert, the AI uses |dir.y|, so it is launched on the way down too.
                 float launch = Mathf.Abs(vel.dir.y);
                 state.jumpLandTimer = 1f;
@@ -4034,11 +4033,11 @@ public class WRider : MonoBehaviour
 
         if (state.state == s_onRail) // is grinding
         {
-            friction = handling.misc.dash.grind.decay;
+            dashDecay = handling.misc.dash.grind.decay;
         }
         if (state.state == s_onWall) // is wallriding
         {
-            friction = handling.misc.dash.wallride.decay;
+            dashDecay = handling.misc.dash.wallride.decay;
         }
         else
         {
@@ -4082,7 +4081,7 @@ public class WRider : MonoBehaviour
         }
 
         state.canDash = WGameStuff.Countdown(state.canDash, 1f);
-        DashDecay(friction);
+        DashDecay(dashDecay);
         if (dash == true && state.canDash > 0)
         {
             DashIncrement(handling.misc.dash.ground.increment, true);
@@ -4189,8 +4188,8 @@ public class WRider : MonoBehaviour
 
     private void AIGrindUpdate(Vector3 forward, float railPos)
     {
-        float substanceFlatten = handling.physics.NormByCap(gVel.speed, handling.physics.grind);
-        DashGain(Mathf.Clamp01(substanceFlatten) * handling.misc.dash.grind.gain);
+        float grindFlatten = handling.physics.NormByCap(gVel.speed, handling.physics.grind);
+        DashGain(Mathf.Clamp01(grindFlatten) * handling.misc.dash.grind.gain);
         
 
         if (action != 0)

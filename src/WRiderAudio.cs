@@ -73,7 +73,7 @@ public class WRiderAudio : WSoundLibrary {
         material = (int)wp.material;
         Grind(footing, force);
     }
-    public void Grind2(GrindableWaypoint wp, int footing, bool force = false) {
+    public void GrindMaterialChange(GrindableWaypoint wp, int footing, bool force = false) {
         material = (int)wp.material;
         Grind(footing, force, true);
     }

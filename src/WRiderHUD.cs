@@ -83,7 +83,7 @@ public class WRiderHUD : MonoBehaviour
         addedScore.text = points.ToString();
         // The combo figure grows with its score, reaching 1.25 times its base scale at 10000
         // points and beyond that past it.
-        addedScore.rectTransform.localScale = Vector3.Lerp(comboBaseScale, comboBaseScale * 1.25f, (float)points / 10000f);
+        addedScore.rectTransform.localScale = Vector3.Lerp(comboBaseScale, comboBaseScale * 1.25f, points / 10000f);
     }
     public void UpdateScore(int points) { score.text = points.ToString(); }
     public void UpdateTime(float t) 
