@@ -109,8 +109,7 @@ public class WQuatadexMultiplayer : MonoBehaviour
     //extra characters
     public void LockCharacters()
     {
-        // usable[k] is true when rider k is usable, meaning it is not locked or it has already
-        // been unlocked.
+        // usable[k] is true when rider k is not locked or it has already been unlocked.
         bool[] usable = new bool[WGame.game.stuff.riderData.riders.Count];
         for (int i = 0; i < WGame.game.stuff.riderData.riders.Count; i++)
         {
